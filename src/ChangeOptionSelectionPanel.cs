@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ChangeOptionSelectionPanel : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,14 @@
+/*
+ * Binding for loading player stats through a GoogleApiClient; the call returns a PendingResult.
+ */
+using Com.Google.Android.Gms.Common.Api;
+
+namespace Com.Google.Android.Gms.Games.Stats
+{
+	public interface Stats
+	{
+		PendingResult<Stats_LoadPlayerStatsResultObject> loadPlayerStats(GoogleApiClient arg_GoogleApiClient_1, bool arg_bool_2);
+		
+	}
+	
+}

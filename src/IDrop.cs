@@ -1,0 +1,7 @@
+/// <summary>
+/// Implemented by TreasureDrop; OnGotoBag credits the pickup and removes it.
+/// </summary>
+public interface IDrop
+{
+	void OnGotoBag(bool isCheckFull);
+}

@@ -1,0 +1,43 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class NotificationPanel : MonoBehaviour
+{
+	public static NotificationPanel Create(string text, UnityEngine.Vector3 position, float delay = 0f)
+	{
+		GameObject gameObject = PoolingSystem.Instance.InstantiateAPS("NotificationPanel", false);
+		NotificationPanel component = gameObject.GetComponent<NotificationPanel>();
+		component.titleText.text = text;
+		component.delay = delay;
+		gameObject.transform.SetParent(UnityEngine.GameObject.Find("/Canvas").transform, false);
+		gameObject.transform.position = position;
+		gameObject.SetActive(true);
+		component.StartCoroutine(component.FinishAnimation());
+		return component;
+	}
+
+	private void OnDisable()
+	{
+		base.gameObject.DestroyAPS(false);
+	}
+
+	public IEnumerator FinishAnimation()
+	{
+		this.background.gameObject.SetActive(false);
+		yield return new WaitForSeconds(this.delay);
+		this.background.gameObject.SetActive(true);
+		this.animator.SetTrigger("Show");
+		yield return new WaitForSeconds(2f);
+		this.gameObject.DestroyAPS(false);
+		yield break;
+	}
+
+	public Animator animator;
+
+	public UnityEngine.Transform background;
+
+	public Text titleText;
+
+	public float delay;
+}
