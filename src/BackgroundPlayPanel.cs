@@ -201,7 +201,7 @@ public class BackgroundPlayPanel : SingleInstanceUI<BackgroundPlayPanel>
                     currentStage++;
 
                     var nextStage = Datas.Player.main.GetStage(currentStage);
-                    if (nextStage.stageType == Datas.Stage.StageType.Normal && nextStage.level <= stageWarp.GetValue() &&
+                    if (nextStage.stageType == Datas.Stage.StageType.Fellowship && nextStage.level <= stageWarp.GetValue() &&
                         UnityEngine.Random.value < stageWarp.GetCustomValue())
                     {
                         nextStage.RewardStage();
