@@ -33,7 +33,7 @@ public class GameManager : Singleton<GameManager>
     /// <summary>
     /// 서버주소
     /// </summary>
-    static string ServerDomain = "gameserver.example";
+    static string ServerDomain = Environment.GetEnvironmentVariable("GAME_SERVER") ?? "gameserver.example";
     /// <summary>
     /// JSON주소
     /// </summary>
@@ -185,7 +185,7 @@ public class GameManager : Singleton<GameManager>
         }
     }
 
-    public void LogEvent(string eventCategory, string eventAction, string eventLabel, long value)
+    public void LogEvent(string eventCategory, string eventAction, string eventLabel, long value = 0)
     {
         if (isTestUser())
         {
