@@ -83,7 +83,7 @@ public class CreatureDetailPanel : SingleInstanceUI<CreatureDetailPanel>
     #region Init
     private void UpdateLevelUpButton()
     {
-        UpgradeBase levelUpUpgradeBase = UpgradeBase.GetBase("HeroLevelUp").DeepCopy();
+        UpgradeBase levelUpUpgradeBase = (UpgradeBase)UpgradeBase.GetBase("HeroLevelUp").DeepCopy();
         UpgradeBase origUpgradeBase = levelUpUpgradeBase;
         origUpgradeBase.maxLevel += (int)creature.overLevel * 100;
         levelUpUpgradeBase.individualLevel = (ObscuredDouble)creature.level;

@@ -66,7 +66,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 		transform.position = new Vector3 (transform.position.x, transform.position.y, 1);
 		base.SetActive (unit);
 		creatureUI = CreatureUI.Create(creature, bodyTransform, GetWorldSize());
-		if(creature.side == Creature.Side.Left && creature.activeSkill.attackType != SkillBase.AttackType.NormalAttack) {
+		if(creature.side == Creature.Side.Left && creature.activeSkill.attackType != SkillBase.AttackType.None) {
 			skillCoolButton = SkillCoolButton.Create(creature, delegate {
 				Cast();
 			});
@@ -114,7 +114,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 				creature.status == Creature.Status.Float)
 				continue;
 
-			if (creature.side == creature.enemySide && creature.activeSkill.attackType != SkillBase.AttackType.NormalAttack && creature.remainCoolTime == 0) {
+			if (creature.side == creature.enemySide && creature.activeSkill.attackType != SkillBase.AttackType.None && creature.remainCoolTime == 0) {
 				Cast (targetEnemy);
 			}
 			if (RushCoroutine != null || isShock)
@@ -128,7 +128,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 					if (findEnemy != null && findEnemy != targetEnemy) {
 						WalkToAttack (findEnemy);
 					} else {
-						if (creature.activeSkill.attackType != SkillBase.AttackType.NormalAttack && creature.remainCoolTime == 0) {
+						if (creature.activeSkill.attackType != SkillBase.AttackType.None && creature.remainCoolTime == 0) {
 							if (creature.side == Creature.Side.Right || TopPanel.Instance.IsAutoSkill ()) {
 								if (creature.creatureBase.classType != CreatureBase.ClassType.Hero && Random.value > 0.3f) {
 									creature.remainCoolTime += 1;

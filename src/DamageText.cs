@@ -17,7 +17,7 @@ public class DamageText : MonoBehaviour
     public Gradient gradient;
     public Text text;
 
-    public void StartAnimation(string textString, Color color, float speed, float scale, bool isCritical)
+    public void StartAnimation(string textString, Color color, float speed, float scale, bool isCritical = false)
     {
         this.transform.localScale = new Vector3(scale, scale, 1);
         this.animator.speed = speed;

@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using Datas;
-using Stage;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,6 +3,7 @@
  * is rebuilt from scratch each time the panel is enabled. Show adds an opening sound and an
  * analytics event to the base class behaviour.
  */
+using Datas;
 using UnityEngine;
 using UnityEngine.UI;
 

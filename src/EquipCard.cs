@@ -82,7 +82,7 @@ public class EquipCard : MonoBehaviour, IPressedBackKey
     /// <summary>
     /// 장비 카드 생성하기
     /// </summary>
-    public static EquipCard Create(Equip equip, Vector2 positionRate, Transform parent, OpenType openType, bool hideInteraction, bool hideOptionValue)
+    public static EquipCard Create(Equip equip, Vector2 positionRate, Transform parent, OpenType openType, bool hideInteraction = false, bool hideOptionValue = false)
     {
         // The same item under the same parent returns the existing card unchanged, ignoring the
         // new position and options.
@@ -208,7 +208,7 @@ public class EquipCard : MonoBehaviour, IPressedBackKey
         hiddenLv.text = string.Empty;
         }
 
-        if (equip.equipBase.type == EquipBase.Type.Default || equip.equipBase.type == EquipBase.Type.Pet)
+        if (equip.equipBase.type == EquipBase.Type.Skin || equip.equipBase.type == EquipBase.Type.Pet)
             gradeText.gameObject.SetActive(false);
         else
         {
@@ -323,7 +323,7 @@ public class EquipCard : MonoBehaviour, IPressedBackKey
         else
         {
             infoText = equip.GetDescription();
-            if (equip.equipBase.type != EquipBase.Type.Default && equip.equipBase.type != EquipBase.Type.Pet)
+            if (equip.equipBase.type != EquipBase.Type.Skin && equip.equipBase.type != EquipBase.Type.Pet)
                 title += string.Format("\n<size=18>{0} {1}</size>", Localization.Format("품질"), equip.GetDisplayHiddenLv());
         }
 

@@ -39,7 +39,7 @@ public class EquipHeroList : MonoBehaviour
                     {
                         foreach (Datas.EquipBase.Type type in System.Enum.GetValues(typeof(Datas.EquipBase.Type)))
                         {
-                            if(type == Datas.EquipBase.Type.None || type == Datas.EquipBase.Type.Pet)
+                            if(type == Datas.EquipBase.Type.Skin || type == Datas.EquipBase.Type.Pet)
                             {
                                 continue;
                             }

@@ -162,7 +162,7 @@ public class EquipListItem : MonoBehaviour
 
 							buyButton.Init(buyUpgradeBase2, () =>
 							{
-								if (equip.equipBase.type != EquipBase.Type.Weapon && Player.main.IsEquipSpace(1) == false)
+								if (equip.equipBase.type != EquipBase.Type.Skin && Player.main.IsEquipSpace(1) == false)
 								{
 									MFMsgBox.Show(Localization.Format("장비보관 공간이 부족합니다. 필요없는 장비를 분해해주세요."));
 								}
@@ -179,7 +179,7 @@ public class EquipListItem : MonoBehaviour
 											GameManager.Instance.LogEvent("EquipOptBuy", key, equip.equipBase.grade.ToString());
 										}
 
-										if (equip.equipBase.type == EquipBase.Type.Weapon)
+										if (equip.equipBase.type == EquipBase.Type.Skin)
 										{
 											Player.main.skinsInStore.Remove(equip);
 											Player.main.AddEquip(equip);
@@ -308,7 +308,7 @@ public class EquipListItem : MonoBehaviour
 				equipButton.gameObject.SetActive(false);
 				descriptionPanel.gameObject.SetActive(true);
 
-				if (equip.equipBase.type == EquipBase.Type.Weapon || equip.equipBase.type == EquipBase.Type.Pet)
+				if (equip.equipBase.type == EquipBase.Type.Skin || equip.equipBase.type == EquipBase.Type.Pet)
 				{
 					offensiveText.text = equip.abilityPointCounts[Ability.PointType.Attack].ToString();
 					defenceText.text = equip.abilityPointCounts[Ability.PointType.Defence].ToString();
@@ -749,7 +749,7 @@ public class EquipListItem : MonoBehaviour
 			}
 			else if (listType == ListType.Store)
 			{
-				EquipCard.ShowOnTop(equip, 0, EquipCard.OpenType.Show, true, (equip.equipBase.type != EquipBase.Type.Weapon) && (equip.equipBase.type != EquipBase.Type.Pet));
+				EquipCard.ShowOnTop(equip, 0, EquipCard.OpenType.Show, true, (equip.equipBase.type != EquipBase.Type.Skin) && (equip.equipBase.type != EquipBase.Type.Pet));
 			}
 			else
 			{

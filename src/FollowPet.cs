@@ -29,7 +29,7 @@ public class FollowPet : MonoBehaviour {
         newGameObject.GetComponent<Rigidbody2D>().isKinematic = true;
         newGameObject.transform.Find("Shadow").gameObject.SetActive(false);
         
-        if (heroSprite.creature.side == BattleField.Side.Left)
+        if (heroSprite.creature.side == Datas.Creature.Side.Left)
             newGameObject.transform.SetParent(SceneSingleton<BattleField>.Instance.leftSideTransform, true);
         else
             newGameObject.transform.SetParent(SceneSingleton<BattleField>.Instance.rightSideTransform, true);

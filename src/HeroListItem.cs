@@ -303,7 +303,7 @@ public class HeroListItem : MonoBehaviour
         if (listType != ListType.Store && listType != ListType.Selection)
         {
             var isInField = SceneSingleton<BattleField>.Instance.IsInField(creature);
-            if ((creature.type == Creature.Type.Field && isInField) || (creature.type == Creature.Type.Rest && !isInField))
+            if ((creature.type == Creature.Type.Battle && isInField) || (creature.type == Creature.Type.Rest && !isInField))
             {
                 subInfo.text = creature.creatureBase.name;
             }

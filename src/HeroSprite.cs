@@ -223,7 +223,7 @@ public class HeroSprite : CreatureSprite
     public override void InitColor()
     {
         base.InitColor();
-        if (creature.side == BattleField.Side.Left && creature.side != creature.enemySide)
+        if (creature.side == Datas.Creature.Side.Left && creature.side != creature.enemySide)
         {
             SetDefaultSkillColor(Color.white);
             outlineFx.enabled = false;

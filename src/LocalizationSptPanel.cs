@@ -45,7 +45,7 @@ public class LocalizationSptPanel : MonoBehaviour {
 
         PrefabSingleton<LoadingPanel>.Instance.StartProcess();
         Singleton<MFHttpManager>.Instance.Request(GameManager.GetServerUrl() + "get_localization_spt.php", new Dictionary<string, object>(), (networkData) => {
-            if (networkData == null || networkData.errorCode != ErrorCode.None) {
+            if (networkData == null || networkData.errorCode != NetworkData.ErrorCode.None) {
                 MFMsgBox.Show(Localization.Format("평가가 필요한 번역이 없습니다. 다음에 다시 시도해주세요."), "", (isOK) => Hide());
             } else {
                 fromLocalizationSpt = (LocalizationSpt)networkData.items["fromLocalizationSpt"];
@@ -133,7 +133,7 @@ public class LocalizationSptPanel : MonoBehaviour {
             { "vote", vote }
         };
         Singleton<MFHttpManager>.Instance.Request(GameManager.GetServerUrl() + "set_localization_vote.php", doc, (networkData) => {
-            if (networkData != null && networkData.errorCode == ErrorCode.None) {
+            if (networkData != null && networkData.errorCode == NetworkData.ErrorCode.None) {
                 Hide();
                 MFMsgBox.Show(Localization.Format("참여해 주셔서 감사합니다. 번역 개선을 위해 노력하겠습니다"), "", (isOK) => {
                     // 크리스탈 보상
@@ -156,7 +156,7 @@ public class LocalizationSptPanel : MonoBehaviour {
                     { "suggestion", toInputField.text }
                 };
                 Singleton<MFHttpManager>.Instance.Request(GameManager.GetServerUrl() + "set_localization_spt.php", doc, (networkData) => {
-                    if (networkData != null && networkData.errorCode == ErrorCode.None) {
+                    if (networkData != null && networkData.errorCode == NetworkData.ErrorCode.None) {
                         MFMsgBox.Show(Localization.Format("참여해 주셔서 감사합니다. 번역 개선을 위해 노력하겠습니다"), "", (isOK) => Hide());
                     }
 

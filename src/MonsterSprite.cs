@@ -105,7 +105,7 @@ public class MonsterSprite : CreatureSprite
         // Size : size of texture included padding, textureRect.size : size of texture without padding
         // We need to get ratio between textureRect.size and size.
         Rect textureRect = spriteRenderer.sprite.textureRect;
-        Vector4 padding = Sprites.DataUtility.GetPadding(spriteRenderer.sprite);
+        Vector4 padding = UnityEngine.Sprites.DataUtility.GetPadding(spriteRenderer.sprite);
         Vector2 totalSize = new Vector2(padding.x + padding.z + textureRect.width, padding.y + padding.w + textureRect.height);
 
         Vector3 worldSize = spriteRenderer.sprite.bounds.size;

@@ -449,7 +449,7 @@ public class PurchaseManager : Singleton<PurchaseManager>, IStoreListener
 
             {
 
-                if (networkData.errorCode == NetworkData.ErrorTypes.Success)
+                if (networkData.errorCode == NetworkData.ErrorCode.Success)
 
                 {
 
@@ -457,7 +457,7 @@ public class PurchaseManager : Singleton<PurchaseManager>, IStoreListener
 
                 }
 
-                else if (networkData.errorCode == NetworkData.ErrorTypes.NetworkTimeoutPurchaseError || networkData.errorCode == NetworkData.ErrorTypes.NetworkErrorPurchaseError)
+                else if (networkData.errorCode == NetworkData.ErrorCode.NetworkTimeoutPurchaseError || networkData.errorCode == NetworkData.ErrorCode.NetworkErrorPurchaseError)
 
                 {
 
@@ -475,7 +475,7 @@ public class PurchaseManager : Singleton<PurchaseManager>, IStoreListener
 
                 }
 
-                else if (networkData.errorCode == NetworkData.ErrorTypes.NoneTransactionId)
+                else if (networkData.errorCode == NetworkData.ErrorCode.NoneTransactionId)
 
                 {
 
@@ -491,7 +491,7 @@ public class PurchaseManager : Singleton<PurchaseManager>, IStoreListener
 
                 }
 
-                else if (networkData.errorCode == NetworkData.ErrorTypes.ReceiptHashError)
+                else if (networkData.errorCode == NetworkData.ErrorCode.ReceiptHashError)
 
                 {
 
@@ -505,7 +505,7 @@ public class PurchaseManager : Singleton<PurchaseManager>, IStoreListener
 
                 }
 
-                else if (networkData.errorCode == NetworkData.ErrorTypes.DuplicateTransactionId)
+                else if (networkData.errorCode == NetworkData.ErrorCode.DuplicateTransactionId)
 
                 {
 

@@ -357,24 +357,24 @@ public class PvpBattlePanel : MonoBehaviour
 
                 GetBattleTimeUpgradeBase().LevelUp(-1, true);//forceLevelUp
             }
-            else if(networkData.errorCode == 101)
+            else if((int)networkData.errorCode == 101)
             {
                 //죄송합니다ㅠ 서버 점검중입니다. 안정적인 서비스를 위해 최선을 다하겠습니다.
                 MFMsgBox.Show(Localization.Format("죄송합니다ㅠ\n서버 점검중입니다\n안정적인 서비스를 위해 최선을 다하겠습니다."), string.Empty);
             }
-            else if(networkData.errorCode == 102)
+            else if((int)networkData.errorCode == 102)
             {
                 MFMsgBox.Show(Localization.Format("시즌이 종료 되었습니다\n다음 시즌을 기다려 주세요."), string.Empty);
             }
-            else if(networkData.errorCode == 103)
+            else if((int)networkData.errorCode == 103)
             {
                 MFMsgBox.Show(Localization.Format("새로운 시즌에 도전할 용사를 모집중입니다.\n잠시 후 다시 시도해주세요\n"), string.Empty);
             }
-            else if(networkData.errorCode == 104 || networkData.errorCode == 105)
+            else if((int)networkData.errorCode == 104 || (int)networkData.errorCode == 105)
             {
                 MFMsgBox.Show(Localization.Format("입장이 불가능한 대전입니다."), string.Empty);
             }
-            else if(networkData.errorCode == 110)
+            else if((int)networkData.errorCode == 110)
             {
                 MFMsgBox.Show(Localization.Format("하루 입장제한 횟수에 도달하였습니다. 대전은 24시간 기준 132회까지 입장할 수 있습니다."), string.Empty);
             }

@@ -72,7 +72,7 @@ public class RecommenderInputPanel : MonoBehaviour
 			{ "userName", userNameInputField.text },
 		}, (networkData) =>
 		{
-			if(networkData.errorCode == Datas.ServerErrorCode.Ok)
+			if(networkData.errorCode == NetworkData.ErrorCode.Ok)
 			{
 				Datas.Player.main.recommender = Convert.ToInt64(networkData.items["recommender"]);
 
@@ -81,7 +81,7 @@ public class RecommenderInputPanel : MonoBehaviour
 				Singleton<GameManager>.Instance.LogEvent("Setting", "SetRecommender");
 				UpdateUI();
 			}
-			else if(networkData.errorCode == Datas.ServerErrorCode.NotExistNickname)
+			else if(networkData.errorCode == NetworkData.ErrorCode.NotExistNickname)
 			{
 				MFMsgBox.Show(Localization.Format("존재하지 않는 닉네임입니다.\n추천인의 닉네임을 다시 확인해 주세요"), "알림", (isOk) =>
 				{

@@ -794,7 +794,7 @@ public class ResourceManager : SceneSingleton<ResourceManager>
 
     {
 
-        if (equipBase.type == EquipBase.Type.Costume)
+        if (equipBase.type == EquipBase.Type.Skin)
 
         {
 

@@ -77,7 +77,7 @@ public class SkillCoolButton: MonoBehaviour
             return;
 
         // Skills with no attack type leave the dim state as it is.
-        if (creature.activeSkill.attackType == Skill.AttackType.None)
+        if (creature.activeSkill.attackType == SkillBase.AttackType.None)
             return;
 
         if (creature.IsLive() == false || creature.side == creature.enemySide || creature.status == Creature.Status.Stun || creature.status == Creature.Status.Float)

@@ -83,7 +83,7 @@ public class ThrowObject : MonoBehaviour {
         objectTransform.localScale = attacker.bodyTransform.lossyScale;
 
         Rect textureRect = spriteRenderer.sprite.textureRect;
-        Vector4 padding = Sprites.DataUtility.GetPadding(spriteRenderer.sprite);
+        Vector4 padding = UnityEngine.Sprites.DataUtility.GetPadding(spriteRenderer.sprite);
 
         Vector2 totalSize = new Vector2(padding.x + padding.z + textureRect.width, padding.y + padding.w + textureRect.height);
         Vector2 pivot;

@@ -214,7 +214,7 @@ public class TreasureBox : MonoBehaviour, ITouched
 				}
 			}
 
-			SceneSingleton<BattleField>.Instance.DropTreasure(treasure, divCount, transform.position, transform.position.y);			
+			SceneSingleton<BattleField>.Instance.DropTreasure(treasure, divCount, transform.position, transform.position.y, true);			
 			yield return new WaitForSeconds(0.12f);
 		}
 

@@ -416,7 +416,7 @@ public class WorldBossDetailPanel : SceneSingleton<WorldBossDetailPanel>
             }
             else
             {
-                MFMsgBox.Show(Localization.Format("서버와의 연결이 끊겼습니다.\n네트웍 연결상태를 확인하신 후 다시 시도해 주세요.\n(연결이 안될 경우 데이터가 유실될 수 있습니다)"), isOk => Complete(killRate), Localization.Format("재시도"));
+                MFMsgBox.Show(Localization.Format("서버와의 연결이 끊겼습니다.\n네트웍 연결상태를 확인하신 후 다시 시도해 주세요.\n(연결이 안될 경우 데이터가 유실될 수 있습니다)"), string.Empty, isOk => Complete(killRate), Localization.Format("재시도"));
             }
             PrefabSingleton<LoadingPanel>.Instance.EndProcess();
         }, false, MFHttpManager.CachePolicy.None);

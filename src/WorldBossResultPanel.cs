@@ -45,7 +45,7 @@ public class WorldBossResultPanel : MonoBehaviour
 		},
 			(networkData) =>
 			{
-				if ( (ErrorCode)networkData.errorCode == ErrorCode.Success )
+				if ( (NetworkData.ErrorCode)networkData.errorCode == NetworkData.ErrorCode.Success )
 				{
 					worldBossRanks.Clear ();
 					var array = (object[])networkData.items ["worldBossRanks"];
@@ -198,7 +198,7 @@ public class WorldBossResultPanel : MonoBehaviour
 
 			var equipDice = worldBossInfo.GetEquipDice ();
 			var equipBase = equipDice.GetEquipBase ();
-			Player.main.AddEquip (new Equip (equipBase, stage: equipDice.stage, log: equipDice.log, vip: false));
+			Player.main.AddEquip (new Equip (equipBase, 0, equipDice.stage, equipDice.log, false));
 		}
 
 		var jewel = worldBossInfo.GetJewel ();

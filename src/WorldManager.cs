@@ -234,7 +234,7 @@ public class WorldManager : SceneSingleton<WorldManager>
         PrefabSingleton<LoadingPanel>.Instance.StartProcess();
         Singleton<MFHttpManager>.Instance.Request(GameManager.GetServerUrl() + "reset_game.php", new Dictionary<string, object>(), (networkData) =>
         {
-            if (networkData.errorCode == MFHttpManager.ErrorCode.Success)
+            if (networkData.errorCode == NetworkData.ErrorCode.Success)
             {
                 // Deleting every obscured pref removes local progress, so the player must restart;
                 // the message box callback quits the app whichever button is pressed.
@@ -712,7 +712,7 @@ public class WorldManager : SceneSingleton<WorldManager>
         {
             // Only a success clears the pause. On failure, the retry popup calls this method
             // again, so the coroutines stay idle until an attempt succeeds.
-            if (errorCode == (int)MFHttpManager.ErrorCode.Success)
+            if (errorCode == (int)NetworkData.ErrorCode.Success)
             {
                 this.needPauseProcess = true;
                 this.pauseStatus = false;

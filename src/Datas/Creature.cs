@@ -119,7 +119,7 @@ namespace Datas
             this.RefreshState();
             this.FillCoolTime();
 
-            if (this.creatureBase.classType == EntityClass.Hero)
+            if (this.creatureBase.classType == CreatureBase.ClassType.Hero)
             {
                 var nameBase = Player.main.MakeName(this.creatureBase.gender);
                 userName = nameBase.name;
@@ -262,7 +262,7 @@ namespace Datas
             });
         }
 
-        public double UpStatAtk(int count)
+        public double UpStatAtk(int count = 1)
         {
             VerifyAction(() =>
             {
@@ -274,7 +274,7 @@ namespace Datas
             return calAbility.attack - beforePower;
         }
 
-        public double UpStatVit(int count)
+        public double UpStatVit(int count = 1)
         {
             VerifyAction(() =>
             {
@@ -397,7 +397,7 @@ namespace Datas
             calAbility.attack *= 1 + (((float)this.hugeRate - 1) * 1.5f);
             calAbility.hpMax *= 1 + (((float)this.hugeRate - 1) * 6.0f);
 
-            if (this.creatureBase.classType == EntityClass.Hero)
+            if (this.creatureBase.classType == CreatureBase.ClassType.Hero)
             {
                 var upBase = UpgradeBase.GetBase("HeroLevelUp");
                 var upValue = upBase.GetValue(this.level);
@@ -462,7 +462,7 @@ namespace Datas
             if (this.hp > this.calAbility.hpMax)
                 this.hp = calAbility.hpMax;
 
-            if (this.creatureBase.classType == EntityClass.Hero && this.creatureBase.code != "DpsTarget")
+            if (this.creatureBase.classType == CreatureBase.ClassType.Hero && this.creatureBase.code != "DpsTarget")
             {
                 CalPoints();
             }

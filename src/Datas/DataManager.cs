@@ -178,7 +178,7 @@ namespace Datas
 			return saveData;
 		}
 
-		public void SaveWithServer(bool retry, System.Action SuccessAction = null)
+		public void SaveWithServer(bool retry = false, System.Action SuccessAction = null)
 		{
             if(ignoreSave == true)
             {
@@ -424,7 +424,7 @@ namespace Datas
             else
             {
                 if (completedAction != null)
-                    completedAction((int)ErrorCode.Success);
+                    completedAction((int)NetworkData.ErrorCode.Success);
             }
         }
 
@@ -473,7 +473,7 @@ namespace Datas
             else
             {
                 if (completedAction != null)
-                    completedAction((int)ErrorCode.Success);
+                    completedAction((int)NetworkData.ErrorCode.Success);
             }
         }
 

@@ -40,7 +40,7 @@ namespace Datas {
 
 		public Equip() { }
 
-		public Equip(EquipBase equipBase, int level, int hiddenLv, string log, bool isOpen = false, Ability.PointType pointType = Ability.PointType.None) {
+		public Equip(EquipBase equipBase, int level, int hiddenLv = 0, string log = "", bool isOpen = false, Ability.PointType pointType = Ability.PointType.None) {
 			this.log = log;
 			this.isOpen = isOpen;
 			Init();
@@ -70,11 +70,11 @@ namespace Datas {
 			return Random.Range(minLv, maxLv);
 		}
 
-		public float GetOptionRangeMin(bool isGloval) {
+		public float GetOptionRangeMin(bool isGloval = false) {
 			return OptionMin + (isGloval ? HiddenLvMins[(int)equipBase.grade] : hiddenLv) / HiddenLvDiv;
 		}
 
-		public float GetOptionRangeMax(bool isGloval) {
+		public float GetOptionRangeMax(bool isGloval = false) {
 			return OptionMax + (isGloval ? HiddenLvMaxs[(int)equipBase.grade] : hiddenLv) / HiddenLvDiv;
 		}
 
@@ -279,7 +279,7 @@ namespace Datas {
 			return randOptions;
 		}
 
-		public void ThrowDiceOption(int optionIndex, string optionKey, bool isGloval) {
+		public void ThrowDiceOption(int optionIndex, string optionKey, bool isGloval = false) {
 			var value = ThrowDiceOptionValue(optionIndex, optionKey, GetOptionRangeDice(isGloval));
 			if(value != 0)
 				VerifyAction(() => {

@@ -138,7 +138,7 @@ namespace Datas
             return bases;
         }
 
-        public static int GetRandomGrade(int stage, double magicChance, double firstChance, bool isServant = false)
+        public static int GetRandomGrade(int stage, double magicChance, double firstChance = 1, bool isServant = false)
         {
             int newGrade = 0;
             double seed = firstChance;

@@ -10,7 +10,7 @@ namespace Datas
         public Type type;
         public ObscuredString code;
 
-        public Jewel(Type type, double count, string log)
+        public Jewel(Type type, double count, string log = "")
             : base()
         {
             this.type = type;
@@ -203,6 +203,7 @@ namespace Datas
             Diamond,
             Money,
             PetPiece,
+            None,
         }
     }
 }

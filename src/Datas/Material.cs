@@ -45,7 +45,7 @@ namespace Datas
             VerifyGrade();
         }
 
-        public Material(string fullCode, string log)
+        public Material(string fullCode, string log = "")
             : base()
         {
             this.type = Type.FixedCode;

@@ -18,7 +18,7 @@ namespace Datas
             foreach (var unit in bases.Select((v, i) => new { v, i }))
             {
                 unit.v.name = Localization.Format(unit.v.name);
-                if (unit.v.gen == CreatureBase.Gender.Male)
+                if (unit.v.gen == CreatureBase.Gender.M)
                 {
                     DataManager.Instance.mailNameBases[unit.v.code] = unit.v;
                 }
@@ -49,7 +49,7 @@ namespace Datas
         public static NameBase GetBase(CreatureBase.Gender gender, List<int> outCodes)
         {
             Dictionary<int, NameBase> source = null;
-            if (gender == CreatureBase.Gender.Male)
+            if (gender == CreatureBase.Gender.M)
                 source = new Dictionary<int, NameBase>(DataManager.Instance.mailNameBases);
             else
                 source = new Dictionary<int, NameBase>(DataManager.Instance.femaleNameBases);

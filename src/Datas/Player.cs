@@ -468,7 +468,7 @@ namespace Datas
 			equipsInStore.Clear();
 			for(int i = 2; i <= 5; i++) {
 				foreach(EquipBase.Type type in Enum.GetValues(typeof(EquipBase.Type))) {
-					if(type == EquipBase.Type.Box || type == EquipBase.Type.Pet) {
+					if(type == EquipBase.Type.Skin || type == EquipBase.Type.Pet) {
 						continue;
 					}
 					var equipBase = EquipBase.GetRandomEquipBase(i, type);
@@ -693,7 +693,7 @@ namespace Datas
 		{
 			int count = 0;
 			foreach(var equip in equips) {
-				if(equip.equipBase.type != EquipBase.Type.Box && equip.equipBase.type != EquipBase.Type.Pet) {
+				if(equip.equipBase.type != EquipBase.Type.Skin && equip.equipBase.type != EquipBase.Type.Pet) {
 					count++;
 				}
 			}
@@ -1004,7 +1004,7 @@ namespace Datas
 			});
 		}
 
-		public void AddJewel(double count, Jewel.Type jewelType, string jewelCode, string log, bool withEvent = true)
+		public void AddJewel(double count, Jewel.Type jewelType, string jewelCode = "", string log = "", bool withEvent = true)
 		{
 			if(count == 0) {
 				return;
@@ -1136,7 +1136,7 @@ namespace Datas
 			});
 		}
 		
-		public void AddQuestValue(string questKey, double addValue)
+		public void AddQuestValue(string questKey, double addValue = 1)
 		{
 			CheckForResetQuestValues();
 			var upgradeBase = UpgradeBase.GetBase(questKey);

@@ -128,7 +128,7 @@ namespace Datas {
             return ((lvUpPrice == 0.0) || ((this.jewelType == Jewel.Type.Money) || (lvUpPrice <= (double) Player.main.GetJewel(this.jewelType, this.jewelCode.ToString()))));
         }
 
-        public bool LevelUp(int addValue, bool isFree = false) {
+        public bool LevelUp(int addValue = 1, bool isFree = false) {
             if (!isFree) {
                 if (!CanLevelUp(addValue)) {
                     return false;
@@ -139,7 +139,7 @@ namespace Datas {
             return true;
         }
 
-        public void StartLevelUpProgress(bool isFree) {
+        public void StartLevelUpProgress(bool isFree = false) {
             if (!isFree) {
                 Player.main.AddJewel(-GetLvUpPrice(-1, 1), this.jewelType, this.jewelCode.ToString(), this.code, true);
             }
