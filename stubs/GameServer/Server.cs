@@ -113,9 +113,10 @@ namespace GameServer
         static void AddDataTexts()
         {
             string dir = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
-            for (var d = new DirectoryInfo(Directory.GetCurrentDirectory()); string.IsNullOrEmpty(dir) && d != null; d = d.Parent)
-                if (Directory.Exists(Path.Combine(d.FullName, "Assets", "Resources")))
-                    dir = Path.Combine(d.FullName, "Assets", "Resources");
+            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+                for (var d = new DirectoryInfo(start); string.IsNullOrEmpty(dir) && d != null; d = d.Parent)
+                    if (Directory.Exists(Path.Combine(d.FullName, "Assets", "Resources")))
+                        dir = Path.Combine(d.FullName, "Assets", "Resources");
             if (string.IsNullOrEmpty(dir) || !Directory.Exists(Path.Combine(dir, "Json")))
                 return;
             var table = op.localizations["en"];
