@@ -36,21 +36,37 @@ namespace Host
             EngineHost.RegisterClipEvents("Attack", "AttackEvent");
             EngineHost.RegisterClipEvents("Cast", "PerformSkillEvent");
             RegisterBattle();
-            RegisterPanels();
+            RegisterHeroes();
+            RegisterEquips();
+            RegisterDungeons();
+            RegisterPvp();
+            RegisterWorldBoss();
+            RegisterQuestsAndMail();
+            RegisterStore();
+            RegisterSettings();
+            RegisterHud();
         }
 
         // Each group of jobs adds what its scenes and prefabs hold in a file of its own (Scenes.<Group>.cs).
         static partial void RegisterBattle();
-        static partial void RegisterPanels();
         static partial void BuildBattle(Transform ui);
+        static partial void RegisterHeroes();
         static partial void BuildHeroes(Transform ui);
+        static partial void RegisterEquips();
         static partial void BuildEquips(Transform ui);
+        static partial void RegisterDungeons();
         static partial void BuildDungeons(Transform ui);
+        static partial void RegisterPvp();
         static partial void BuildPvp(Transform ui);
+        static partial void RegisterWorldBoss();
         static partial void BuildWorldBoss(Transform ui);
+        static partial void RegisterQuestsAndMail();
         static partial void BuildQuestsAndMail(Transform ui);
+        static partial void RegisterStore();
         static partial void BuildStore(Transform ui);
+        static partial void RegisterSettings();
         static partial void BuildSettings(Transform ui);
+        static partial void RegisterHud();
         static partial void BuildHud(Transform ui);
 
         static void BuildMainScene()
