@@ -309,7 +309,7 @@ public class HeroListItem : MonoBehaviour
             }
             else
             {
-                subInfo.text = ColorExtension.ConvertColorText(Localization.Format("이동중"), "FFFF00");
+                subInfo.text = ColorExtension.ConvertColorText(Localization.Format("이동중"), "#FFFF00");
             }
         }
         else
