@@ -303,7 +303,7 @@ namespace Datas
             {
                 level = findEquip.level;
             }
-            needPiece = levelUpUpgradeBase.GetLvUpPrice(level, (int)(double)levelUpUpgradeBase.maxLevel - level);
+            needPiece += levelUpUpgradeBase.GetLvUpPrice(level, (int)(double)levelUpUpgradeBase.maxLevel - level);
             return needPiece;
         }
 
