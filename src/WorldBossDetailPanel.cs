@@ -106,6 +106,7 @@ public class WorldBossDetailPanel : SceneSingleton<WorldBossDetailPanel>
                    PrefabSingleton<LoadingPanel>.Instance.EndProcess();
                });
             StartCoroutine(StartUpdateWorldBoss());
+            StartCoroutine(StartTimeChecker());
         }
     }
 

@@ -33,12 +33,23 @@ namespace JsonFx.Json
 
         public object Deserialize()
         {
+            return Deserialize(null);
+        }
+
+        /// <summary>Reads the input as the given type (an empty array as an empty array of its element type).</summary>
+        public T Deserialize<T>()
+        {
+            return (T)Deserialize(typeof(T));
+        }
+
+        private object Deserialize(Type type)
+        {
             var reader = new JsonTextReader(new StringReader(input))
             {
                 DateParseHandling = DateParseHandling.None,
                 FloatParseHandling = FloatParseHandling.Double,
             };
-            return Read(JToken.ReadFrom(reader), null);
+            return Read(JToken.ReadFrom(reader), type);
         }
 
         private object Read(JToken token, Type type)
