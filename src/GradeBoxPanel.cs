@@ -88,7 +88,7 @@ public class GradeBoxPanel : SceneSingleton<GradeBoxPanel>
             Player.main.gradeBoxFailCounts[baseGrade] = failCount;
             PaidAction();
             for (int i = 0; i < 3; ++i)
-                Player.main.AddEquip(newEquips[i]);
+                Player.main.AddEquip(newEquips[i], true);
         },
         delegate
         {

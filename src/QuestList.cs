@@ -46,7 +46,8 @@ public class QuestList : MonoBehaviour
 
         Datas.Player.main.CheckForResetTimeContents();
 
-        Datas.Player.main.AddQuestValue("QuestDayLogin", 1);
+        if (Datas.Player.main.questValues["QuestDayLogin"] < 1)
+            Datas.Player.main.AddQuestValue("QuestDayLogin", 1);
 
         this.UpdateUI();
     }
