@@ -229,22 +229,25 @@ public class WorldManager : SceneSingleton<WorldManager>
     public void ResetGame()
     {
         // Time is paused and the loading panel is shown for the server round trip; EndProcess
-        // below runs whether or not the request succeeds.
+        // below runs whether or not the request succeeds, and a failed reset resumes time.
         GameManager.TimePause();
         PrefabSingleton<LoadingPanel>.Instance.StartProcess();
         Singleton<MFHttpManager>.Instance.Request(GameManager.GetServerUrl() + "reset_game.php", new Dictionary<string, object>(), (networkData) =>
         {
             if (networkData.errorCode == NetworkData.ErrorCode.Success)
             {
-                // Deleting every obscured pref removes local progress, so the player must restart;
-                // the message box callback quits the app whichever button is pressed.
-                ObscuredPrefs.DeleteAll();
-                ObscuredPrefs.Save();
+                // Deleting every obscured pref (and saving no more, as the quit would save again) removes
+                // local progress, so the player must restart; the message box callback quits the app whichever button is pressed.
+                Singleton<DataManager>.Instance.DectectHack();
 
                 MFMsgBox.Show(Localization.Format("게임을 재시작해 주세요."), string.Empty, (isOK) =>
                 {
                     Application.Quit();
                 });
+            }
+            else
+            {
+                GameManager.TimeResume();
             }
             PrefabSingleton<LoadingPanel>.Instance.EndProcess();
         }, false, MFHttpManager.CachePolicy.None);

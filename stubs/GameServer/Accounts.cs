@@ -29,11 +29,17 @@ namespace GameServer
 
             // Debug builds' "copy player": this account takes that player's last save.
             if (long.TryParse(r.O("playerId"), out long copyId) && copyId != acc.playerId)
+            {
                 acc.saveData = (FindAccount(copyId) ?? throw new ArgumentException("unknown player " + copyId)).saveData;
+                acc.saveLoginTime = string.Empty;
+            }
 
+            // The login stamp stays while the server's save is the one made under it, so a local copy saved
+            // under the same stamp may still be newer; any other save (or none) gets a new stamp.
             string oldLastLoginTime = acc.lastLoginTime;
-            acc.lastLoginTime = now.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
-            if (acc.lastLoginTime == oldLastLoginTime)
+            if (acc.lastLoginTime == string.Empty || acc.saveLoginTime != acc.lastLoginTime)
+                acc.lastLoginTime = now.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
+            if (acc.lastLoginTime == oldLastLoginTime && acc.saveLoginTime != acc.lastLoginTime)
                 acc.lastLoginTime += "+";
             acc.totalLogin++;
 
