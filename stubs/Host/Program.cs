@@ -1,6 +1,6 @@
 // Stand-in for the Unity player: the short example that does the engine player's part. It starts the
 // game-server stand-in (unless GAME_SERVER names one), registers the three scenes, loads CompanyScene,
-// steps frames and reads the typed commands (wait, tap, screen, quit) from standard input or a file.
+// steps frames and reads the typed commands (wait, tap, click, key, drag, screen, quit) from standard input or a file.
 using System;
 using System.IO;
 

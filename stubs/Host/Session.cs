@@ -50,6 +50,18 @@ namespace Host
                     Tap(words[1], words.Skip(2).ToArray(), output);
                     EngineHost.Step(FrameTime);
                     break;
+                case "click":
+                    Click(words[1], output);
+                    EngineHost.Step(FrameTime);
+                    break;
+                case "key":
+                    EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+                    EngineHost.Step(FrameTime);
+                    break;
+                case "drag":
+                    Drag(words[1], new Vector3(float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)), output);
+                    EngineHost.Step(FrameTime);
+                    break;
                 case "screen":
                     Screen(words.Length > 1 ? words[1] : null, output);
                     break;
@@ -83,6 +95,59 @@ namespace Host
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException);
+            }
+        }
+
+        /// <summary>Presses the newest active button or toggle (a tab) with that name or path end, as a finger does.</summary>
+        static void Click(string name, TextWriter output)
+        {
+            GameObject target = EngineHost.AllObjects.LastOrDefault(o => o.activeInHierarchy && ("/" + PathOf(o.transform)).EndsWith("/" + name)
+                && (o.GetComponent<Button>() != null || o.GetComponent<Toggle>() != null));
+            if (target == null)
+            {
+                output.WriteLine("click: no active " + name);
+                return;
+            }
+            try
+            {
+                var toggle = target.GetComponent<Toggle>();
+                if (toggle != null)
+                    toggle.isOn = toggle.group != null || !toggle.isOn;
+                else
+                    target.GetComponent<Button>().onClick.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+        static string PathOf(Transform transform)
+        {
+            return transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
+        }
+
+        /// <summary>Drags the active component's object to the screen point, as a finger does: begin, move there, end.</summary>
+        static void Drag(string typeName, Vector3 to, TextWriter output)
+        {
+            Type type = EngineHost.FindType(typeName);
+            Component component = type == null ? null : EngineHost.FindActive(type);
+            if (!(component is UnityEngine.EventSystems.IDragHandler))
+            {
+                output.WriteLine("drag: no active " + typeName);
+                return;
+            }
+            var data = new UnityEngine.EventSystems.PointerEventData();
+            try
+            {
+                (component as UnityEngine.EventSystems.IBeginDragHandler)?.OnBeginDrag(data);
+                Input.mousePosition = to;
+                ((UnityEngine.EventSystems.IDragHandler)component).OnDrag(data);
+                (component as UnityEngine.EventSystems.IEndDragHandler)?.OnEndDrag(data);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
 
