@@ -304,6 +304,7 @@ namespace Datas
 				if((int)networkData.errorCode == 0)
 				{
 					rankInfos.Clear();
+					var oldRanks = new Dictionary<RankInfo.Type, Rank>(ranks);
 					ranks.Clear();
 
 					// rankInfos
@@ -330,13 +331,10 @@ namespace Datas
 								continue;
 							}
 
-							if(ranks.ContainsKey(data.type) == false)
+							ranks[data.type] = data;
+							if(oldRanks.ContainsKey(data.type))
 							{
-								ranks[data.type] = data;
-							}
-							else
-							{
-								var rank = ranks[data.type];
+								var rank = oldRanks[data.type];
 								// 이미 등록된 경우네느 Hero를 유지 한다.
 								rank.PrepareToServer();
 								data.heroes = rank.heroes;
@@ -488,7 +486,7 @@ namespace Datas
 
             JsonReader reader = new JsonReader(saveJson, jsonSettings);
 
-            var data = (T)reader.Deserialize();
+            var data = reader.Deserialize<T>();
             return data;
 		}
 
