@@ -13,7 +13,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Current state = the last trigger still playing, else the last bool set true, else "Idle".
-    /// Each state loops (LoopLength seconds of scaled time, times speed); at mid-loop the methods of EngineHost.ClipEvents[state]
+    /// Each state loops (except EngineHost.OnceStates, whose events are sent once per entry) (LoopLength seconds of scaled time, times speed); at mid-loop the methods of EngineHost.ClipEvents[state]
     /// are sent to the MonoBehaviours on the same GameObject (private ones too; default arguments, "" for a string).
     /// A trigger is consumed after one loop.
     /// </summary>
@@ -91,7 +91,7 @@ namespace UnityEngine
             if (loopTime >= LoopLength)
             {
                 loopTime -= LoopLength;
-                eventsSent = false;
+                eventsSent = EngineHost.OnceStates.Contains(state);
                 if (triggers.Count > 0 && triggers[triggers.Count - 1] == state) triggers.Remove(state);
             }
         }

@@ -47,6 +47,9 @@ namespace UnityEngine
         /// <summary>Animator clip events: state name → the methods its clip calls (read by Animator).</summary>
         public static readonly Dictionary<string, string[]> ClipEvents = new Dictionary<string, string[]>();
 
+        /// <summary>States whose clip does not loop: it plays once and holds, so its events are sent once per entry into the state.</summary>
+        public static readonly HashSet<string> OnceStates = new HashSet<string>();
+
         /// <summary>Set by Application.Quit: the host should end.</summary>
         public static bool QuitRequested { get; internal set; }
 
