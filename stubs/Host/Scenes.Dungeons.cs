@@ -1,0 +1,74 @@
+// Stand-in for the dungeon tab's content (hidden dungeons, week dungeons, the expedition map) and the prefabs of the
+// hidden and week dungeon list items and the hero slots of the dungeon HUD: the sub-tabs and the named children their code finds with transform.Find.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Datas;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static partial void RegisterDungeons()
+        {
+            EngineHost.RegisterPrefab("Prefabs/Pool/DungeonTreasureListItem", () =>
+            {
+                var item = Make<DungeonTreasureListItem>();
+                item.openButton = Child(item.gameObject, "OpenButton", typeof(Button)).GetComponent<Button>();
+                Child(item.openButton.gameObject, "Text", typeof(Text));
+                return item.gameObject;
+            });
+            EngineHost.RegisterPrefab("Prefabs/Pool/DungeonWeekListItem", () =>
+            {
+                var item = Make<DungeonWeekListItem>();
+                item.paidEnterButtons = new List<BuyButton>();
+                for (int i = 2; i <= 6; i++)
+                {
+                    var paid = Make<BuyButton>(item.transform);
+                    Child(Child(paid.gameObject, "FreeButton", typeof(Button)), "Description", typeof(Text));
+                    item.paidEnterButtons.Add(paid);
+                }
+                return item.gameObject;
+            });
+        }
+
+        static partial void BuildDungeons(Transform ui)
+        {
+            // 던전 탭: 숨겨진 던전, 요일 던전, 원정 지도
+            var dungeonList = ui.Find("DungeonList").gameObject;
+            var treasure = Panel<DungeonTreasureList>(dungeonList.transform);
+            treasure.GetComponent<DungeonTreasureList>().scrollRect = ScrollList(treasure);
+            var week = Panel<DungeonWeekList>(dungeonList.transform);
+            week.GetComponent<DungeonWeekList>().scrollRect = ScrollList(week);
+            var map = Panel<DungeonMapList>(dungeonList.transform);
+            map.GetComponent<DungeonMapList>().scrollRect = ScrollList(map);
+            Tabs(dungeonList, treasure, week, map);
+            dungeonList.GetComponent<DungeonList>().tabs = dungeonList.GetComponent<TabManagement>().mainTabs;
+
+            // 던전 아이콘: 숨겨진 던전은 장비 종류별, 요일 던전은 보상별
+            var menuIcons = Object.FindObjectOfType<ResourceManager>().menuIcons;
+            menuIcons.spriteLists.AddRange(Sprites(Enum.GetNames(typeof(EquipDice.Type)).Select(t => "TreasureDungeon_" + t)
+                .Concat(new[] { "WpnStone", "ArmStone", "AccStone", "HeroBook" }.Select(t => "WeekDungeon_" + t))));
+
+            // 던전 HUD 의 용사 칸 (아이콘은 자식에서 찾는다)
+            var detail = ui.GetComponentInChildren<DungeonDetailPanel>(true);
+            detail.heroItems = new List<SimpleHeroItem>();
+            for (int i = 0; i < 5; i++)
+            {
+                var heroItem = Make<SimpleHeroItem>(detail.transform);
+                Make<CreatureIcon>(heroItem.transform);
+                detail.heroItems.Add(heroItem);
+            }
+        }
+
+        static ScrollRect ScrollList(GameObject owner)
+        {
+            var scrollRect = owner.AddComponent<ScrollRect>();
+            scrollRect.content = (RectTransform)Child(owner, "Content").transform;
+            return scrollRect;
+        }
+    }
+}

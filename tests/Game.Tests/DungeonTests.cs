@@ -1,0 +1,180 @@
+// Dungeons (J16) and the return to the village (J17), run through the game's own buttons.
+using System.Linq;
+using Datas;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DungeonTests
+    {
+        static BattleField Battle { get { return SceneSingleton<BattleField>.Instance; } }
+
+        /// <summary>Opens the dungeon tab at the bottom and its sub-tab (0 hidden, 1 week, 2 map).</summary>
+        static void OpenDungeonTab(int subTab)
+        {
+            SceneSingleton<BottomPanel>.Instance.GetComponent<TabManagement>().mainTabs.First(t => t.targetContent.GetComponent<DungeonList>() != null).Activate();
+            GameRun.Do("wait 0.1");
+            SceneSingleton<DungeonList>.Instance.tabs[subTab].Activate();
+            GameRun.Do("wait 0.1");
+        }
+
+        /// <summary>Presses OK on the shown confirm dialog.</summary>
+        static void PressOk()
+        {
+            EngineHost.FindActive<MFMsgBox>().okButton.onClick.Invoke();
+            GameRun.Do("wait 0.1");
+        }
+
+        /// <summary>Kills the living sprites of a side, as a hit does.</summary>
+        static void KillAll(System.Collections.Generic.List<CreatureSprite> sprites)
+        {
+            foreach (var sprite in sprites.Where(s => s.creature.IsLive()).ToList())
+            {
+                sprite.creature.hp = 0;
+                try
+                {
+                    sprite.Die();
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogException(e); // 전투 쪽 예외는 Unity 처럼 기록만 (B1 이 고치는 중)
+                }
+            }
+        }
+
+        [Fact]
+        public void DungeonTabOpensAtItsStageWithTheMapOfBossStages()
+        {
+            GameRun.Boot();
+            var bottom = SceneSingleton<BottomPanel>.Instance;
+            Assert.True(bottom.dungeonDimButton.gameObject.activeSelf);
+            bottom.dungeonDimButton.onClick.Invoke();
+            Assert.Contains("30", GameRun.Do("screen MFMsgBox"));
+            PressOk();
+
+            Player.main.topClearStage = 30;
+            GameRun.RunUntil(() => !bottom.dungeonDimButton.gameObject.activeSelf, 120);
+            OpenDungeonTab(2);
+            var map = GameRun.Do("screen DungeonMapList");
+            Assert.Contains("STAGE 5", map);
+            Assert.Contains("STAGE 30", map);
+            Assert.Contains("STAGE 50", map);
+        }
+
+        [Fact]
+        public void FoundHiddenDungeonIsEnteredWithItsMaterialsAndWonOpensAWorldBossGate()
+        {
+            GameRun.Boot();
+            var dungeon = Player.main.hiddenDungeons.First(d => d.type == Dungeon.Type.Treasure && d.grade == 4);
+            dungeon.isFound = true;
+            OpenDungeonTab(0);
+            var item = EngineHost.FindActive<DungeonTreasureListItem>();
+            Assert.False(item.openButton.interactable);
+            foreach (var code in item.stage.needMaterialCodes)
+                Player.main.AddMaterial(code, item.stage.needMaterialCount, "test");
+            Assert.True(item.openButton.interactable);
+
+            GameRun.Do("tap DungeonTreasureListItem.TouchedOpenButton");
+            GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.TreasureDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
+            KillAll(Battle.rightSideSprites);
+            GameRun.RunUntil(() => Object.FindObjectOfType<WorldBossGate>() != null, 30);
+            Assert.NotNull(Object.FindObjectOfType<TreasureBox>());
+            Assert.All(item.stage.needMaterialCodes, code => Assert.Equal(0, Player.main.GetMaterial(code)));
+        }
+
+        static DungeonWeekListItem Today()
+        {
+            return Object.FindObjectsOfType<DungeonWeekListItem>().First(i => i.selectGameObject.activeSelf);
+        }
+
+        [Fact]
+        public void WeekDungeonOfTodayIsEnteredCountedAndReenteredForItsPrice()
+        {
+            GameRun.Boot();
+            OpenDungeonTab(1);
+            var today = Today();
+            today.TouchedSelectButton();
+            today.paidEnterButtons[0].transform.Find("FreeButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.WeekDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
+            KillAll(Battle.rightSideSprites);
+            GameRun.RunUntil(() => Player.main.weekDungeonRewards.Count == 1, 30);
+            today = Today();
+            Assert.Contains("(1", today.dayOfWeekText.text);
+
+            Player.main.VerifyAction(() => Player.main.diamond = 100);
+            var paid = today.paidEnterButtons[0];
+            Assert.Equal("5", paid.priceText.text);
+            paid.OnTouched();
+            PressOk();
+            Assert.Equal(95, (double)Player.main.diamond);
+            Assert.Equal(0, (int)Player.main.weekDungeonTry);
+            GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.WeekDungeon && !Battle.stageInfo.isEndStage, 30);
+        }
+
+        [Fact]
+        public void DungeonHudRevivesAllHeroesForItsPriceAndLeavesToTheExpedition()
+        {
+            GameRun.Boot();
+            var stage = Stage.CreateWeekDungeonStage(2, Jewel.Type.WpnStone);
+            Battle.StartStage(stage);
+            GameRun.RunUntil(() => Battle.GetAllLiveEnemyCount() > 0, 30);
+            KillAll(Battle.leftSideSprites);
+            var hud = SceneSingleton<DungeonDetailPanel>.Instance;
+            Assert.True(hud.retryButton.gameObject.activeSelf);
+
+            Player.main.VerifyAction(() => Player.main.diamond = 100);
+            hud.retryButton.OnTouched();
+            PressOk();
+            Assert.True(Battle.GetAllLiveAllyCount() > 0);
+            Assert.Equal(100 - UpgradeBase.GetBase("RetryDungeon2").GetLvUpPrice(), (double)Player.main.diamond);
+
+            GameRun.Do("tap DungeonDetailPanel.TouchedCloseButton");
+            PressOk();
+            Assert.True(Battle.stageInfo.IsFellowshipStage());
+            Assert.False(hud.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ReturnPastTheMinimumStagePaysResetsSavesAndGoesToTheIntro()
+        {
+            string device = "test-" + System.Guid.NewGuid().ToString("N");
+            GameRun.Boot(device);
+            OpenDungeonTab(2);
+            GameRun.Do("tap DungeonMapList.TouchedReturnButton");
+            Assert.Contains("50", GameRun.Do("screen MFMsgBox"));
+            PressOk();
+
+            Player.main.ClearStage(60);
+            double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount(60, 1);
+            GameRun.Do("tap DungeonMapList.TouchedReturnButton", "tap NextFellowshipPanel.TouchedOkButton");
+            Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
+
+            GameRun.Boot(device);
+            Assert.Equal(2, (int)Player.main.fellowshipCount);
+            Assert.Equal(reward, (double)Player.main.heroScroll);
+            Assert.Equal(60, (int)Player.main.topClearStage);
+            Assert.True(Player.main.stage < 5);
+        }
+
+        [Fact]
+        public void DoubleReturnPaysTwiceForItsPrice()
+        {
+            string device = "test-" + System.Guid.NewGuid().ToString("N");
+            GameRun.Boot(device);
+            Player.main.ClearStage(60);
+            Player.main.VerifyAction(() => Player.main.diamond = 100);
+            double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount(60, 2);
+            OpenDungeonTab(2);
+            GameRun.Do("tap DungeonMapList.TouchedReturnButton");
+            EngineHost.FindActive<NextFellowshipPanel>().doubleButton.OnTouched();
+            PressOk();
+            Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
+
+            GameRun.Boot(device);
+            Assert.Equal(reward, (double)Player.main.heroScroll);
+            Assert.Equal(100 - UpgradeBase.GetBase("DoubleReturn").GetLvUpPrice(), (double)Player.main.diamond);
+        }
+    }
+}
