@@ -54,8 +54,7 @@ namespace Host
         static partial void BuildBattle(Transform ui)
         {
             // 상자 여는 클립 (한 번 재생; 같은 상태 이름을 쓰는 다른 클립 이벤트와 함께)
-            EngineHost.ClipEvents.TryGetValue("Open", out var open);
-            EngineHost.RegisterClipEvents("Open", (open ?? new string[0]).Union(new[] { "OpenAnimationEvent" }).ToArray());
+            EngineHost.RegisterClipEvents("Open", "OpenAnimationEvent");
             EngineHost.OnceStates.Add("Open");
 
             var data = DataManager.Instance;

@@ -24,10 +24,12 @@ namespace Host
             EngineHost.RegisterPrefab("Prefabs/Pool/DungeonWeekListItem", () =>
             {
                 var item = Make<DungeonWeekListItem>();
+                item.enterButtonsGameObject = Child(item.gameObject, "EnterButtons");
                 item.paidEnterButtons = new List<BuyButton>();
                 for (int i = 2; i <= 6; i++)
                 {
-                    var paid = Make<BuyButton>(item.transform);
+                    var paid = Make<BuyButton>(item.enterButtonsGameObject.transform);
+                    paid.name = "Level" + i;
                     Child(Child(paid.gameObject, "FreeButton", typeof(Button)), "Description", typeof(Text));
                     item.paidEnterButtons.Add(paid);
                 }

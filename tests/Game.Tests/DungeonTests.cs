@@ -11,20 +11,16 @@ namespace Game.Tests
     {
         static BattleField Battle { get { return SceneSingleton<BattleField>.Instance; } }
 
-        /// <summary>Opens the dungeon tab at the bottom and its sub-tab (0 hidden, 1 week, 2 map).</summary>
-        static void OpenDungeonTab(int subTab)
+        /// <summary>Opens the dungeon tab at the bottom and one of its sub-tabs.</summary>
+        static void OpenDungeonTab(string subTab)
         {
-            SceneSingleton<BottomPanel>.Instance.GetComponent<TabManagement>().mainTabs.First(t => t.targetContent.GetComponent<DungeonList>() != null).Activate();
-            GameRun.Do("wait 0.1");
-            SceneSingleton<DungeonList>.Instance.tabs[subTab].Activate();
-            GameRun.Do("wait 0.1");
+            GameRun.Do("click DungeonListTab", "click " + subTab + "Tab");
         }
 
         /// <summary>Presses OK on the shown confirm dialog.</summary>
         static void PressOk()
         {
-            EngineHost.FindActive<MFMsgBox>().okButton.onClick.Invoke();
-            GameRun.Do("wait 0.1");
+            GameRun.Do("click OkButton");
         }
 
         /// <summary>Kills the living sprites of a side, as a hit does.</summary>
@@ -50,13 +46,12 @@ namespace Game.Tests
             GameRun.Boot();
             var bottom = SceneSingleton<BottomPanel>.Instance;
             Assert.True(bottom.dungeonDimButton.gameObject.activeSelf);
-            bottom.dungeonDimButton.onClick.Invoke();
-            Assert.Contains("30", GameRun.Do("screen MFMsgBox"));
+            Assert.Contains("30", GameRun.Do("click dungeonDimButton", "screen MFMsgBox"));
             PressOk();
 
             Player.main.topClearStage = 30;
             GameRun.RunUntil(() => !bottom.dungeonDimButton.gameObject.activeSelf, 120);
-            OpenDungeonTab(2);
+            OpenDungeonTab("DungeonMapList");
             var map = GameRun.Do("screen DungeonMapList");
             Assert.Contains("STAGE 5", map);
             Assert.Contains("STAGE 30", map);
@@ -69,7 +64,7 @@ namespace Game.Tests
             GameRun.Boot();
             var dungeon = Player.main.hiddenDungeons.First(d => d.type == Dungeon.Type.Treasure && d.grade == 4);
             dungeon.isFound = true;
-            OpenDungeonTab(0);
+            OpenDungeonTab("DungeonTreasureList");
             var item = EngineHost.FindActive<DungeonTreasureListItem>();
             Assert.False(item.openButton.interactable);
             foreach (var code in item.stage.needMaterialCodes)
@@ -93,7 +88,8 @@ namespace Game.Tests
         public void WeekDungeonOfTodayIsEnteredCountedAndReenteredForItsPrice()
         {
             GameRun.Boot();
-            OpenDungeonTab(1);
+            GameRun.RunUntil(() => Battle.GetAllLiveEnemyCount() > 0 && !Battle.stageInfo.isEndStage, 30);  // 원정 스테이지가 넘어가는 중이 아닐 때
+            OpenDungeonTab("DungeonWeekList");
             var today = Today();
             today.TouchedSelectButton();
             today.paidEnterButtons[0].transform.Find("FreeButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -141,7 +137,7 @@ namespace Game.Tests
         {
             string device = "test-" + System.Guid.NewGuid().ToString("N");
             GameRun.Boot(device);
-            OpenDungeonTab(2);
+            OpenDungeonTab("DungeonMapList");
             GameRun.Do("tap DungeonMapList.TouchedReturnButton");
             Assert.Contains("50", GameRun.Do("screen MFMsgBox"));
             PressOk();
@@ -166,7 +162,7 @@ namespace Game.Tests
             Player.main.ClearStage(60);
             Player.main.VerifyAction(() => Player.main.diamond = 100);
             double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount(60, 2);
-            OpenDungeonTab(2);
+            OpenDungeonTab("DungeonMapList");
             GameRun.Do("tap DungeonMapList.TouchedReturnButton");
             EngineHost.FindActive<NextFellowshipPanel>().doubleButton.OnTouched();
             PressOk();

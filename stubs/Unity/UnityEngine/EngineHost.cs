@@ -75,8 +75,8 @@ namespace UnityEngine
         /// <summary>Registers the builder of a prefab for Resources.Load&lt;GameObject&gt;(path); it returns the prefab's root object.</summary>
         public static void RegisterPrefab(string path, Func<GameObject> build) { prefabs[path] = build; }
 
-        /// <summary>Registers the methods an Animator state's clip calls as events (sent to the behaviours on the animator's object).</summary>
-        public static void RegisterClipEvents(string stateName, params string[] methodNames) { ClipEvents[stateName] = methodNames; }
+        /// <summary>Registers the methods an Animator state's clip calls as events (sent to the behaviours on the animator's object that have them); adds to those of the same state name on other objects.</summary>
+        public static void RegisterClipEvents(string stateName, params string[] methodNames) { ClipEvents[stateName] = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Union(ClipEvents.TryGetValue(stateName, out var known) ? known : new string[0], methodNames)); }
 
         /// <summary>Loads a scene now (outside a frame), e.g. the first scene.</summary>
         public static void LoadScene(string name) { SceneManager.Load(name); }
