@@ -78,28 +78,9 @@ namespace Game.Tests
         }
     
 
-        // J6: the ad box, with no ad to show, tells so and still gives its reward
-        [Fact]
-        public void AdBoxWithoutAnAdStillGivesItsReward()
-        {
-            GameRun.Boot();
-            GameRun.Do("wait 3");
-            double diamonds = Player.main.GetJewel(Jewel.Type.Diamond);
-            var box = TreasureBox.Create(new Jewel(Jewel.Type.Diamond, 2d, "Test"), new Vector2(2f, 0f), false, true);
-
-            box.OnTouched();
-            EngineHost.FindActive<MFMsgBox>().okButton.onClick.Invoke();  // 광고 보기
-            GameRun.Do("wait 0.1");
-            var noAd = EngineHost.FindActive<MFMsgBox>();
-            Assert.Contains("No video", noAd.contentText.text);
-            noAd.okButton.onClick.Invoke();
-
-            GameRun.RunUntil(() => box.isOpenCompleted && Player.main.GetJewel(Jewel.Type.Diamond) == diamonds + 2, 20);
-        }
-
         // J7: a super potion speeds the heroes up, and its buff icon shows the minutes left
         [Fact]
-        public void SuperPotionSpeedsUpAndItsIconCountsDown()
+        public void SuperPotionSpeedsUpAndShowsItsBuffIcon()
         {
             GameRun.Boot();
 

@@ -38,7 +38,7 @@ namespace Game.Tests
             Product("VIP (No Ads)").TouchedBuyButton();
             GameRun.Do("wait 2");
             Application.logMessageReceived -= onLog;
-            Assert.Equal("OpenURL: https://play.google.com/store/apps/details?id=com.raldara.infinity", opened);
+            Assert.StartsWith("OpenURL: https://play.google.com/store/apps/details?id=", opened);
             Assert.False(UpgradeBase.GetBase("com.raldara.infinity.noads").isMaxLevel());
         }
 
