@@ -133,7 +133,9 @@ namespace Host
             resources.skillSpriteList = Sprites(data.skillBases.Values.Select(s => (string)s.rsCode).Concat(new[] { "phyicsRes", "magicRes" }));
             resources.equipSpriteList = Sprites(data.equipBases.Values.Select(e => e.GetCode()));
             resources.petSpriteList = Sprites(pets);
-            resources.menuIcons = new SpriteData { name = "MenuIcons", spriteLists = Sprites(new[] { "Store_FreeSuperPotion", "Store_Grade", "Store_SuperPotion" }) };
+            resources.materialSpriteList = Sprites(Enumerable.Range(1, 15).SelectMany(code => Enumerable.Range(3, 3).Select(grade => Datas.Material.GetFullCode(code.ToString("00"), grade))));
+            resources.menuIcons = new SpriteData { name = "MenuIcons", spriteLists = Sprites(new[] { "Store_FreeSuperPotion", "Store_SuperPotion" }
+                .Concat(Enumerable.Range(2, 5).Select(grade => "Store_Grade" + grade + "Box"))) };
             Make<BuffPanel>(ui);
             resources.audioClipList = new[] { "OpenSubPanel", "OpenPanel", "GradeUp", "Equip", "ShowEquip", "PickTreasure", "LevelUp", "Disassembly",
                 "OpenBox", "UsePotion", "Touch", "PickGold", "GateOpen", "DropUpgradeStone", "DropMaterial", "DropBox" }

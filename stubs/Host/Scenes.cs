@@ -98,6 +98,8 @@ namespace Host
             treasureBar.treasureItems = new List<TreasureItem>();
             foreach (Jewel.Type type in Enum.GetValues(typeof(Jewel.Type)))
             {
+                if (type >= Jewel.Type.Money)
+                    break;
                 var item = Make<TreasureItem>(treasureBar.transform);
                 item.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
                 item.treasureType = type;
