@@ -24,12 +24,18 @@ namespace Host
             EngineHost.RegisterPrefab("Prefabs/Pool/DungeonWeekListItem", () =>
             {
                 var item = Make<DungeonWeekListItem>();
+                item.selectButton = Child(item.gameObject, "selectButton", typeof(Button)).GetComponent<Button>();
+                OnClick(item.selectButton, item, nameof(item.TouchedSelectButton));
+                item.changeButton = Child(item.gameObject, "changeButton", typeof(Button)).GetComponent<Button>();
+                OnClick(item.changeButton, item, nameof(item.TouchedSelectButton));
                 item.enterButtonsGameObject = Child(item.gameObject, "EnterButtons");
+                OnClick(Child(item.enterButtonsGameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), item, nameof(item.TouchedCloseButton));
                 item.paidEnterButtons = new List<BuyButton>();
                 for (int i = 2; i <= 6; i++)
                 {
                     var paid = Make<BuyButton>(item.enterButtonsGameObject.transform);
                     paid.name = "Level" + i;
+                    PriceButton(paid);
                     Child(Child(paid.gameObject, "FreeButton", typeof(Button)), "Description", typeof(Text));
                     item.paidEnterButtons.Add(paid);
                 }
@@ -64,6 +70,26 @@ namespace Host
                 Make<CreatureIcon>(heroItem.transform);
                 detail.heroItems.Add(heroItem);
             }
+            detail.retryButton = Make<BuyButton>(detail.transform);
+            detail.retryButton.name = "retryButton";
+            PriceButton(detail.retryButton);
+            detail.closeButton = Child(detail.gameObject, "closeButton", typeof(Button)).GetComponent<Button>();
+            OnClick(detail.closeButton, detail, nameof(detail.TouchedCloseButton));
+        }
+
+        /// <summary>The pressed part of a price button: its OnClick calls BuyButton.OnTouched, as the prefab does.</summary>
+        static void PriceButton(BuyButton buyButton)
+        {
+            buyButton.button = Child(buyButton.gameObject, "button", typeof(Button)).GetComponent<Button>();
+            OnClick(buyButton.button, buyButton, nameof(buyButton.OnTouched));
+        }
+
+        /// <summary>Sets a button's OnClick as the prefab does: kept as target and method name, so each copy calls its own target.</summary>
+        static void OnClick(Button button, Component target, string method)
+        {
+            var onClick = button.gameObject.AddComponent<PrefabOnClick>();
+            onClick.target = target;
+            onClick.method = method;
         }
 
         static ScrollRect ScrollList(GameObject owner)
@@ -71,6 +97,18 @@ namespace Host
             var scrollRect = owner.AddComponent<ScrollRect>();
             scrollRect.content = (RectTransform)Child(owner, "Content").transform;
             return scrollRect;
+        }
+    }
+
+    /// <summary>A button's OnClick stored in a prefab (target and method), bound when the copy wakes, as Unity keeps persistent calls.</summary>
+    public class PrefabOnClick : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+
+        void Awake()
+        {
+            GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method));
         }
     }
 }

@@ -91,8 +91,7 @@ namespace Game.Tests
             GameRun.RunUntil(() => Battle.GetAllLiveEnemyCount() > 0 && !Battle.stageInfo.isEndStage, 30);  // 원정 스테이지가 넘어가는 중이 아닐 때
             OpenDungeonTab("DungeonWeekList");
             var today = Today();
-            today.TouchedSelectButton();
-            today.paidEnterButtons[0].transform.Find("FreeButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            GameRun.Do("click selectButton", "click Level2/FreeButton");
             GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.WeekDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
             KillAll(Battle.rightSideSprites);
             GameRun.RunUntil(() => Player.main.weekDungeonRewards.Count == 1, 30);
@@ -102,7 +101,7 @@ namespace Game.Tests
             Player.main.VerifyAction(() => Player.main.diamond = 100);
             var paid = today.paidEnterButtons[0];
             Assert.Equal("5", paid.priceText.text);
-            paid.OnTouched();
+            GameRun.Do("click selectButton", "click Level2/button");
             PressOk();
             Assert.Equal(95, (double)Player.main.diamond);
             Assert.Equal(0, (int)Player.main.weekDungeonTry);
@@ -121,12 +120,12 @@ namespace Game.Tests
             Assert.True(hud.retryButton.gameObject.activeSelf);
 
             Player.main.VerifyAction(() => Player.main.diamond = 100);
-            hud.retryButton.OnTouched();
+            GameRun.Do("click retryButton/button");
             PressOk();
             Assert.True(Battle.GetAllLiveAllyCount() > 0);
             Assert.Equal(100 - UpgradeBase.GetBase("RetryDungeon2").GetLvUpPrice(), (double)Player.main.diamond);
 
-            GameRun.Do("tap DungeonDetailPanel.TouchedCloseButton");
+            GameRun.Do("click DungeonDetailPanel/closeButton");
             PressOk();
             Assert.True(Battle.stageInfo.IsFellowshipStage());
             Assert.False(hud.gameObject.activeSelf);
