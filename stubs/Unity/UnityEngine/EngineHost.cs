@@ -87,6 +87,8 @@ namespace UnityEngine
         /// </summary>
         public static void Step(float deltaTime)
         {
+            // Destroy called between frames (by the host's tap/click) completes before the next frame, as it would at the end of the frame it ran in.
+            Engine.ProcessDestroys();
             WaitForNetwork();
             SceneManager.Process();
             Time.unscaledDeltaTime = deltaTime;
