@@ -19,6 +19,7 @@ namespace Host
                 var item = Make<DungeonTreasureListItem>();
                 item.openButton = Child(item.gameObject, "OpenButton", typeof(Button)).GetComponent<Button>();
                 Child(item.openButton.gameObject, "Text", typeof(Text));
+                OnClick(item.openButton, item, nameof(item.TouchedOpenButton));
                 return item.gameObject;
             });
             EngineHost.RegisterPrefab("Prefabs/Pool/DungeonWeekListItem", () =>

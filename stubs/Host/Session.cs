@@ -108,6 +108,11 @@ namespace Host
                 output.WriteLine("click: no active " + name);
                 return;
             }
+            if (!target.GetComponent<Selectable>().interactable)
+            {
+                output.WriteLine("click: " + name + " is not interactable");
+                return;
+            }
             try
             {
                 var toggle = target.GetComponent<Toggle>();

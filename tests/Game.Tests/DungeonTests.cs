@@ -71,7 +71,7 @@ namespace Game.Tests
                 Player.main.AddMaterial(code, item.stage.needMaterialCount, "test");
             Assert.True(item.openButton.interactable);
 
-            GameRun.Do("tap DungeonTreasureListItem.TouchedOpenButton");
+            GameRun.Do("click OpenButton");
             GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.TreasureDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
             KillAll(Battle.rightSideSprites);
             GameRun.RunUntil(() => Object.FindObjectOfType<WorldBossGate>() != null, 30);
