@@ -98,7 +98,7 @@ namespace Host
             }
         }
 
-        /// <summary>Presses the newest active button or toggle (a tab) with that name or path end, as a finger does.</summary>
+        /// <summary>Presses the newest active, interactable button or toggle (a tab) with that name or path end, as a finger does.</summary>
         static void Click(string name, TextWriter output)
         {
             GameObject target = EngineHost.AllObjects.LastOrDefault(o => o.activeInHierarchy && ("/" + PathOf(o.transform)).EndsWith("/" + name)
