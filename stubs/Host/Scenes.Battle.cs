@@ -136,7 +136,9 @@ namespace Host
             resources.materialSpriteList = Sprites(Enumerable.Range(1, 15).SelectMany(code => Enumerable.Range(3, 3).Select(grade => Datas.Material.GetFullCode(code.ToString("00"), grade))));
             resources.menuIcons = new SpriteData { name = "MenuIcons", spriteLists = Sprites(new[] { "Store_FreeSuperPotion", "Store_SuperPotion" }
                 .Concat(Enumerable.Range(2, 5).Select(grade => "Store_Grade" + grade + "Box"))) };
-            Make<BuffPanel>(ui);
+            var buffPanel = Make<BuffPanel>(ui);
+            buffPanel.superPotionImage = Child(buffPanel.gameObject, "superPotionImage", typeof(Image)).GetComponent<Image>();
+            buffPanel.superPotionText = Child(buffPanel.superPotionImage.gameObject, "superPotionText", typeof(Text)).GetComponent<Text>();
             resources.audioClipList = new[] { "OpenSubPanel", "OpenPanel", "GradeUp", "Equip", "ShowEquip", "PickTreasure", "LevelUp", "Disassembly",
                 "OpenBox", "UsePotion", "Touch", "PickGold", "GateOpen", "DropUpgradeStone", "DropMaterial", "DropBox" }
                 .Concat(Enum.GetNames(typeof(Jewel.Type)).Select(t => "Drop" + t)).Select(n => new AudioClip { name = n }).ToList();

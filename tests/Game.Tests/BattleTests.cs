@@ -78,15 +78,18 @@ namespace Game.Tests
         }
     
 
-        // J7: a super potion speeds the heroes up, and its buff icon shows the minutes left
+        // J7: a super potion speeds the heroes up for its time, and its buff icon counts the minutes down
         [Fact]
-        public void SuperPotionSpeedsUpAndShowsItsBuffIcon()
+        public void SuperPotionSpeedsUpAndItsIconCountsDown()
         {
             GameRun.Boot();
 
             WorldManager.Instance.AddSuperPotion(120f, true);
             Assert.Contains("2 min", GameRun.Do("wait 2", "screen BuffPanel"));
             Assert.True(Player.main.speedUpRate > 1f);
+            Assert.Contains("1 min", GameRun.Do("wait 70", "screen BuffPanel"));
+            Assert.DoesNotContain("min", GameRun.Do("wait 60", "screen BuffPanel"));
+            Assert.Equal(1f, (float)Player.main.speedUpRate);
         }
     
 
