@@ -1,6 +1,7 @@
 // Stand-in for the Unity player: the short example that does the engine player's part. It starts the
 // game-server stand-in (unless GAME_SERVER names one), registers the three scenes, loads CompanyScene,
-// steps frames and reads the typed commands (wait, tap, click, key, drag, screen, quit) from standard input or a file.
+// steps frames and reads the typed commands (wait, click, hold, touch, type, tap, key, drag, screen, push, quit) from
+// standard input or a file; at the end it lets the requests in flight be answered before the server stand-in stops.
 using System;
 using System.IO;
 

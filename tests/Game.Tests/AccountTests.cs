@@ -70,7 +70,7 @@ namespace Game.Tests
             return SceneSingleton<IntroScene>.Instance;
         }
 
-        static void RunToMain() => GameRun.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainScene" && SceneSingleton<BattleField>.Instance != null && SceneSingleton<BattleField>.Instance.stageInfo != null, 60);
+        static void RunToMain() => GameRun.RunUntil(GameRun.Playing, 60);
 
         // J33: the language setting picks the title art, the login's table (Korean or English) and the font
         [Fact]

@@ -32,7 +32,13 @@ namespace Game.Tests
             {
                 EngineHost.LoadScene("CompanyScene");
             }
-            RunUntil(() => SceneManager.GetActiveScene().name == "MainScene" && SceneSingleton<BattleField>.Instance != null && SceneSingleton<BattleField>.Instance.stageInfo != null, 60);
+            RunUntil(Playing, 60);
+        }
+
+        /// <summary>In the main scene with its start-up done (WorldManager.StartGame has started the battle).</summary>
+        public static bool Playing()
+        {
+            return SceneManager.GetActiveScene().name == "MainScene" && SceneSingleton<WorldManager>.Instance != null && SceneSingleton<WorldManager>.Instance.needPauseProcess;
         }
 
         /// <summary>Runs typed host commands; returns what they printed.</summary>

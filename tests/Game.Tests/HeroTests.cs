@@ -46,7 +46,7 @@ namespace Game.Tests
         {
             GameRun.Boot();
             OpenHeroTab(0);
-            var item = EngineHost.FindActive<HeroListItem>();
+            var item = UnityEngine.Object.FindObjectsOfType<HeroListItem>().Last();  // tap 은 맨 앞(마지막) 줄을 누른다
             var hero = Player.main.heroes.First(h => h.userName == item.title.text);
             Player.main.AddJewel(100 - Player.main.GetJewel(Jewel.Type.Gold), Jewel.Type.Gold);
             GameRun.Do("tap HeroListItem.OnTouchedAtkStatButton", "tap HeroListItem.OnTouchedVitStatButton");

@@ -102,15 +102,13 @@ namespace Game.Tests
         {
             GameRun.Boot();
             double diamond = Player.main.diamond;
-            var data = new Dictionary<string, object> { { "Key", "gift1" }, { "Diamond", "100" } };
-            OneSignal.TestOpenNotification("Gift (x100)", data);
+            GameRun.Do("push Key=gift1 Diamond=100 Gift (x100)");
             GameRun.RunUntil(() => MsgBox() != null, 3);
             Assert.Equal("Gift ", MsgBox().contentText.text);
-            MsgBox().okButton.onClick.Invoke();
+            GameRun.Do("click OkButton");
             Assert.Equal(diamond + 100, (double)Player.main.diamond);
 
-            OneSignal.TestOpenNotification("Gift (x100)", data);
-            GameRun.Do("wait 2");
+            GameRun.Do("push Key=gift1 Diamond=100 Gift (x100)", "wait 2");
             Assert.Null(MsgBox());
             Assert.Equal(diamond + 100, (double)Player.main.diamond);
         }

@@ -156,6 +156,9 @@ namespace UnityEngine
             LastException = null;
         }
 
+        /// <summary>True while an HTTP request is in flight.</summary>
+        public static bool NetworkBusy { get { lock (WWW.pending) return WWW.pending.Exists(t => !t.IsCompleted); } }
+
         /// <summary>Sends OnApplicationPause(paused) to the active behaviours, as when the app goes to/returns from the background.</summary>
         public static void Pause(bool paused) { Engine.Broadcast("OnApplicationPause", false, paused); }
 
@@ -175,16 +178,6 @@ namespace UnityEngine
             Input.mousePosition = screenPosition;
             if (button == true) Input.buttonDown = true;
             if (button == false) Input.buttonUp = true;
-        }
-
-        /// <summary>A tap on a world point: press on one frame and release on the next at its screen position.</summary>
-        public static void TapWorld(Vector3 worldPosition)
-        {
-            var screen = Camera.main != null ? Camera.main.WorldToScreenPoint(worldPosition) : worldPosition;
-            SetMouse(screen, true);
-            Step(Time.unscaledDeltaTime > 0 ? Time.unscaledDeltaTime : 1f / 30f);
-            SetMouse(screen + new Vector3(1, 0, 0), false);
-            Step(Time.unscaledDeltaTime > 0 ? Time.unscaledDeltaTime : 1f / 30f);
         }
 
         /// <summary>The first active, enabled instance of the component type (for the host's `tap`), or null.</summary>

@@ -13,6 +13,7 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; private set; }
         public GameObject currentSelectedGameObject { get; internal set; }
+        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
         void OnEnable() { current = this; }
         void OnDisable() { if (current == this) current = null; }
     }
@@ -23,6 +24,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
+        public Vector2 position { get; set; }
     }
 
     public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }

@@ -36,6 +36,8 @@ namespace UnityEngine.UI
     {
         Image targetImage;
         public bool interactable { get; set; } = true;
+        /// <summary>Interactable, and so are the CanvasGroups above it.</summary>
+        public bool IsInteractable() { return interactable && System.Array.TrueForAll(GetComponentsInParent<CanvasGroup>(), g => g.interactable); }
         /// <summary>The target graphic: the Image on the same object.</summary>
         public Image image
         {
@@ -45,13 +47,14 @@ namespace UnityEngine.UI
         public void Select() { if (EventSystem.current != null) EventSystem.current.currentSelectedGameObject = gameObject; }
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) onClick.Invoke(); }
         public class ButtonClickedEvent : UnityEvent { }
     }
 
-    public class Toggle : Selectable
+    public class Toggle : Selectable, IPointerClickHandler
     {
         bool on;
         ToggleGroup toggleGroup;
@@ -67,6 +70,8 @@ namespace UnityEngine.UI
             }
         }
         void OnEnable() { group = toggleGroup; }
+        /// <summary>A press switches it: on inside a group, flipped alone.</summary>
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = toggleGroup != null || !isOn; }
         /// <summary>A change invokes onValueChanged; turning on inside a group turns the others off.</summary>
         public bool isOn
         {
@@ -89,7 +94,7 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
     }
 
-    public class InputField : Selectable
+    public class InputField : Selectable, IPointerClickHandler
     {
         string value = string.Empty;
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
@@ -99,6 +104,8 @@ namespace UnityEngine.UI
             set { value = value ?? string.Empty; if (this.value == value) return; this.value = value; onValueChanged.Invoke(value); }
         }
         public void ActivateInputField() { }
+        /// <summary>A press opens it for typing (the host types the keys).</summary>
+        public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
         public class OnChangeEvent : UnityEvent<string> { }
     }
 

@@ -1,6 +1,6 @@
 // Stands in for the OneSignal push plug-in: the init chain keeps the opened-notification handler.
-// No notification ever arrives by itself; a test or the host may call OneSignal.TestOpenNotification to deliver
-// one as if the player had opened it (held until EndInit when it comes earlier).
+// There is no push service: the host's `push` command hands one over with OneSignal.OpenNotification, as the
+// operator's push service would deliver it and the player open it (held until EndInit when it comes earlier).
 using System.Collections.Generic;
 
 public class OneSignal
@@ -37,8 +37,8 @@ public class OneSignal
         }
     }
 
-    /// <summary>Test/host hook: a push notification with this text and data that the player opened.</summary>
-    public static void TestOpenNotification(string body, Dictionary<string, object> additionalData)
+    /// <summary>Host hook: a push notification with this text and data (null: none), delivered and opened by the player.</summary>
+    public static void OpenNotification(string body, Dictionary<string, object> additionalData)
     {
         var result = new OSNotificationOpenedResult
         {
