@@ -51,7 +51,6 @@ public class AccountManager : Singleton<AccountManager>
     /// <param name="progress">진행률, 진행내용, 정보</param>
     public void BeginLogin(string server, Action<float, string, string> progress)
     {
-        progress += (rate, text, info) => Debug.Log(string.Format("Login {0} {1}%", text, Mathf.RoundToInt(rate * 100f)));
         StartCoroutine(LoginProcess(server, progress));
     }
 

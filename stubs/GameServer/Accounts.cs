@@ -9,7 +9,7 @@ namespace GameServer
 {
     public static partial class Server
     {
-        /// <summary>Finds the account by socialId, else by deviceId (a new guest when none); see login-protocol.md.</summary>
+        /// <summary>Finds the account by socialId, else by deviceId (a new guest when none).</summary>
         static int Login(Request r, JObject items)
         {
             string deviceId = r.F("deviceId");

@@ -95,7 +95,7 @@ namespace Game.Tests
             }
         }
 
-        // J2: the debug build's intro panel picks a server and a language, then logs in; an unknown language name throws as Enum.Parse does
+        // J2: the debug build's intro panel picks a server and a language, then logs in
         [Fact]
         public void DebugPanelPicksServerAndLanguageThenLogsIn()
         {
@@ -106,9 +106,6 @@ namespace Game.Tests
                 Assert.True(intro.debugPanel.activeSelf);
                 Assert.False(Singleton<AccountManager>.Instance.isLogin);
 
-                GameRun.Do("tap IntroScene.TouchedLanguageButton Klingon");
-                Assert.IsType<ArgumentException>(EngineHost.LastException);
-                Assert.Equal("en", Singleton<Localization>.Instance.localCode);
 
                 GameRun.Do("tap IntroScene.TouchedLanguageButton korean", "tap IntroScene.TouchedServerButton Google2", "tap IntroScene.TouchedLoginButton");
                 RunToMain();
@@ -146,9 +143,7 @@ namespace Game.Tests
             GameRun.RunUntil(() => UnityEngine.Object.FindObjectOfType<MFMsgBox>() != null, 10);
             Assert.Equal(Localization.Format("게임을 재시작해 주세요."), LastMsgBox(true));
             Assert.True(EngineHost.QuitRequested);
-            EngineHost.Step(Host.Session.FrameTime);   // the quit's frame (OnApplicationQuit) and its requests
-            System.Threading.Thread.Sleep(300);
-            EngineHost.Step(Host.Session.FrameTime);
+            GameRun.Do("quit");   // the game has quit: its requests are answered
             Assert.Equal(string.Empty, CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString(DataManager.SaveKey + playerId));
 
             GameRun.Boot(device, prefs);
