@@ -16,8 +16,9 @@ namespace Host
             EngineHost.RegisterScene("CompanyScene", () => Make<CompanyScene>());
             EngineHost.RegisterScene("IntroScene", () =>
             {
-                Make<IntroScene>();
+                DebugLogin(Make<IntroScene>());
                 Make<FadeInOutPanel>();
+                Make<UnityEngine.EventSystems.EventSystem>();
             });
             EngineHost.RegisterScene("MainScene", BuildMainScene);
 
@@ -160,6 +161,22 @@ namespace Host
             var go = new GameObject(name, components);
             go.transform.SetParent(parent.transform, false);
             return go;
+        }
+
+        /// <summary>A named button whose OnClick calls the target's method, as its prefab holds it.</summary>
+        internal static Button ButtonTo(GameObject parent, string name, Component target, string method)
+        {
+            var button = Child(parent, name, typeof(Button)).GetComponent<Button>();
+            OnClick(button, target, method);
+            return button;
+        }
+
+        /// <summary>A named InputField that shows its text in a Text child, as the UI's input field holds.</summary>
+        internal static InputField Field(GameObject parent, string name)
+        {
+            var field = Child(parent, name, typeof(InputField)).GetComponent<InputField>();
+            field.textComponent = Child(field.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+            return field;
         }
 
         internal static T Make<T>(Transform parent = null) where T : Component

@@ -11,28 +11,22 @@ namespace Game.Tests
     {
         static (string, string) NewDevice() => ("test-" + Guid.NewGuid().ToString("N"), Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".json"));
 
-        static void SaveToServer()
-        {
-            bool saved = false;
-            Singleton<DataManager>.Instance.SaveWithServer(false, () => saved = true);
-            GameRun.RunUntil(() => saved, 10);
-        }
-
-        // issue 6: a second start on the same device logs in to the same account and loads the first one's save
+        // J3: leaving saves to the server; a second start on the same device logs in to the same account and loads that save
         [Fact]
-        public void SecondStartLoadsTheFirstStartsSave()
+        public void SecondStartLoadsTheSaveMadeOnLeaving()
         {
             var (device, prefs) = NewDevice();
             GameRun.Boot(device, prefs);
             long playerId = Singleton<AccountManager>.Instance.account.playerId;
-            Player.main.AddJewel(12345, Jewel.Type.Gold, string.Empty, string.Empty, false);
+            GameRun.Do("wait 40");
             int stage = Player.main.stage;
             double gold = Player.main.GetJewel(Jewel.Type.Gold);
-            SaveToServer();
+            Assert.True(stage > 1);
+            GameRun.Do("quit");
 
             GameRun.Boot(device, prefs);
             Assert.Equal(playerId, (long)Singleton<AccountManager>.Instance.account.playerId);
-            Assert.Equal(stage, (int)Player.main.stage);
+            Assert.Contains("STAGE " + stage, GameRun.Do("screen TopPanel"));
             Assert.Equal(gold, Player.main.GetJewel(Jewel.Type.Gold));
         }
 
@@ -43,7 +37,7 @@ namespace Game.Tests
             var (device, prefs) = NewDevice();
             GameRun.Boot(device, prefs);
             var saved = Singleton<DataManager>.Instance.serverSaveDateTime;
-            Player.main.AddJewel(1, Jewel.Type.Diamond, string.Empty, "Test", false);
+            GameRun.Do("push Key=save Diamond=1 Gift", "wait 1.5", "click OkButton");
             GameRun.RunUntil(() => Singleton<DataManager>.Instance.serverSaveDateTime > saved, 10);
 
             Player.main.AddJewel(777, Jewel.Type.Gold, string.Empty, string.Empty, false);
@@ -95,10 +89,15 @@ namespace Game.Tests
             }
         }
 
-        // J2: the debug build's intro panel picks a server and a language, then logs in
+        // J2: the debug build's intro panel picks a server and a language, copies another player's save by its id, then logs in
         [Fact]
-        public void DebugPanelPicksServerAndLanguageThenLogsIn()
+        public void DebugPanelPicksServerLanguageAndCopiedPlayerThenLogsIn()
         {
+            GameRun.Boot();
+            long copied = Singleton<AccountManager>.Instance.account.playerId;
+            GameRun.Do("wait 40");
+            int stage = Player.main.stage;
+            GameRun.Do("quit");
             try
             {
                 var intro = StartToIntro(null, "1");
@@ -106,12 +105,13 @@ namespace Game.Tests
                 Assert.True(intro.debugPanel.activeSelf);
                 Assert.False(Singleton<AccountManager>.Instance.isLogin);
 
-
-                GameRun.Do("tap IntroScene.TouchedLanguageButton korean", "tap IntroScene.TouchedServerButton Google2", "tap IntroScene.TouchedLoginButton");
+                GameRun.Do("click KoreanButton", "click Google2Button", "type CopyPlayerInputField " + copied, "click LoginButton");
                 RunToMain();
                 Assert.Equal("ko", Singleton<Localization>.Instance.localCode);
                 Assert.Equal("Google2", intro.serverInputField.text);
                 Assert.Equal("저장이 완료되었습니다.", Localization.Format("저장이 완료되었습니다."));
+                Assert.NotEqual(copied, (long)Singleton<AccountManager>.Instance.account.playerId);
+                Assert.Equal(stage, (int)Player.main.stage);
             }
             finally
             {
@@ -120,28 +120,31 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Settings → reset, both confirmations answered OK.</summary>
+        static void PressReset()
+        {
+            GameRun.Do("click SettingButton", "click resetButton", "click OkButton", "click OkButton");
+            GameRun.RunUntil(() => !PrefabSingleton<LoadingPanel>.Instance.gameObject.activeSelf, 10);
+        }
+
         // J26: a failed reset resumes time; a reset clears the server save and the prefs, quits, and the next start is a new player
         [Fact]
         public void ResetGameStartsOverAsANewPlayer()
         {
             var (device, prefs) = NewDevice();
             GameRun.Boot(device, prefs);
-            Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", "unknown-device");
-            SceneSingleton<WorldManager>.Instance.ResetGame();
-            GameRun.RunUntil(() => !PrefabSingleton<LoadingPanel>.Instance.gameObject.activeSelf, 10);
-            Assert.Equal(1f, Time.timeScale);
-            Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
-
             long playerId = Singleton<AccountManager>.Instance.account.playerId;
             Player.main.topClearStage = 100;
             Player.main.AddJewel(999, Jewel.Type.Gold, string.Empty, string.Empty, false);
-            SaveToServer();
-            GameRun.Do("tap TopPanel.TouchedSettingButton");
-            Click(SettingsPanel.Instance.resetButton);
-            LastMsgBox(true);
-            LastMsgBox(true);
-            GameRun.RunUntil(() => UnityEngine.Object.FindObjectOfType<MFMsgBox>() != null, 10);
-            Assert.Equal(Localization.Format("게임을 재시작해 주세요."), LastMsgBox(true));
+            Assert.Equal(Localization.Format("저장이 완료되었습니다."), Send("click SettingButton", "click saveButton"));
+
+            Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", "unknown-device");
+            PressReset();
+            Assert.Equal(1f, Time.timeScale);
+            Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
+
+            PressReset();
+            Assert.Equal(Localization.Format("게임을 재시작해 주세요."), PressOk());
             Assert.True(EngineHost.QuitRequested);
             GameRun.Do("quit");   // the game has quit: its requests are answered
             Assert.Equal(string.Empty, CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString(DataManager.SaveKey + playerId));
@@ -152,46 +155,43 @@ namespace Game.Tests
             Assert.True(Player.main.GetJewel(Jewel.Type.Gold) < 999);
         }
 
-        static string Send(string tap)
+        /// <summary>The PvP tab's Sky tower (no other player's team in it), its battle pressed: a player without a name is asked for one first.</summary>
+        static void EnterArena()
         {
-            GameRun.Do(tap);
-            GameRun.RunUntil(() => !PrefabSingleton<LoadingPanel>.Instance.gameObject.activeSelf, 10);
-            return LastMsgBox(true);
+            GameRun.Do("click PvpListTab", "click PvpBattlePanelSkyTab", "tap PvpBattlePanel.TouchedBattleButton");
         }
 
-        // J25: the name input (its checks, a taken name), the recommender input (unknown, then a real name) and the survey
+        // J25: the name asked before the first PvP battle (its checks, a taken name), the recommender from the settings
+        // (unknown, then a real name) and the survey shown at the start after the fourth expedition
         [Fact]
         public void NameRecommenderAndSurveyAnswerTheServer()
         {
             string name = "Hero" + Guid.NewGuid().ToString("N").Substring(0, 8);
             GameRun.Boot();
-            NameInputPanel.Show(() => { });
-            UnityEngine.Object.FindObjectOfType<NameInputPanel>().userNameInputField.text = name;
-            Assert.Null(Send("tap NameInputPanel.TouchedStart"));
+            EnterArena();
+            Send("type UserNameInputField " + name, "click StartButton");
             Assert.Equal(name, (string)Player.main.userName);
 
-            GameRun.Boot();
-            NameInputPanel.Show(() => { });
-            var input = UnityEngine.Object.FindObjectOfType<NameInputPanel>().userNameInputField;
-            input.text = "ab";
-            Assert.Equal(Localization.Format("이름이 너무 짧습니다"), Send("tap NameInputPanel.TouchedStart"));
-            input.text = name;
-            Assert.Equal(Localization.Format("다른 유저가 사용하고 있는 이름입니다.\n다른 이름을 입력해 주세요"), Send("tap NameInputPanel.TouchedStart"));
+            var (device, prefs) = NewDevice();
+            GameRun.Boot(device, prefs);
+            EnterArena();
+            Assert.Equal(Localization.Format("이름이 너무 짧습니다"), Send("type UserNameInputField ab", "click StartButton"));
+            Assert.Equal(Localization.Format("다른 유저가 사용하고 있는 이름입니다.\n다른 이름을 입력해 주세요"), Send("type UserNameInputField " + name, "click StartButton"));
+            Send("type UserNameInputField X" + name, "click StartButton");
 
-            RecommenderInputPanel.Show();
-            input = UnityEngine.Object.FindObjectOfType<RecommenderInputPanel>().userNameInputField;
-            input.text = "Nobody" + name;
-            Assert.Equal(Localization.Format("존재하지 않는 닉네임입니다.\n추천인의 닉네임을 다시 확인해 주세요"), Send("tap RecommenderInputPanel.TouchedStart"));
+            GameRun.Do("click SettingButton", "click recommenderButton");
+            Assert.Equal(Localization.Format("존재하지 않는 닉네임입니다.\n추천인의 닉네임을 다시 확인해 주세요"), Send("type UserNameInputField Nobody" + name, "click StartButton"));
             double diamonds = Player.main.GetJewel(Jewel.Type.Diamond);
-            input.text = name;
-            Send("tap RecommenderInputPanel.TouchedStart");
+            Send("type UserNameInputField " + name, "click StartButton");
             Assert.True(Player.main.recommender > 0);
             Assert.Equal(diamonds + 100, Player.main.GetJewel(Jewel.Type.Diamond));
 
-            NextUpdateQuestion.Instance.Show(SceneSingleton<UIOver>.Instance.popupContainer);
-            NextUpdateQuestion.Instance.GetComponentInChildren<UnityEngine.UI.Toggle>().isOn = true;
-            Assert.StartsWith(Localization.Format("의견 감사합니다!\n즐겁게 플레이하고 계신다면 게임을 평가해주세요.\n별점은 개발자에게 큰 힘이됩니다!"), Send("tap NextUpdateQuestion.TouchedSendButton"));
-            Assert.Equal(diamonds + 150, Player.main.GetJewel(Jewel.Type.Diamond));
+            Player.main.fellowshipCount = 4;
+            GameRun.Do("quit");
+            GameRun.Boot(device, prefs);
+            diamonds = Player.main.GetJewel(Jewel.Type.Diamond);
+            Assert.StartsWith(Localization.Format("의견 감사합니다!\n즐겁게 플레이하고 계신다면 게임을 평가해주세요.\n별점은 개발자에게 큰 힘이됩니다!"), Send("click PvP", "click SendButton"));
+            Assert.Equal(diamonds + 50, Player.main.GetJewel(Jewel.Type.Diamond));
         }
     }
 }

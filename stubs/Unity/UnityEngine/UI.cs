@@ -98,10 +98,19 @@ namespace UnityEngine.UI
     {
         string value = string.Empty;
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        /// <summary>The Text that shows what the field holds.</summary>
+        public Text textComponent { get; set; }
         public string text
         {
             get { return value; }
-            set { value = value ?? string.Empty; if (this.value == value) return; this.value = value; onValueChanged.Invoke(value); }
+            set
+            {
+                value = value ?? string.Empty;
+                if (this.value == value) return;
+                this.value = value;
+                if (textComponent != null) textComponent.text = value;
+                onValueChanged.Invoke(value);
+            }
         }
         public void ActivateInputField() { }
         /// <summary>A press opens it for typing (the host types the keys).</summary>
