@@ -30,11 +30,16 @@ namespace Host
                 keeper.spriteRenderers = MeshInstances(keeper.bodyTransform.gameObject);
                 return keeper.gameObject;
             });
-            foreach (var name in new[] { "CreatureUI", "DamageText", "EquipDrop", "CoolTimeBall" })
+            foreach (var name in new[] { "CreatureUI", "DamageText", "CoolTimeBall" })
                 RegisterPool(name, name);
+            // 장비가 떨어지는 클립 (기본 상태): 끝에 OnDropEvent
+            EngineHost.RegisterPrefab("Prefabs/Pool/EquipDrop", () => new GameObject("EquipDrop", typeof(Animator), typeof(EquipDrop)));
+            EngineHost.RegisterClipEvents("Idle", "OnDropEvent", "EndDropEvent");
             EngineHost.RegisterPrefab("Prefabs/Pool/TreasureBox", () =>
             {
                 var box = Make<TreasureBox>();
+                box.tag = "InteractionObject";  // 터치하면 WorldManager 가 연다
+                box.gameObject.AddComponent<BoxCollider2D>();
                 box.animator = box.gameObject.AddComponent<Animator>();
                 return box.gameObject;
             });
@@ -44,9 +49,17 @@ namespace Host
                 var panel = Make<BackgroundPlayPanel>();
                 for (int i = 0; i < 8; i++)
                     panel.logTexts.Add(Child(panel.gameObject, "Log" + i, typeof(Text)).GetComponent<Text>());
+                OnClick(Child(panel.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.Hide));
                 return panel.gameObject;
             });
-            EngineHost.RegisterPrefab("Prefabs/Pool/SkillCoolButton", () => Make<SkillCoolButton>().gameObject.AddComponent<Animator>().gameObject);
+            EngineHost.RegisterPrefab("Prefabs/Pool/SkillCoolButton", () =>
+            {
+                var skillButton = Make<SkillCoolButton>();
+                skillButton.gameObject.AddComponent<Animator>();
+                skillButton.button = skillButton.gameObject.AddComponent<Button>();
+                OnClick(skillButton.button, skillButton, nameof(skillButton.TouchedButton));
+                return skillButton.gameObject;
+            });
             foreach (var name in new[] { "ReviveEffect", "StunEffect", "ShieldEffect", "MonsterSkillEffect" })
                 RegisterPool(name, "CreatureEffect");
         }
@@ -114,10 +127,14 @@ namespace Host
             Panel<DungeonDetailPanel>(ui);  // 원정 스테이지도 시작할 때 숨긴다
             var topPanel = ui.GetComponentInChildren<TopPanel>(true);
             topPanel.bossHpBar = Child(topPanel.gameObject, "BossHpBar", typeof(Animator));
+            topPanel.bossHpBarImage = Child(topPanel.bossHpBar, "bossHpBarImage", typeof(Image)).GetComponent<Image>();
+            topPanel.bossHpBarText = Child(topPanel.bossHpBar, "bossHpBarText", typeof(Text)).GetComponent<Text>();
             topPanel.resultNotice ??= Child(topPanel.gameObject, "ResultNotice", typeof(Animator));
 
             var resources = UnityEngine.Object.FindObjectOfType<ResourceManager>();
-            resources.gradeColors = resources.gradeColors ?? Enumerable.Repeat(Color.white, 8).ToArray();
+            // 등급 색 (자리표시): 등급마다 다르게
+            resources.gradeColors = resources.gradeColors ?? new[] { Color.white, Color.gray, Color.green,
+                new Color(0.2f, 0.5f, 1f), new Color(0.7f, 0.3f, 1f), new Color(1f, 0.6f, 0f), Color.red, new Color(1f, 0.4f, 0.8f) };
             resources.gradeStarSprites = resources.gradeStarSprites ?? Enumerable.Range(0, 8).Select(i => new Sprite { name = "Star" + i }).ToArray();
             resources.gradeBoxSprites = resources.gradeBoxSprites ?? Enumerable.Range(0, 8).Select(i => new Sprite { name = "Box" + i }).ToArray();
             resources.jewelInfoList = Enum.GetValues(typeof(Jewel.Type)).Cast<Jewel.Type>()

@@ -1,5 +1,6 @@
 // Stand-in for the dungeon tab's content (hidden dungeons, week dungeons, the expedition map) and the prefabs of the
-// hidden and week dungeon list items and the hero slots of the dungeon HUD: the sub-tabs and the named children their code finds with transform.Find.
+// hidden and week dungeon list items, the return panel and the hero slots of the dungeon HUD: the sub-tabs, the named children their code
+// finds with transform.Find, and the OnClick their prefab or scene holds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +43,16 @@ namespace Host
                 }
                 return item.gameObject;
             });
+            EngineHost.RegisterPrefab("Prefabs/UI/NextFellowshipPanel", () =>
+            {
+                var panel = Make<NextFellowshipPanel>();
+                OnClick(Child(panel.gameObject, "OkButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.TouchedOkButton));
+                OnClick(Child(panel.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.Hide));
+                panel.doubleButton = Make<BuyButton>(panel.transform);
+                panel.doubleButton.name = "doubleButton";
+                PriceButton(panel.doubleButton);
+                return panel.gameObject;
+            });
         }
 
         static partial void BuildDungeons(Transform ui)
@@ -54,6 +65,7 @@ namespace Host
             week.GetComponent<DungeonWeekList>().scrollRect = ScrollList(week);
             var map = Panel<DungeonMapList>(dungeonList.transform);
             map.GetComponent<DungeonMapList>().scrollRect = ScrollList(map);
+            OnClick(Child(map, "ReturnButton", typeof(Button)).GetComponent<Button>(), map.GetComponent<DungeonMapList>(), nameof(DungeonMapList.TouchedReturnButton));
             Tabs(dungeonList, treasure, week, map);
             dungeonList.GetComponent<DungeonList>().tabs = dungeonList.GetComponent<TabManagement>().mainTabs;
 
@@ -88,9 +100,13 @@ namespace Host
         /// <summary>Sets a button's OnClick as the prefab does: kept as target and method name, so each copy calls its own target.</summary>
         static void OnClick(Button button, Component target, string method)
         {
-            var onClick = button.gameObject.AddComponent<PrefabOnClick>();
-            onClick.target = target;
-            onClick.method = method;
+            PrefabOnClick.Add(button.gameObject, target, method);
+        }
+
+        /// <summary>Sets a toggle's value-changed as the prefab does: a persistent call without argument, on each change.</summary>
+        static void OnValueChanged(Toggle toggle, Component target, string method)
+        {
+            PrefabOnClick.Add(toggle.gameObject, target, method);
         }
 
         static ScrollRect ScrollList(GameObject owner)
@@ -101,15 +117,27 @@ namespace Host
         }
     }
 
-    /// <summary>A button's OnClick stored in a prefab (target and method), bound when the copy wakes, as Unity keeps persistent calls.</summary>
+    /// <summary>A button's OnClick (or a toggle's value-changed) stored in a prefab (target and method), bound when the copy wakes, as Unity keeps persistent calls.</summary>
     public class PrefabOnClick : MonoBehaviour
     {
         public Component target;
         public string method;
 
+        internal static void Add(GameObject control, Component target, string method)
+        {
+            var onClick = control.AddComponent<PrefabOnClick>();
+            onClick.target = target;
+            onClick.method = method;
+        }
+
         void Awake()
         {
-            GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method));
+            var call = (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method);
+            var toggle = GetComponent<Toggle>();
+            if (toggle != null)
+                toggle.onValueChanged.AddListener(isOn => call());
+            else
+                GetComponent<Button>().onClick.AddListener(call);
         }
     }
 }

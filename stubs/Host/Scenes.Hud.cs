@@ -1,4 +1,4 @@
-// Stand-in for the main scene's HUD content (tip bar, tutorial, debug panel) and the prefabs of the message box and
+// Stand-in for the main scene's HUD content (top panel's auto-skill and folding controls, tip bar, tutorial, debug panel) and the prefabs of the message box and
 // the anti-bot puzzle, as their scene/prefab files would hold them.
 using System.Collections.Generic;
 using UnityEngine;
@@ -42,12 +42,48 @@ namespace Host
         {
             ui.gameObject.name = "Canvas";  // NotificationPanel 이 "/Canvas" 로 찾는다
             Make<TipBar>(ui);
-            Make<DebugPanel>(ui);
+
+            // 상단 패널: 자동 스킬 토글과 그 위에 놓인 잠금 버튼, 정보 접기 버튼
+            var top = ui.Find("TopPanel").GetComponent<TopPanel>();
+            top.autoSkillToggle = Child(top.gameObject, "autoSkillToggle", typeof(Toggle)).GetComponent<Toggle>();
+            OnValueChanged(top.autoSkillToggle, top, nameof(top.ChangedAutoSkillToggle));
+            top.autoSkillLockButton = Child(top.gameObject, "autoSkillLockButton", typeof(Button)).GetComponent<Button>();
+            OnClick(Child(top.gameObject, "FoldingInformationButton", typeof(Button)).GetComponent<Button>(), top, nameof(top.TouchedFoldingInformationButton));
+            top.foldingInfoPanel = Child(top.gameObject, "foldingInfoPanel");
+            top.offensiveSumText = Child(top.foldingInfoPanel, "offensiveSumText", typeof(Text)).GetComponent<Text>();
+            top.defenceSumText = Child(top.foldingInfoPanel, "defenceSumText", typeof(Text)).GetComponent<Text>();
+            top.exploreSumText = Child(top.foldingInfoPanel, "exploreSumText", typeof(Text)).GetComponent<Text>();
+            top.goldFindSumText = Child(top.foldingInfoPanel, "goldFindSumText", typeof(Text)).GetComponent<Text>();
+            top.equipFindSumText = Child(top.foldingInfoPanel, "equipFindSumText", typeof(Text)).GetComponent<Text>();
+            top.materialFindSumText = Child(top.foldingInfoPanel, "materialFindSumText", typeof(Text)).GetComponent<Text>();
+
+            // 디버그 패널: 숫자 칸, 토글, 버튼 (버튼 이름은 핸들러 이름에서)
+            var debug = Make<DebugPanel>(ui);
+            debug.speedField = Field(debug.gameObject, "speedField");
+            debug.monsterField = Field(debug.gameObject, "monsterField");
+            debug.stageJumpField = Field(debug.gameObject, "stageJumpField");
+            debug.moneyField = Field(debug.gameObject, "moneyField");
+            debug.timeField = Field(debug.gameObject, "timeField");
+            debug.autoStatToggle = Child(debug.gameObject, "autoStatToggle", typeof(Toggle)).GetComponent<Toggle>();
+            OnValueChanged(debug.autoStatToggle, debug, nameof(debug.ChangedAutoStat));
+            debug.debugToggle = Child(debug.gameObject, "debugToggle", typeof(Toggle)).GetComponent<Toggle>();
+            debug.debugToggle.isOn = true;
+            OnValueChanged(debug.debugToggle, debug, nameof(debug.ChangedDebugMode));
+            foreach (var handler in new[] { nameof(debug.TouchedMoney), nameof(debug.TouchedShowMeTheMoney), nameof(debug.TouchedSpeedButton),
+                nameof(debug.TouchedStageJumpButton), nameof(debug.TouchedStageUpButton), nameof(debug.TouchedTimeButton), nameof(debug.TouchedAddHourButton),
+                nameof(debug.TouchedSaveButton), nameof(debug.TouchedRebirthButton), nameof(debug.TouchedIntroButton), nameof(debug.TouchedNewButton) })
+            {
+                string name = handler.Substring("Touched".Length);
+                OnClick(Child(debug.gameObject, name.EndsWith("Button") ? name : name + "Button", typeof(Button)).GetComponent<Button>(), debug, handler);
+            }
 
             var tutorial = Make<TutorialManager>(ui);
+            tutorial.tag = "PopupStack";
+            tutorial.messageBoxPanel = Child(tutorial.gameObject, "MessageBoxPanel", typeof(Button));
+            OnClick(tutorial.messageBoxPanel.GetComponent<Button>(), tutorial, nameof(tutorial.OnClickMessageBox));
             foreach (var speaker in new[] { "Boy", "Girl" })
             {
-                var box = Child(tutorial.gameObject, speaker + "Box");
+                var box = Child(tutorial.messageBoxPanel, speaker + "Box");
                 Child(box, speaker, typeof(Image));
                 Child(box, "Text", typeof(Text));
                 if (speaker == "Boy") tutorial.boy = box; else tutorial.girl = box;

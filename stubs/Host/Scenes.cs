@@ -35,7 +35,7 @@ namespace Host
 
             // 크리처 애니메이션 클립 이벤트
             EngineHost.RegisterClipEvents("Attack", "AttackEvent");
-            EngineHost.RegisterClipEvents("Cast", "PerformSkillEvent");
+            EngineHost.RegisterClipEvents("Cast", "PrepareSkillEvent", "PerformSkillEvent");
             RegisterBattle();
             RegisterHeroes();
             RegisterEquips();

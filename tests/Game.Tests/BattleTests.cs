@@ -1,12 +1,22 @@
+// Tests of the battle jobs (J4–J8): expedition, skills, loot, potions, the away report, played through typed host commands.
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Datas;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class BattleTests
+    public class BattleTests : IDisposable
     {
+        static BattleField Battle { get { return SceneSingleton<BattleField>.Instance; } }
+
+        public void Dispose() { HudTests.EndDebug(); }
+
         // J4 (issue 5): the battle loop wins stage 1 by itself; BattleField's victory path clears it and grants its gold
         [Fact]
         public void ExpeditionStageWonAdvancesTopClearStageAndGrantsRewards()
@@ -14,98 +24,134 @@ namespace Game.Tests
             GameRun.Boot();
             double gold = Player.main.GetJewel(Jewel.Type.Gold);
 
-            GameRun.RunUntil(() => Player.main.topClearStage >= 1 && BattleField.Instance.stageInfo.level == 2, 120);
+            GameRun.RunUntil(() => Player.main.topClearStage >= 1 && Battle.stageInfo.level == 2, 120);
 
             Assert.True(Player.main.GetJewel(Jewel.Type.Gold) > gold);
             Assert.Contains("STAGE 2", GameRun.Do("screen TopPanel"));
         }
 
-        // J4: a lost expedition stage retreats to the stage before
+        // J4: when every hero falls, the expedition retreats to the stage before
         [Fact]
         public void LostStageRetreatsToTheStageBefore()
         {
             GameRun.Boot();
-            GameRun.RunUntil(() => BattleField.Instance.stageInfo.level == 2 && !BattleField.Instance.stageInfo.isEndStage, 120);
+            GameRun.RunUntil(() => Battle.stageInfo.level == 2 && !Battle.stageInfo.isEndStage && Battle.GetAllLiveEnemyCount() > 0, 120);
 
-            BattleField.Instance.DefeatStage();
-            GameRun.RunUntil(() => BattleField.Instance.stageInfo.level == 1, 10);
+            DungeonTests.KillAll(Battle.leftSideSprites);
+            GameRun.RunUntil(() => Battle.stageInfo.level == 1, 10);
 
             Assert.Equal(1, (int)Player.main.stage);
         }
 
-        // J5: a hero's skill button casts only once the cooldown is over
+        static List<SkillCoolButton> ReadySkillButtons()
+        {
+            return TopPanel.Instance.skillButtonParent.GetComponentsInChildren<SkillCoolButton>().Where(b => b.button.interactable).ToList();
+        }
+
+        // J5: a ready skill button casts its hero's skill when pressed, then cools down and cannot be pressed
         [Fact]
-        public void SkillButtonCastsOnlyWhenCooledDown()
+        public void PressedSkillButtonCastsAndCoolsDown()
         {
             GameRun.Boot();
-            GameRun.RunUntil(() => EngineHost.FindActive<SkillCoolButton>() != null, 10);
-            var button = EngineHost.FindActive<SkillCoolButton>();
-            var hero = BattleField.Instance.leftSideSprites.First(s => s.skillCoolButton == button).creature;
+            GameRun.RunUntil(() => ReadySkillButtons().Count > 0, 60);
+            var button = ReadySkillButtons().Last();  // click 은 맨 앞(화면 순서의 마지막)을 누른다
+            var hero = Battle.leftSideSprites.First(s => s.skillCoolButton == button).creature;
 
-            hero.remainCoolTime = 5f;
-            GameRun.Do("tap SkillCoolButton.TouchedButton");
-            Assert.InRange((float)hero.remainCoolTime, 4f, 5f);
+            GameRun.Do("click SkillCoolButton");
 
-            hero.remainCoolTime = 0f;
-            GameRun.Do("tap SkillCoolButton.TouchedButton");
             Assert.True(hero.remainCoolTime > 0f);
             GameRun.RunUntil(() => hero.status == Creature.Status.Cast, 2);
+            Assert.False(button.button.interactable);
         }
 
-        // J5: with the top panel's auto-skill toggle on, heroes cast their active skills on their own
+        // J5: the auto-skill lock answers until the first return to the village; then the toggle lets heroes cast on their own
         [Fact]
-        public void AutoSkillToggleLetsHeroesCast()
+        public void AutoSkillIsLockedUntilAReturnThenHeroesCastOnTheirOwn()
+        {
+            HudTests.BootDebug();
+            Assert.Contains("village return", GameRun.Do("click autoSkillLockButton", "screen MFMsgBox"));
+            GameRun.Do("click OkButton", "click RebirthButton");
+            GameRun.RunUntil(() => SceneManager.GetActiveScene().name == "IntroScene", 10);
+            GameRun.Do("wait 1", "click LoginButton");
+            GameRun.RunUntil(GameRun.Playing, 60);
+            Assert.False(TopPanel.Instance.autoSkillLockButton.gameObject.activeSelf);
+
+            GameRun.Do("click autoSkillToggle");
+
+            Assert.True(TopPanel.Instance.IsAutoSkill());
+            GameRun.RunUntil(() => Battle.leftSideSprites.Any(s => s.creature != null && s.creature.status == Creature.Status.Cast), 60);
+        }
+
+        // J6: a dungeon's reward box opens at a touch on its screen point (before it would open itself), and its drops reach the player
+        [Fact]
+        public void TouchedTreasureBoxDropsReachThePlayer()
         {
             GameRun.Boot();
-            TopPanel.Instance.autoSkillToggle.isOn = true;
-            GameRun.Do("tap TopPanel.ChangedAutoSkillToggle");
+            GameRun.RunUntil(() => Battle.GetAllLiveEnemyCount() > 0 && !Battle.stageInfo.isEndStage, 30);
+            GameRun.Do("click DungeonListTab", "click DungeonWeekListTab", "click selectButton", "click Level2/FreeButton");
+            GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.WeekDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
+            var reward = (Jewel)Battle.stageInfo.GetFirstTreasure();
+            double before = Player.main.GetJewel(reward.type);
+            DungeonTests.KillAll(Battle.rightSideSprites);
+            GameRun.RunUntil(() => UnityEngine.Object.FindObjectOfType<TreasureBox>() != null, 10);
+            var box = UnityEngine.Object.FindObjectOfType<TreasureBox>();
 
-            GameRun.RunUntil(() => BattleField.Instance.leftSideSprites.Any(s => s.creature != null && s.creature.status == Creature.Status.Cast), 60);
+            var point = Regex.Match(GameRun.Do("screen"), @"TreasureBox: touch at (\S+ \S+)");
+            GameRun.Do("touch " + point.Groups[1].Value);
+
+            GameRun.RunUntil(() => box.isOpenCompleted, 2);  // 저절로는 4초 뒤에 열린다
+            GameRun.RunUntil(() => Player.main.GetJewel(reward.type) >= before + reward.count, 20);
         }
-    
-        // J6: a tapped treasure box opens, and its drops fly to the currency bar and reach Player
+
+        // J7: while the operator's potion event runs, a super potion speeds the heroes up and its icon shows; back after the event, both are gone
         [Fact]
-        public void TappedTreasureBoxDropsReachThePlayer()
+        public void PotionEventSpeedsUpWithItsIconUntilItEnds()
         {
-            GameRun.Boot();
-            GameRun.Do("wait 3");
-            double diamonds = Player.main.GetJewel(Jewel.Type.Diamond);
-            var box = TreasureBox.Create(new Jewel(Jewel.Type.Diamond, 3d, "Test"), new Vector2(2f, 0f), false, false);
+            var eventEnd = new DateTime(2024, 1, 31, 0, 0, 0, DateTimeKind.Utc);  // operator.json 의 물약 이벤트가 끝나는 때
+            string device = "test-" + Guid.NewGuid().ToString("N"), prefs = Path.Combine(Path.GetTempPath(), device + ".json");
+            GameServer.Server.TimeShift = eventEnd.AddHours(-1) - DateTime.UtcNow;
+            try
+            {
+                GameRun.Boot(device, prefs);
+                GameRun.RunUntil(() => Player.main.superPotionRemainTime > 0, 10);
+                Assert.Contains("1 min", GameRun.Do("wait 2", "screen BuffPanel"));
+                Assert.Equal(2f, (float)Player.main.speedUpRate);
 
-            box.OnTouched();
-
-            GameRun.RunUntil(() => box.isOpenCompleted && Player.main.GetJewel(Jewel.Type.Diamond) == diamonds + 3, 20);
+                GameRun.Do("quit");
+                GameServer.Server.TimeShift += TimeSpan.FromHours(2);
+                GameRun.Boot(device, prefs);
+                Assert.DoesNotContain("min", GameRun.Do("wait 2", "screen BuffPanel"));
+                Assert.Equal(1f, (float)Player.main.speedUpRate);
+            }
+            finally
+            {
+                GameServer.Server.TimeShift = TimeSpan.Zero;
+            }
         }
-    
 
-        // J7: a super potion speeds the heroes up for its time, and its buff icon counts the minutes down
-        [Fact]
-        public void SuperPotionSpeedsUpAndItsIconCountsDown()
-        {
-            GameRun.Boot();
-
-            WorldManager.Instance.AddSuperPotion(120f, true);
-            Assert.Contains("2 min", GameRun.Do("wait 2", "screen BuffPanel"));
-            Assert.True(Player.main.speedUpRate > 1f);
-            Assert.Contains("1 min", GameRun.Do("wait 70", "screen BuffPanel"));
-            Assert.DoesNotContain("min", GameRun.Do("wait 60", "screen BuffPanel"));
-            Assert.Equal(1f, (float)Player.main.speedUpRate);
-        }
-    
-
-        // J8: with the last play time set back an hour, the "while you were away" panel lists the stages played and Player holds the rewards
+        // J8: back an hour after leaving, the "while you were away" panel lists the stages played and Player holds the rewards
         [Fact]
         public void OfflineProgressReportsStagesAndGrantsRewards()
         {
-            GameRun.Boot();
-            GameRun.Do("wait 2");
+            string device = "test-" + Guid.NewGuid().ToString("N"), prefs = Path.Combine(Path.GetTempPath(), device + ".json");
+            GameRun.Boot(device, prefs);
+            GameRun.Do("wait 2", "quit");
             double gold = Player.main.GetJewel(Jewel.Type.Gold);
+            GameServer.Server.TimeShift = TimeSpan.FromHours(1);
+            try
+            {
+                GameRun.Boot(device, prefs);
+                string screen = GameRun.Do("wait 2", "screen BackgroundPlayPanel");
 
-            Player.main.previousDateTime = MFHttpManager.ServerNow.AddHours(-1);
-            string screen = GameRun.Do("wait 2", "screen BackgroundPlayPanel");
-
-            Assert.Contains("Log0: STAGE", screen);
-            Assert.True(Player.main.GetJewel(Jewel.Type.Gold) > gold);
+                Assert.Contains("Log0: STAGE", screen);
+                Assert.True(Player.main.GetJewel(Jewel.Type.Gold) > gold);
+                GameRun.Do("click BackgroundPlayPanel/CloseButton");
+                Assert.Null(EngineHost.FindActive<BackgroundPlayPanel>());
+            }
+            finally
+            {
+                GameServer.Server.TimeShift = TimeSpan.Zero;
+            }
         }
     }
 }

@@ -24,20 +24,22 @@ namespace Game.Tests
         }
 
         /// <summary>Kills the living sprites of a side, as a hit does.</summary>
-        static void KillAll(System.Collections.Generic.List<CreatureSprite> sprites)
+        internal static void KillAll(System.Collections.Generic.List<CreatureSprite> sprites)
         {
             foreach (var sprite in sprites.Where(s => s.creature.IsLive()).ToList())
             {
                 sprite.creature.hp = 0;
-                try
-                {
-                    sprite.Die();
-                }
-                catch (System.Exception e)
-                {
-                    Debug.LogException(e); // 전투 쪽 예외는 Unity 처럼 기록만 (B1 이 고치는 중)
-                }
+                sprite.Die();
             }
+        }
+
+        /// <summary>Enters today's week dungeon at level 2 by its free button, from an expedition stage under way.</summary>
+        static void EnterWeekDungeon()
+        {
+            GameRun.RunUntil(() => Battle.GetAllLiveEnemyCount() > 0 && !Battle.stageInfo.isEndStage, 30);  // 원정 스테이지가 넘어가는 중이 아닐 때
+            OpenDungeonTab("DungeonWeekList");
+            GameRun.Do("click selectButton", "click Level2/FreeButton");
+            GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.WeekDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
         }
 
         [Fact]
@@ -88,14 +90,10 @@ namespace Game.Tests
         public void WeekDungeonOfTodayIsEnteredCountedAndReenteredForItsPrice()
         {
             GameRun.Boot();
-            GameRun.RunUntil(() => Battle.GetAllLiveEnemyCount() > 0 && !Battle.stageInfo.isEndStage, 30);  // 원정 스테이지가 넘어가는 중이 아닐 때
-            OpenDungeonTab("DungeonWeekList");
-            var today = Today();
-            GameRun.Do("click selectButton", "click Level2/FreeButton");
-            GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.WeekDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
+            EnterWeekDungeon();
             KillAll(Battle.rightSideSprites);
             GameRun.RunUntil(() => Player.main.weekDungeonRewards.Count == 1, 30);
-            today = Today();
+            var today = Today();
             Assert.Contains("(1", today.dayOfWeekText.text);
 
             Player.main.VerifyAction(() => Player.main.diamond = 100);
@@ -112,9 +110,7 @@ namespace Game.Tests
         public void DungeonHudRevivesAllHeroesForItsPriceAndLeavesToTheExpedition()
         {
             GameRun.Boot();
-            var stage = Stage.CreateWeekDungeonStage(2, Jewel.Type.WpnStone);
-            Battle.StartStage(stage);
-            GameRun.RunUntil(() => Battle.GetAllLiveEnemyCount() > 0, 30);
+            EnterWeekDungeon();
             KillAll(Battle.leftSideSprites);
             var hud = SceneSingleton<DungeonDetailPanel>.Instance;
             Assert.True(hud.retryButton.gameObject.activeSelf);
@@ -137,13 +133,12 @@ namespace Game.Tests
             string device = "test-" + System.Guid.NewGuid().ToString("N");
             GameRun.Boot(device);
             OpenDungeonTab("DungeonMapList");
-            GameRun.Do("tap DungeonMapList.TouchedReturnButton");
-            Assert.Contains("50", GameRun.Do("screen MFMsgBox"));
+            Assert.Contains("50", GameRun.Do("click ReturnButton", "screen MFMsgBox"));
             PressOk();
 
             Player.main.ClearStage(60);
             double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount(60, 1);
-            GameRun.Do("tap DungeonMapList.TouchedReturnButton", "tap NextFellowshipPanel.TouchedOkButton");
+            GameRun.Do("click ReturnButton", "click NextFellowshipPanel/OkButton");
             Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
 
             GameRun.Boot(device);
@@ -162,8 +157,7 @@ namespace Game.Tests
             Player.main.VerifyAction(() => Player.main.diamond = 100);
             double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount(60, 2);
             OpenDungeonTab("DungeonMapList");
-            GameRun.Do("tap DungeonMapList.TouchedReturnButton");
-            EngineHost.FindActive<NextFellowshipPanel>().doubleButton.OnTouched();
+            GameRun.Do("click ReturnButton", "click doubleButton/button");
             PressOk();
             Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
 

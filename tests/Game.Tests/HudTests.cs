@@ -3,7 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Text.RegularExpressions;
+using CodeStage.AntiCheat.ObscuredTypes;
 using Datas;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -12,10 +13,41 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class HudTests
+    public class HudTests : IDisposable
     {
         static MFMsgBox MsgBox() { return EngineHost.FindActive<MFMsgBox>(); }
+        static BattleField Battle { get { return SceneSingleton<BattleField>.Instance; } }
 
+        /// <summary>A start in a debug build (UNITY_DEBUG=1) through the intro's debug login panel, up to the main scene with the debug panel.</summary>
+        internal static void BootDebug()
+        {
+            GameRun.Boot();
+            Environment.SetEnvironmentVariable("UNITY_DEBUG", "1");
+            EngineHost.Reset();
+            EngineHost.LoadScene("CompanyScene");
+            GameRun.RunUntil(() => SceneManager.GetActiveScene().name == "IntroScene", 30);
+            GameRun.Do("wait 1", "click LoginButton");
+            GameRun.RunUntil(GameRun.Playing, 60);
+        }
+
+        /// <summary>Back to a release build, time running (after a debug build or a pausing dialog).</summary>
+        internal static void EndDebug()
+        {
+            Environment.SetEnvironmentVariable("UNITY_DEBUG", null);
+            GameManager.isDebug = false;
+            GameManager.TimeResumeImmediately();
+        }
+
+        public void Dispose() { EndDebug(); }
+
+        /// <summary>Through the first tutorial as a player does: the message, then the equipment tab the arrow points at.</summary>
+        static void PlayTutorial()
+        {
+            GameRun.RunUntil(() => TutorialManager.Instance.messageBoxPanel.activeInHierarchy, 5);
+            GameRun.Do("click MessageBoxPanel", "wait 0.1", "click MessageBoxPanel", "wait 1", "click BottomPanel/EquipListTab");
+        }
+
+        // J27: the message types out (a press shows it whole), the arrow step ends at a press on its target, and it is not shown again
         [Fact]
         public void TutorialTypesTheMessageThenWaitsForTheArrowTargetAndIsNotShownAgain()
         {
@@ -28,18 +60,13 @@ namespace Game.Tests
             Assert.StartsWith(text.text, script);
             Assert.NotEqual(script, text.text);
 
-            GameRun.Do("tap TutorialManager.OnClickMessageBox", "wait 0.1");
+            GameRun.Do("click MessageBoxPanel", "wait 0.1");
             Assert.Equal(script, text.text);
-            GameRun.Do("tap TutorialManager.OnClickMessageBox", "wait 1");
+            GameRun.Do("click MessageBoxPanel", "wait 1");
             Assert.True(manager.arrowPanel.activeSelf && !manager.messageBoxPanel.activeSelf);
             Assert.True(manager.gameObject.activeSelf);
 
-            // 화살표가 가리키는 장비 탭을 누른다
-            var tab = GameObject.Find("EquipListTab").GetComponent<UITab>();
-            tab.Select();
-            tab.isOn = true;
-            EngineHost.SetMouse(Vector3.zero, true);
-            GameRun.Do("wait 0.1");
+            GameRun.Do("click BottomPanel/EquipListTab");
             Assert.False(manager.gameObject.activeSelf);
             Assert.Equal(1, PlayerPrefs.GetInt("TutorialEquipTab", 0));
 
@@ -49,52 +76,54 @@ namespace Game.Tests
             Assert.False(Resources.FindObjectsOfTypeAll<TutorialScenario>().Single(s => s.gameObject.scene.IsValid()).gameObject.activeSelf);
         }
 
+        // J28: taps on empty ground raise the anti-bot rate at the next check (each minute in a debug build); the next stat-up
+        // then shows the puzzle, whose piece snaps back when dropped off the target and pays a diamond on it
         [Fact]
-        public void BotBlockPuzzleSnapsBackOnAMissAndClosesWithItsRewardOnTheTarget()
+        public void TapsOnEmptyGroundBringThePuzzleThatSnapsBackOnAMissAndPaysOnTheTarget()
         {
-            GameRun.Boot();
-            BotBlockPanel.AddBotBlockRate(1);
-            bool completed = false;
-            BotBlockPanel.CheckAndShow(() => completed = true);
-            GameRun.Do("wait 0.2");
-            var panel = EngineHost.FindActive<BotBlockPanel>();
-            Assert.NotNull(panel);
-            var source = panel.botBlockSource.transform;
-            var target = panel.targetImage.transform.position;
+            BootDebug();
+            for (int i = 0; i < 6; i++)
+                GameRun.Do("touch 360 1270");
+            GameRun.Do("wait 61");
+            Assert.Equal(1f, ObscuredPrefs.GetFloat("BotBlockRateKey"));
+
+            GameRun.Do("click AtkStatButton");
+            GameRun.RunUntil(() => EngineHost.FindActive<BotBlockPanel>() != null && EngineHost.FindActive<BotBlockSource>() != null, 2);
+            string screen = GameRun.Do("screen BotBlockPanel");
+            string from = Regex.Match(screen, @"Source: drag from (\S+ \S+)").Groups[1].Value, to = Regex.Match(screen, @"Target: drop at (\S+ \S+)").Groups[1].Value;
+            var source = EngineHost.FindActive<BotBlockSource>().transform;
             var start = source.position;
 
-            GameRun.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag BotBlockSource {0} 800", target.x));
+            GameRun.Do("drag BotBlockSource " + from.Split(' ')[0] + " 800");
             Assert.Equal(start, source.position);
-            Assert.False(completed);
+            Assert.NotNull(EngineHost.FindActive<BotBlockPanel>());
 
             double diamond = Player.main.diamond;
-            GameRun.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag BotBlockSource {0} {1}", target.x, target.y));
-            Assert.True(completed);
+            GameRun.Do("drag BotBlockSource " + to);
             Assert.Equal(diamond + 1, (double)Player.main.diamond);
             Assert.Null(EngineHost.FindActive<BotBlockPanel>());
         }
 
+        // J29: the top panel shows the stage and its information (folded by its button), the currency bar the gold, the tip bar
+        // turns its tips, and an equipment drop that reaches the bag is told in a notification
         [Fact]
         public void HudShowsStageCurrenciesTipsAndNotifications()
         {
             GameRun.Boot();
-            Assert.Contains("stageText: STAGE 1", GameRun.Do("wait 0.5", "screen TopPanel"));
-            SceneSingleton<BattleField>.Instance.StartStage(Player.main.GetStage(3));
-            GameRun.Do("wait 0.5");
-            Assert.Contains("stageText: STAGE 3", GameRun.Do("screen TopPanel"));
-
-            Player.main.AddJewel(123456, Jewel.Type.Diamond, string.Empty, "Test", true);
-            GameRun.Do("wait 0.1");
-            Assert.Contains(Player.main.GetJewelString(Jewel.Type.Diamond), GameRun.Do("screen TreasureBar"));
+            string top = GameRun.Do("wait 0.5", "screen TopPanel");
+            Assert.Contains("stageText: STAGE 1", top);
+            Assert.Contains("offensiveSumText: ", top);
+            Assert.DoesNotContain("offensiveSumText: ", GameRun.Do("click FoldingInformationButton", "screen TopPanel"));
 
             var tip = EngineHost.FindActive<TipBar>().tipText;
             GameRun.RunUntil(() => tip.text.Length > 0, 5);
             string first = tip.text;
             GameRun.RunUntil(() => tip.text != first && tip.text.Length > 0, 15);
 
-            SceneSingleton<TopPanel>.Instance.AddNotificationText("Bag is full");
-            GameRun.Do("wait 0.3");
-            Assert.Contains("Bag is full", GameRun.Do("screen NotificationPanel"));
+            GameRun.RunUntil(() => GameRun.Do("screen NotificationPanel").Contains("New equipment was added to your bag."), 60);
+            GameRun.RunUntil(() => Battle.stageInfo.level == 2, 120);
+            Assert.Contains("stageText: STAGE 2", GameRun.Do("wait 0.5", "screen TopPanel"));
+            Assert.Contains(": " + Player.main.GetJewelString(Jewel.Type.Gold), GameRun.Do("screen TreasureBar"));
         }
 
         [Fact]
@@ -113,104 +142,98 @@ namespace Game.Tests
             Assert.Equal(diamond + 100, (double)Player.main.diamond);
         }
 
+        // J30: the tutorial holds the back key; without a popup, Escape asks to quit, Escape again closes the question, OK quits
         [Fact]
         public void BackKeyClosesTheTopPopupOrAsksToQuit()
         {
             GameRun.Boot();
+            GameRun.RunUntil(() => TutorialManager.Instance.gameObject.activeSelf, 5);
+            GameRun.Do("key Escape");
+            Assert.Null(MsgBox());
+            Assert.True(TutorialManager.Instance.gameObject.activeSelf);
+            PlayTutorial();
+
             GameRun.Do("key Escape");
             Assert.Contains("Quit the game?", MsgBox().contentText.text);
             GameRun.Do("key Escape");
             Assert.Null(MsgBox());
             Assert.False(EngineHost.QuitRequested);
 
-            GameRun.Do("key Escape");
-            MsgBox().okButton.onClick.Invoke();
+            GameRun.Do("key Escape", "click OkButton");
             Assert.True(EngineHost.QuitRequested);
         }
 
+        // J31: a clock set back is logged, counted and saved; from the tenth time on it is also reported in a dialog that stops time
         [Fact]
-        public void DetectedCheatIsLoggedSavedAndReported()
+        public void ClockSetBackIsLoggedSavedAndReportedOnceItAddsUp()
         {
-            GameRun.Boot();
-            typeof(GameManager).GetMethod("OnCheatingDetected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Singleton<GameManager>.Instance, null);
-            GameRun.Do("wait 0.1");
-            Assert.Equal(1000, (int)Player.main.detectedHack);
-            Assert.Contains("MC;", DataManager.LoadJson<Player>(DataManager.SaveKey + AccountManager.Instance.account.playerId).hackLogs);
+            BootDebug();
+            GameRun.Do("type timeField -2");
+            for (int i = 0; i < 10; i++)
+                GameRun.Do("click AddHourButton", "wait 3");  // 저장 응답이 서버 시간으로 되돌린 뒤에 다시
+            Assert.Equal(100, (int)Player.main.detectedHack);
+            Assert.Null(MsgBox());
+
+            GameRun.Do("click AddHourButton", "wait 3");
+            Assert.Equal(110, (int)Player.main.detectedHack);
+            Assert.Contains("S6;", DataManager.LoadJson<Player>(DataManager.SaveKey + AccountManager.Instance.account.playerId).hackLogs);
             Assert.Equal(0f, Time.timeScale);
             Assert.True(MsgBox().cancelButton.gameObject.activeSelf);
-            GameManager.TimeResumeImmediately();
         }
 
+        // J32: each debug panel control does what it says, its number fields filled by typing
         [Fact]
-        public void DebugPanelHandlersDoWhatTheySay()
+        public void DebugPanelControlsDoWhatTheySay()
         {
-            GameRun.Boot();
-            Environment.SetEnvironmentVariable("UNITY_DEBUG", "1");
-            try
-            {
-                // 디버그 빌드로 다시 시작: 인트로의 디버그 로그인 패널에서 로그인
-                EngineHost.Reset();
-                EngineHost.LoadScene("CompanyScene");
-                GameRun.RunUntil(() => EngineHost.FindActive<IntroScene>() != null, 30);
-                GameRun.Do("wait 1", "tap IntroScene.TouchedLoginButton");
-                GameRun.RunUntil(() => SceneSingleton<BattleField>.Instance != null && SceneSingleton<BattleField>.Instance.stageInfo != null, 60);
-                var panel = EngineHost.FindActive<DebugPanel>();
+            BootDebug();
 
-                panel.moneyField.text = "5000";
-                GameRun.Do("tap DebugPanel.TouchedMoney");
-                Assert.Equal(5000, (double)Player.main.gold);
-                Assert.Equal(5000, (double)Player.main.diamond);
+            GameRun.Do("type moneyField 5000", "click MoneyButton");
+            Assert.Equal(5000, (double)Player.main.gold);
+            Assert.Equal(5000, (double)Player.main.diamond);
 
-                panel.speedField.text = "3";
-                GameRun.Do("tap DebugPanel.TouchedSpeedButton");
-                Assert.Equal(3f, Time.timeScale);
-                panel.speedField.text = "1";
-                GameRun.Do("tap DebugPanel.TouchedSpeedButton");
+            GameRun.Do("type speedField 3", "click SpeedButton");
+            Assert.Equal(3f, Time.timeScale);
+            GameRun.Do("type speedField 1", "click SpeedButton");
 
-                panel.stageJumpField.text = "7";
-                GameRun.Do("tap DebugPanel.TouchedStageJumpButton", "wait 0.5");
-                Assert.Equal(7, (int)SceneSingleton<BattleField>.Instance.stageInfo.level);
+            GameRun.Do("click autoStatToggle", "wait 4");
+            Assert.Contains(Player.main.GetHeroes(Creature.Type.Battle), h => h.atkStat > 0);
+            GameRun.Do("click autoStatToggle");
 
-                GameRun.RunUntil(() => SceneSingleton<BattleField>.Instance.rightSideSprites.Any(s => s.creature.IsLive()), 30);
-                GameRun.Do("tap DebugPanel.TouchedStageUpButton");
-                Assert.DoesNotContain(SceneSingleton<BattleField>.Instance.rightSideSprites, s => s.creature.IsLive());
+            GameRun.Do("type stageJumpField 7", "click StageJumpButton", "wait 0.5");
+            Assert.Equal(7, (int)Battle.stageInfo.level);
+            GameRun.RunUntil(() => Battle.rightSideSprites.Any(s => s.creature.IsLive()), 30);
+            GameRun.Do("click StageUpButton");
+            Assert.DoesNotContain(Battle.rightSideSprites, s => s.creature.IsLive());
 
-                var before = Player.main.previousDateTime;
-                panel.timeField.text = "60";
-                GameRun.Do("tap DebugPanel.TouchedTimeButton");
-                Assert.Equal(before.AddMinutes(-60), Player.main.previousDateTime);
+            Assert.Contains("Log0: STAGE", GameRun.Do("type timeField 60", "click TimeButton", "wait 2", "screen BackgroundPlayPanel"));
+            GameRun.Do("click BackgroundPlayPanel/CloseButton");
+            var now = MFHttpManager.ServerNow;
+            GameRun.Do("type timeField 1", "click AddHourButton");
+            Assert.True((MFHttpManager.ServerNow - now).TotalMinutes >= 59);
 
-                var now = MFHttpManager.ServerNow;
-                GameRun.Do("tap DebugPanel.TouchedAddHourButton");
-                Assert.True((MFHttpManager.ServerNow - now).TotalMinutes >= 59);
+            GameRun.Do("click SaveButton", "wait 0.5");
+            Assert.Equal(-1, (int)DataManager.LoadJson<Player>(DataManager.SaveKey + AccountManager.Instance.account.playerId).weekDungeonTry);
 
-                GameRun.Do("tap DebugPanel.TouchedSaveButton", "wait 0.5");
-                Assert.Equal(-1, (int)DataManager.LoadJson<Player>(DataManager.SaveKey + AccountManager.Instance.account.playerId).weekDungeonTry);
+            GameRun.Do("click debugToggle");
+            Assert.False(GameManager.isDebug);
+            Assert.Contains("no active", GameRun.Do("click SaveButton"));
+            GameRun.Do("click debugToggle");
+            Assert.True(GameManager.isDebug);
 
-                int fellowship = Player.main.fellowshipCount;
-                GameRun.Do("tap DebugPanel.TouchedRebirthButton", "wait 1");
-                Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
-                GameRun.Do("tap IntroScene.TouchedLoginButton");
-                GameRun.RunUntil(() => EngineHost.FindActive<DebugPanel>() != null && SceneSingleton<BattleField>.Instance.stageInfo != null, 60);
-                Assert.Equal(fellowship + 1, (int)Player.main.fellowshipCount);
+            int fellowship = Player.main.fellowshipCount;
+            GameRun.Do("click RebirthButton", "wait 1");
+            Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
+            GameRun.Do("click LoginButton");
+            GameRun.RunUntil(GameRun.Playing, 60);
+            Assert.Equal(fellowship + 1, (int)Player.main.fellowshipCount);
 
-                GameRun.Do("tap DebugPanel.TouchedIntroButton", "wait 1");
-                Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
-                GameRun.Do("tap IntroScene.TouchedLoginButton");
-                GameRun.RunUntil(() => EngineHost.FindActive<DebugPanel>() != null && SceneSingleton<BattleField>.Instance.stageInfo != null, 60);
+            GameRun.Do("click IntroButton", "wait 1");
+            Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
+            GameRun.Do("click LoginButton");
+            GameRun.RunUntil(GameRun.Playing, 60);
 
-                GameRun.Do("tap DebugPanel.TouchedNewButton");
-                MsgBox().okButton.onClick.Invoke();
-                GameRun.Do("wait 0.5");
-                MsgBox().okButton.onClick.Invoke();
-                Assert.True(EngineHost.QuitRequested);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("UNITY_DEBUG", null);
-                GameManager.isDebug = false;
-                GameManager.TimeResumeImmediately();
-            }
+            GameRun.Do("click NewButton", "click OkButton", "wait 0.5", "click OkButton");
+            Assert.True(EngineHost.QuitRequested);
         }
     }
 }

@@ -64,11 +64,11 @@ namespace UnityEngine
             return new AnimatorStateInfo { shortNameHash = StringToHash(CurrentState()) };
         }
 
-        /// <summary>Advances every active Animator by one frame (the frame loop calls it after Update and coroutines, before LateUpdate).</summary>
+        /// <summary>Advances every active Animator by one frame (the frame loop calls it after Update and coroutines, before LateUpdate); one whose object is being destroyed sends no more clip events.</summary>
         internal static void UpdateAll()
         {
             foreach (Animator animator in Engine.FindAll(typeof(Animator), false))
-                if (animator.enabled && !animator.destroyed) animator.Step();
+                if (animator.enabled && !animator.destroyed && !Engine.IsDestroying(animator.gameObject)) animator.Step();
         }
 
         void Step()

@@ -195,6 +195,9 @@ namespace UnityEngine
             else if (!destroyQueue.Contains(obj)) destroyQueue.Add(obj);
         }
 
+        /// <summary>Destroy was called on the object this frame (it goes at the frame's end).</summary>
+        internal static bool IsDestroying(GameObject go) { return destroyQueue.Contains(go); }
+
         internal static void ProcessDestroys()
         {
             for (int i = delayedDestroys.Count - 1; i >= 0; i--)
