@@ -46,8 +46,7 @@ public class QuestList : MonoBehaviour
 
         Datas.Player.main.CheckForResetTimeContents();
 
-        if (Datas.Player.main.questValues["QuestDayLogin"] < 1)
-            Datas.Player.main.AddQuestValue("QuestDayLogin", 1);
+        Datas.Player.main.AddQuestValue("QuestDayLogin", 1);
 
         this.UpdateUI();
     }

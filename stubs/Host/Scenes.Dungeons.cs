@@ -85,12 +85,13 @@ namespace Host
             OnClick(buyButton.button, buyButton, nameof(buyButton.OnTouched));
         }
 
-        /// <summary>Sets a button's OnClick as the prefab does: kept as target and method name, so each copy calls its own target.</summary>
-        static void OnClick(Button button, Component target, string method)
+        /// <summary>Sets a button's OnClick as the prefab does: kept as target, method name and its argument if any, so each copy calls its own target.</summary>
+        static void OnClick(Button button, Component target, string method, object argument = null)
         {
             var onClick = button.gameObject.AddComponent<PrefabOnClick>();
             onClick.target = target;
             onClick.method = method;
+            onClick.argument = argument;
         }
 
         static ScrollRect ScrollList(GameObject owner)
@@ -106,10 +107,17 @@ namespace Host
     {
         public Component target;
         public string method;
+        public object argument;
 
         void Awake()
         {
-            GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method));
+            if (argument == null)
+            {
+                GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method));
+                return;
+            }
+            var call = target.GetType().GetMethod(method, new[] { argument.GetType() });
+            GetComponent<Button>().onClick.AddListener(() => call.Invoke(target, new[] { argument }));
         }
     }
 }

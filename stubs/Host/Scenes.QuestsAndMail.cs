@@ -1,6 +1,8 @@
-// Stand-in for the scene parts and prefabs of the quests and the mailbox (quest tabs and lists, mailbox panel,
-// grade box panel): the scroll contents and tabs the placeholders cannot know.
+// Stand-in for the scene parts and prefabs of the quests and the mailbox (quest tabs, lists and rows, mailbox button,
+// panel, rows and mail detail, grade box panel): the scroll contents, tabs and buttons with the OnClick their
+// prefabs hold, which the placeholders cannot know.
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -8,11 +10,36 @@ namespace Host
     {
         static partial void RegisterQuestsAndMail()
         {
+            EngineHost.RegisterPrefab("Prefabs/UI/QuestListItem", () =>
+            {
+                var item = Make<QuestListItem>();
+                item.rewardButton = Child(item.gameObject, "rewardButton", typeof(Button)).GetComponent<Button>();
+                item.buttonText = Child(item.rewardButton.gameObject, "buttonText", typeof(Text)).GetComponent<Text>();
+                OnClick(item.rewardButton, item, nameof(item.TouchedRewardButton));
+                return item.gameObject;
+            });
             EngineHost.RegisterPrefab("Prefabs/UI/MailBoxPanel", () =>
             {
                 var panel = Make<MailBoxPanel>();
                 panel.scrollRect = ScrollList(panel.gameObject);
+                OnClick(Child(panel.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.Hide));
+
+                // 메일 상세 (받기, 닫기)
+                var detail = Make<MailListDetail>(panel.transform);
+                detail.gameObject.SetActive(false);
+                detail.rewardButton = Child(detail.gameObject, "RewardButton", typeof(Button)).GetComponent<Button>();
+                detail.rewardButtonText = Child(detail.rewardButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+                OnClick(detail.rewardButton, detail, nameof(detail.TouchedRewardButton));
+                OnClick(Child(detail.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), detail, nameof(detail.TouchedCloseButton));
+                panel.mailListDetail = detail;
                 return panel.gameObject;
+            });
+            EngineHost.RegisterPrefab("Prefabs/UI/MailListItem", () =>
+            {
+                var item = Make<MailListItem>();
+                item.canvasGroup = item.gameObject.AddComponent<CanvasGroup>();
+                OnClick(Child(item.gameObject, "DetailButton", typeof(Button)).GetComponent<Button>(), item, nameof(item.TouchedDetailButton));
+                return item.gameObject;
             });
         }
 
@@ -26,7 +53,14 @@ namespace Host
             ScrollList(week);
             Tabs(questList, day, week);
             questList.GetComponent<QuestList>().tabs = questList.GetComponent<TabManagement>().mainTabs;
-            Panel<GradeBoxPanel>(ui);
+
+            // 상단 메일함 버튼
+            var topPanel = ui.GetComponentInChildren<TopPanel>(true);
+            OnClick(Child(topPanel.gameObject, "MailBoxButton", typeof(Button)).GetComponent<Button>(), topPanel, nameof(topPanel.TouchedMailBoxButton));
+
+            // 장비상자: 닫기
+            var gradeBox = Panel<GradeBoxPanel>(ui).GetComponent<GradeBoxPanel>();
+            OnClick(Child(gradeBox.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), gradeBox, nameof(gradeBox.TouchedCloseButton));
         }
     }
 }
