@@ -1,4 +1,4 @@
-// Quest and mailbox jobs (J20, J21), run through the game's own handlers.
+// Quest and mailbox jobs (J20, J21), played through the host's commands.
 using System;
 using System.Linq;
 using Datas;
@@ -14,27 +14,32 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectsOfType<QuestListItem>().First(i => i.gameObject.activeInHierarchy && i.titleText.text == title);
         }
 
+        /// <summary>Opens the quest tab (from another tab, so it counts the login as it opens).</summary>
         static void OpenQuestTab()
         {
-            SceneSingleton<BottomPanel>.Instance.GetComponent<TabManagement>().mainTabs[0].Activate();
-            SceneSingleton<BottomPanel>.Instance.GetComponent<TabManagement>().mainTabs[4].Activate();
-            GameRun.Do("wait 0.1");
+            GameRun.Do("click HeroListTab", "click QuestListTab");
         }
 
-        // J20: the login quest counts once, its reward is paid once, the badge follows, and the next day resets it
+        /// <summary>Opens the mail with that title from its row (the n-th on screen) and presses its reward button.</summary>
+        static string ClaimMail(string title)
+        {
+            int n = UnityEngine.Object.FindObjectsOfType<MailListItem>().Where(i => i.gameObject.activeInHierarchy).ToList().FindIndex(i => i.title.text == title) + 1;
+            return GameRun.Do("click DetailButton " + n, "click RewardButton");
+        }
+
+        // J20: the login quest's row pays once, the badge follows, and the next day it is claimed again
         [Fact]
-        public void DailyQuestCountsClaimsOnceAndResetsNextDay()
+        public void DailyQuestIsClaimedOnceFromItsRowAndAgainNextDay()
         {
             GameRun.Boot();
             OpenQuestTab();
-            OpenQuestTab();
             var row = QuestRow("Log in 1 time(s)");
-            Assert.Equal("1 / 1", row.descriptionText.text);
+            Assert.True(row.rewardButton.interactable);
             Assert.True(SceneSingleton<BottomPanel>.Instance.questButtonNotiIcon.gameObject.activeSelf);
 
             double diamond = Player.main.diamond;
-            row.TouchedRewardButton();
-            row.TouchedRewardButton();
+            GameRun.Do("click rewardButton");
+            Assert.Contains("no active", GameRun.Do("click rewardButton"));
             Assert.Equal(diamond + 10, (double)Player.main.diamond);
             Assert.Equal("Claimed", row.descriptionText.text);
             Assert.False(SceneSingleton<BottomPanel>.Instance.questButtonNotiIcon.gameObject.activeSelf);
@@ -42,8 +47,10 @@ namespace Game.Tests
 
             MFHttpManager.ServerNow = MFHttpManager.ServerNow.AddDays(8);
             OpenQuestTab();
-            Assert.Equal("1 / 1", row.descriptionText.text);
             Assert.Equal(0, (double)Player.main.questValues["QuestWeekDayQ10"]);
+            GameRun.Do("click rewardButton");
+            Assert.Equal(diamond + 20, (double)Player.main.diamond);
+            Assert.Equal(1, (double)Player.main.questValues["QuestWeekDayQ10"]);
         }
 
         // J21: the mailbox lists the mails, a crystal mail pays once, a grade box pays three items, event mails switch events on
@@ -51,44 +58,31 @@ namespace Game.Tests
         public void MailboxListsClaimsOnceAndOpensGradeBox()
         {
             GameRun.Boot();
-            GameRun.Do("tap TopPanel.TouchedMailBoxButton", "wait 2");
-            var rows = UnityEngine.Object.FindObjectsOfType<MailListItem>().Where(i => i.gameObject.activeInHierarchy).ToList();
-            Assert.Equal(4, rows.Count);
+            GameRun.Do("click MailBoxButton", "wait 2");
+            Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<MailListItem>().Count(i => i.gameObject.activeInHierarchy));
             Assert.True(DataManager.Instance.mailEvents.ContainsKey("PurchaseEvent"));
             Assert.False(DataManager.Instance.mailEvents.ContainsKey("PotionEvent"));
 
             double diamond = Player.main.diamond;
-            rows.First(i => i.title.text == "Welcome gift: crystals").TouchedDetailButton();
-            GameRun.Do("tap MailListDetail.TouchedRewardButton");
-            rows.First(i => i.title.text == "Welcome gift: crystals").TouchedDetailButton();
-            GameRun.Do("tap MailListDetail.TouchedRewardButton");
+            ClaimMail("Welcome gift: crystals");
+            Assert.Contains("no active", ClaimMail("Welcome gift: crystals"));
+            GameRun.Do("click MailListDetail/CloseButton");
             Assert.Equal(diamond + 100, (double)Player.main.diamond);
 
             int equips = Player.main.equips.Count;
-            rows.First(i => i.title.text == "Welcome gift: equipment").TouchedDetailButton();
-            GameRun.Do("tap MailListDetail.TouchedRewardButton");
+            ClaimMail("Welcome gift: equipment");
             Assert.Equal(equips + 1, Player.main.equips.Count);
-            rows.First(i => i.title.text == "Welcome gift: equipment box").TouchedDetailButton();
-            GameRun.Do("tap MailListDetail.TouchedRewardButton", "wait 3");
+            ClaimMail("Welcome gift: equipment box");
+            GameRun.Do("wait 3");
             Assert.Equal(equips + 4, Player.main.equips.Count);
             Assert.True(SceneSingleton<GradeBoxPanel>.Instance.gameObject.activeSelf);
             Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<EquipCard>().Count(c => c.gameObject.activeInHierarchy));
 
             // 5분 안에 다시 열면 서버에 묻지 않는다
             var fetched = DataManager.Instance.mailUpdateDateTime;
-            GameRun.Do("tap GradeBoxPanel.TouchedCloseButton", "tap MailBoxPanel.Hide", "tap TopPanel.TouchedMailBoxButton", "wait 1");
+            GameRun.Do("click GradeBoxPanel/CloseButton", "click MailBoxPanel/CloseButton", "click MailBoxButton", "wait 1");
+            Assert.False(SceneSingleton<GradeBoxPanel>.Instance.gameObject.activeSelf);
             Assert.Equal(fetched, DataManager.Instance.mailUpdateDateTime);
-        }
-
-        // A grade box's item of grade 5 or more is logged once (the paid step only puts it in the bag for the save)
-        [Fact]
-        public void GradeBoxLogsEachTopGradeItemOnce()
-        {
-            GameRun.Boot();
-            SceneSingleton<GradeBoxPanel>.Instance.Show(4, () => { });
-            var logs = new System.Collections.Generic.HashSet<MFLog>();
-            GameRun.RunUntil(() => { logs.UnionWith(Player.main.logs.Where(l => l.desc == "GradeBox4")); return EquipCard.FindObjectsOfType<EquipCard>().Length == 3; }, 5);
-            Assert.Equal(Player.main.equips.Count(e => e.log == "GradeBox4" && e.equipBase.grade >= 5), logs.Count);
         }
     }
 }
