@@ -13,24 +13,22 @@ namespace Host
             EngineHost.RegisterPrefab("Prefabs/UI/QuestListItem", () =>
             {
                 var item = Make<QuestListItem>();
-                item.rewardButton = Child(item.gameObject, "rewardButton", typeof(Button)).GetComponent<Button>();
+                item.rewardButton = ButtonTo(item.gameObject, "rewardButton", item, nameof(item.TouchedRewardButton));
                 item.buttonText = Child(item.rewardButton.gameObject, "buttonText", typeof(Text)).GetComponent<Text>();
-                OnClick(item.rewardButton, item, nameof(item.TouchedRewardButton));
                 return item.gameObject;
             });
             EngineHost.RegisterPrefab("Prefabs/UI/MailBoxPanel", () =>
             {
                 var panel = Make<MailBoxPanel>();
                 panel.scrollRect = ScrollList(panel.gameObject);
-                OnClick(Child(panel.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.Hide));
+                ButtonTo(panel.gameObject, "CloseButton", panel, nameof(panel.Hide));
 
                 // 메일 상세 (받기, 닫기)
                 var detail = Make<MailListDetail>(panel.transform);
                 detail.gameObject.SetActive(false);
-                detail.rewardButton = Child(detail.gameObject, "RewardButton", typeof(Button)).GetComponent<Button>();
+                detail.rewardButton = ButtonTo(detail.gameObject, "RewardButton", detail, nameof(detail.TouchedRewardButton));
                 detail.rewardButtonText = Child(detail.rewardButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
-                OnClick(detail.rewardButton, detail, nameof(detail.TouchedRewardButton));
-                OnClick(Child(detail.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), detail, nameof(detail.TouchedCloseButton));
+                ButtonTo(detail.gameObject, "CloseButton", detail, nameof(detail.TouchedCloseButton));
                 panel.mailListDetail = detail;
                 return panel.gameObject;
             });
@@ -38,7 +36,7 @@ namespace Host
             {
                 var item = Make<MailListItem>();
                 item.canvasGroup = item.gameObject.AddComponent<CanvasGroup>();
-                OnClick(Child(item.gameObject, "DetailButton", typeof(Button)).GetComponent<Button>(), item, nameof(item.TouchedDetailButton));
+                ButtonTo(item.gameObject, "DetailButton", item, nameof(item.TouchedDetailButton));
                 return item.gameObject;
             });
         }
@@ -55,12 +53,12 @@ namespace Host
             questList.GetComponent<QuestList>().tabs = questList.GetComponent<TabManagement>().mainTabs;
 
             // 상단 메일함 버튼
-            var topPanel = ui.GetComponentInChildren<TopPanel>(true);
-            OnClick(Child(topPanel.gameObject, "MailBoxButton", typeof(Button)).GetComponent<Button>(), topPanel, nameof(topPanel.TouchedMailBoxButton));
+            var topPanel = ui.Find("TopPanel").GetComponent<TopPanel>();
+            ButtonTo(topPanel.gameObject, "MailBoxButton", topPanel, nameof(topPanel.TouchedMailBoxButton));
 
             // 장비상자: 닫기
             var gradeBox = Panel<GradeBoxPanel>(ui).GetComponent<GradeBoxPanel>();
-            OnClick(Child(gradeBox.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), gradeBox, nameof(gradeBox.TouchedCloseButton));
+            ButtonTo(gradeBox.gameObject, "CloseButton", gradeBox, nameof(gradeBox.TouchedCloseButton));
         }
     }
 }

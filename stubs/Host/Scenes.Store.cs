@@ -14,9 +14,8 @@ namespace Host
             EngineHost.RegisterPrefab("Prefabs/UI/MoneyBuyListItem", () =>
             {
                 var item = Make<MoneyBuyListItem>();
-                item.buyButton = Child(item.gameObject, "BuyButton", typeof(Button)).GetComponent<Button>();
+                item.buyButton = ButtonTo(item.gameObject, "BuyButton", item, nameof(item.TouchedBuyButton));
                 Child(item.buyButton.gameObject, "Text", typeof(Text));
-                OnClick(item.buyButton, item, nameof(item.TouchedBuyButton));
                 return item.gameObject;
             });
             EngineHost.RegisterPrefab("Prefabs/UI/BuyListItem", () =>
