@@ -1,6 +1,6 @@
 // Stand-in for the hero tab's scene content (battle, rest and hire lists with the level-gap toggles and the refresh
-// button) and the prefabs of the hero list item, the hero detail popup and the hero name input: named children and
-// wiring the placeholders cannot know.
+// button) and the prefabs of the hero list item, the shared price button, the hero detail popup and the hero name
+// input: named children and wiring (each pressed control's OnClick) the placeholders cannot know.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,44 +11,108 @@ namespace Host
     {
         static partial void RegisterHeroes()
         {
+            // 가격 버튼 (용사 고용, 가방/상점 항목이 NestedInstance 로 쓴다)
+            EngineHost.RegisterPrefab("Prefabs/UI/BuyButton", () =>
+            {
+                var buyButton = Make<BuyButton>();
+                PriceButton(buyButton);
+                return buyButton.gameObject;
+            });
             EngineHost.RegisterPrefab("Prefabs/UI/HeroListItem", () =>
             {
                 var item = Make<HeroListItem>();
+                // 줄을 누르면 상세 정보
+                var detail = Child(item.gameObject, "DetailButton", typeof(Image), typeof(Button));
+                item.backgroundImage = detail.GetComponent<Image>();
+                OnClick(detail.GetComponent<Button>(), item, nameof(item.TouchedEvent));
                 Child(item.gameObject, "BuyButton", typeof(NestedInstance)).GetComponent<NestedInstance>().prefab = Resources.Load<GameObject>("Prefabs/UI/BuyButton");
                 Child(item.gameObject, "CreatureIcon", typeof(NestedInstance)).GetComponent<NestedInstance>().prefab = Resources.Load<GameObject>("Prefabs/UI/CreatureIcon");
                 item.selectionButton = Child(item.gameObject, "SelectionButton", typeof(Image), typeof(Button)).GetComponent<Button>();
                 Child(item.selectionButton.gameObject, "Text", typeof(Text));
-                // 능력치 올리기 가격과 수치는 레벨업 버튼 묶음 안에
+                OnClick(item.selectionButton, item, nameof(item.TouchedSelectionButton));
+                // 능력치 올리기 버튼 둘: 가격, 수치, 골드가 모자랄 때의 어둡게
                 item.levelUpButton = Child(item.gameObject, "LevelUpButton");
-                item.levelUpAtkPrice = Child(item.levelUpButton, "LevelUpAtkPrice", typeof(Text)).GetComponent<Text>();
-                item.levelUpVitPrice = Child(item.levelUpButton, "LevelUpVitPrice", typeof(Text)).GetComponent<Text>();
-                item.atkStat = Child(item.levelUpButton, "AtkStat", typeof(Text)).GetComponent<Text>();
-                item.vitStat = Child(item.levelUpButton, "VitStat", typeof(Text)).GetComponent<Text>();
+                var atk = StatButton(item.levelUpButton, "AtkStatButton", item, nameof(item.OnTouchedAtkStatButton));
+                item.levelUpAtkPrice = Child(atk, "LevelUpAtkPrice", typeof(Text)).GetComponent<Text>();
+                item.atkStat = Child(atk, "AtkStat", typeof(Text)).GetComponent<Text>();
+                item.levelUpAtkDim = Child(atk, "Dim", typeof(Image)).GetComponent<Image>();
+                var vit = StatButton(item.levelUpButton, "VitStatButton", item, nameof(item.OnTouchedVitStatButton));
+                item.levelUpVitPrice = Child(vit, "LevelUpVitPrice", typeof(Text)).GetComponent<Text>();
+                item.vitStat = Child(vit, "VitStat", typeof(Text)).GetComponent<Text>();
+                item.levelUpVitDim = Child(vit, "Dim", typeof(Image)).GetComponent<Image>();
                 return item.gameObject;
             });
             EngineHost.RegisterPrefab("Prefabs/UI/CreatureDetailPanel", () =>
             {
                 var panel = Make<CreatureDetailPanel>();
+                OnClick(Child(panel.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.Hide));
+                panel.heroNameButton = Child(panel.gameObject, "HeroNameButton", typeof(Button));
+                OnClick(panel.heroNameButton.GetComponent<Button>(), panel, nameof(panel.TouchedHeroNameButton));
                 panel.moveButton = Child(panel.gameObject, "MoveButton", typeof(Button)).GetComponent<Button>();
                 Child(panel.moveButton.gameObject, "Text", typeof(Text));
+                OnClick(panel.moveButton, panel, nameof(panel.TouchedMoveButton));
+                panel.sellButton = Child(panel.gameObject, "SellButton", typeof(Button)).GetComponent<Button>();
+                OnClick(panel.sellButton, panel, nameof(panel.TouchedSellButton));
                 // 같은 형의 필드가 여럿이라 자리표시가 하나로 겹치지 않게 따로 둔다
                 panel.creatureIcon = Make<CreatureIcon>(panel.transform);
-                panel.levelUpButton = Make<BuyButton>(panel.transform);
-                panel.gradeUpButton = Make<BuyButton>(panel.transform);
-                panel.skinEquipIcon = Make<EquipIcon>(panel.transform);
-                panel.petEquipIcon = Make<EquipIcon>(panel.transform);
-                panel.wpnEquipIcon = Make<EquipIcon>(panel.transform);
-                panel.armEquipIcon = Make<EquipIcon>(panel.transform);
-                panel.accEquipIcon = Make<EquipIcon>(panel.transform);
+                panel.levelUpButton = NamedPriceButton(panel.transform, "levelUpButton");
+                panel.gradeUpButton = NamedPriceButton(panel.transform, "gradeUpButton");
+                panel.gradeUpButtonText = Child(panel.gradeUpButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+                // 장비 칸: 아이콘과 바꾸기 버튼
+                panel.skinEquipIcon = EquipSlot(panel, "skin", nameof(panel.TouchedSkinButton), out panel.skinEquipButton);
+                panel.petEquipIcon = EquipSlot(panel, "pet", nameof(panel.TouchedPetButton), out panel.petEquipButton);
+                panel.wpnEquipIcon = EquipSlot(panel, "wpn", nameof(panel.TouchedWpnButton), out panel.wpnEquipButton);
+                panel.armEquipIcon = EquipSlot(panel, "arm", nameof(panel.TouchedArmButton), out panel.armEquipButton);
+                panel.accEquipIcon = EquipSlot(panel, "acc", nameof(panel.TouchedAccButton), out panel.accEquipButton);
                 panel.skillItems = new List<SkillItem>();
                 for (int i = 0; i < 4; i++)
                 {
                     var skill = Make<SkillItem>(panel.transform);
-                    skill.changeButton = Make<BuyButton>(skill.transform);
+                    skill.name = "SkillItem" + i;
+                    skill.skillImage = Child(skill.gameObject, "SkillImage", typeof(Image), typeof(Button)).GetComponent<Image>();
+                    OnClick(skill.skillImage.GetComponent<Button>(), skill, nameof(skill.TouchedIcon));
+                    skill.changeButton = NamedPriceButton(skill.transform, "changeButton");
                     panel.skillItems.Add(skill);
                 }
                 return panel.gameObject;
             });
+            EngineHost.RegisterPrefab("Prefabs/UI/HeroNameInputPanel", () =>
+            {
+                var panel = Make<HeroNameInputPanel>();
+                panel.userNameInputField = Child(panel.gameObject, "userNameInputField", typeof(InputField)).GetComponent<InputField>();
+                panel.userNameText = Child(panel.userNameInputField.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+                OnClick(Child(panel.gameObject, "OkButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.TouchedStart));
+                OnClick(Child(panel.gameObject, "CancelButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.TouchedCancelButton));
+                return panel.gameObject;
+            });
+        }
+
+        static GameObject StatButton(GameObject parent, string name, HeroListItem item, string method)
+        {
+            var button = Child(parent, name, typeof(Image), typeof(Button));
+            OnClick(button.GetComponent<Button>(), item, method);
+            return button;
+        }
+
+        /// <summary>A price button of its own name, its pressed part wired as the BuyButton prefab's.</summary>
+        static BuyButton NamedPriceButton(Transform parent, string name)
+        {
+            var buyButton = Make<BuyButton>(parent);
+            buyButton.name = name;
+            PriceButton(buyButton);
+            return buyButton;
+        }
+
+        /// <summary>An equipment slot of the detail panel: its icon (a press shows the item or, empty, the choice) and its change button.</summary>
+        static EquipIcon EquipSlot(CreatureDetailPanel panel, string slot, string method, out Button changeButton)
+        {
+            var icon = Make<EquipIcon>(panel.transform);
+            icon.name = slot + "EquipIcon";
+            icon.gameObject.AddComponent<Button>();
+            OnClick(icon.GetComponent<Button>(), icon, nameof(icon.TouchedEvent));
+            changeButton = Child(panel.gameObject, slot + "EquipButton", typeof(Button)).GetComponent<Button>();
+            OnClick(changeButton, panel, method);
+            return icon;
         }
 
         static partial void BuildHeroes(Transform ui)
@@ -70,7 +134,8 @@ namespace Host
             rest.AddComponent<ScrollRect>().content = (RectTransform)Child(rest, "Content", typeof(RectTransform)).transform;
             var store = Panel<HeroStoreList>(heroList.transform);
             store.AddComponent<ScrollRect>().content = (RectTransform)Child(store, "Content", typeof(RectTransform)).transform;
-            store.GetComponent<HeroStoreList>().refreshButton = Make<BuyButton>(heroList.transform);
+            // 갱신 버튼은 고용 목록 안에 (고용 탭이 열릴 때만 보인다)
+            store.GetComponent<HeroStoreList>().refreshButton = NamedPriceButton(store.transform, "refreshButton");
             Tabs(heroList, battle.gameObject, rest, store);
             heroList.GetComponent<HeroList>().tabs = heroList.GetComponent<TabManagement>().mainTabs;
         }

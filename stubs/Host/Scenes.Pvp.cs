@@ -1,6 +1,8 @@
-// Stand-in for the PvP scene objects: the arena tabs (one PvpBattlePanel per rank type) under PvpList, the team
-// selection, the battle detail, the rank and reward lists, with the player panels they show; the reward row prefab;
-// the animator of TopPanel's result notice (when no other group set that notice).
+// Stand-in for the PvP scene objects: the arena tabs (one PvpBattlePanel per rank type, with its buttons and equipment
+// preset toggles) under PvpList, the team selection, the battle detail, the rank and reward lists (back-key popups,
+// tagged PopupStack), with the player panels they show; the rank and reward row prefabs; the animator of TopPanel's
+// result notice (when no other group set that notice).
+using System.Collections.Generic;
 using Datas;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,6 +23,14 @@ namespace Host
                 }
                 return item.gameObject;
             });
+            EngineHost.RegisterPrefab("Prefabs/Pool/PvpRankItem", () =>
+            {
+                var item = Make<PvpRankItem>();
+                var detail = Child(item.gameObject, "DetailButton", typeof(Image), typeof(Button));
+                item.backgroundImage = detail.GetComponent<Image>();
+                OnClick(detail.GetComponent<Button>(), item, nameof(item.TouchedDetailButton));
+                return item.gameObject;
+            });
         }
 
         static partial void BuildPvp(Transform ui)
@@ -34,29 +44,64 @@ namespace Host
                 panel.name = "PvpBattlePanel" + panels[i];
                 panel.rankType = panels[i];
                 panel.pvpPlayerPanel = PlayerPanel(panel.transform);
+                panel.battleButtonButton = PanelButton(panel, "BattleButton", nameof(panel.TouchedBattleButton));
+                panel.battleButtonText = Child(panel.battleButtonButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+                panel.battleButtonButtonDim = Child(panel.battleButtonButton.gameObject, "Dim", typeof(Image)).GetComponent<Image>();
+                panel.previousRankListButton = PanelButton(panel, "PreviousRankListButton", nameof(panel.TouchedPreviousRankListButton));
+                panel.rankListButton = PanelButton(panel, "RankListButton", nameof(panel.TouchedRankListButton));
+                panel.rewardListButton = PanelButton(panel, "RewardListButton", nameof(panel.TouchedRewardListButton));
+                panel.selectHeroButton = PanelButton(panel, "SelectHeroButton", nameof(panel.TouchedSelectButton));
+                panel.selectHeroButtonDim = Child(panel.selectHeroButton.gameObject, "Dim", typeof(Image)).GetComponent<Image>();
+                panel.help = PanelButton(panel, "HelpButton", nameof(panel.TouchedHelpButton)).gameObject;
+                // 장비 프리셋 토글 셋 (리스너는 코드가 단다)
+                var group = panel.gameObject.AddComponent<ToggleGroup>();
+                panel.equipStateToggles = new List<Toggle>();
+                for (int j = 0; j < 3; j++)
+                {
+                    var toggle = Child(panel.gameObject, "EquipState" + j, typeof(Toggle)).GetComponent<Toggle>();
+                    toggle.group = group;
+                    panel.equipStateToggles.Add(toggle);
+                }
                 panel.gameObject.SetActive(false);
                 contents[i] = panel.gameObject;
             }
             Tabs(pvpList.gameObject, contents);
             pvpList.tabs = pvpList.GetComponent<TabManagement>().mainTabs;
 
-            var selection = Panel<HeroSelectionPanel>(ui);
-            selection.GetComponent<HeroSelectionPanel>().scrollRect = PvpScroll(selection);
+            var selection = Panel<HeroSelectionPanel>(ui).GetComponent<HeroSelectionPanel>();
+            selection.tag = "PopupStack";
+            selection.scrollRect = PvpScroll(selection.gameObject);
+            PanelButton(selection, "CloseButton", nameof(selection.Hide));
             var detail = Make<PvpDetailPanel>(ui);
             detail.gameObject.AddComponent<Animator>();
             detail.allyPanel = PlayerPanel(detail.transform);
             detail.enemyPanel = PlayerPanel(detail.transform);
+            detail.closeButton = PanelButton(detail, "CloseButton", nameof(detail.TouchedCloseButton));
             detail.gameObject.SetActive(false);
             var rankList = Make<PvpRankList>(ui);
-            rankList.playerPanel = PlayerPanel(rankList.transform);
+            rankList.tag = "PopupStack";
             rankList.scrollRect = PvpScroll(rankList.gameObject);
+            PanelButton(rankList, "CloseButton", nameof(rankList.Hide));
+            // 순위 줄을 누르면 어둡게 깔린 판 위에 그 플레이어 (판을 누르면 닫힌다)
+            rankList.playerPanelDim = PanelButton(rankList, "PlayerPanelDim", nameof(rankList.TouchedDim)).gameObject;
+            rankList.playerPanel = PlayerPanel(rankList.playerPanelDim.transform);
             rankList.gameObject.SetActive(false);
-            var rewardList = Panel<PvpRewardList>(ui);
-            rewardList.GetComponent<PvpRewardList>().scrollRect = PvpScroll(rewardList);
+            var rewardList = Panel<PvpRewardList>(ui).GetComponent<PvpRewardList>();
+            rewardList.tag = "PopupStack";
+            rewardList.scrollRect = PvpScroll(rewardList.gameObject);
+            PanelButton(rewardList, "CloseButton", nameof(rewardList.Hide));
 
             // 대전 결과 알림 (TopPanel 이 Animator 로 띄운다)
             var topPanel = ui.GetComponentInChildren<TopPanel>(true);
             topPanel.resultNotice ??= Child(topPanel.gameObject, "ResultNotice", typeof(Animator));
+        }
+
+        /// <summary>A button of a panel whose OnClick calls the panel's handler, as the scene holds it.</summary>
+        static Button PanelButton(Component panel, string name, string method)
+        {
+            var button = Child(panel.gameObject, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+            OnClick(button, panel, method);
+            return button;
         }
 
         /// <summary>A scroll view with its content, the parent of the list's rows.</summary>
@@ -71,7 +116,7 @@ namespace Host
         static PvpPlayerPanel PlayerPanel(Transform parent)
         {
             var panel = Make<PvpPlayerPanel>(parent);
-            panel.heroItems = new System.Collections.Generic.List<SimpleHeroItem>();
+            panel.heroItems = new List<SimpleHeroItem>();
             for (int i = 0; i < 4; i++)
             {
                 var item = Make<SimpleHeroItem>(panel.transform);

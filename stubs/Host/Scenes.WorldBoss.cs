@@ -1,6 +1,8 @@
 // Stand-in for the world-boss scene objects and prefabs: the gate (its animator on its own object, whose "Open" clip
-// calls OpenEvent), the detail panel with its result panel, and the rank list.
+// calls OpenEvent), the list row of the hidden-dungeon tab, the detail panel with its result panel, and the rank list
+// (a back-key popup, tagged PopupStack), each pressed control wired as the scene or prefab holds it.
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -15,16 +17,34 @@ namespace Host
                 return gate.gameObject;
             });
             EngineHost.RegisterClipEvents("Open", "OpenEvent");
+            EngineHost.RegisterPrefab("Prefabs/UI/WorldBossListItem", () =>
+            {
+                var item = Make<WorldBossListItem>();
+                item.openButton = PanelButton(item, "openButton", nameof(item.TouchedOpenButton));
+                item.openButtonText = Child(item.openButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+                return item.gameObject;
+            });
         }
 
         static partial void BuildWorldBoss(Transform ui)
         {
             var detail = Make<WorldBossDetailPanel>(ui);
-            detail.battleButton = Make<BuyButton>(detail.transform);
-            detail.resultPanel = Panel<WorldBossResultPanel>(detail.transform).GetComponent<WorldBossResultPanel>();
+            PanelButton(detail, "CloseButton", nameof(detail.Hide));
+            detail.battleButton = NamedPriceButton(detail.transform, "battleButton");
+            detail.battleButtonText = Child(detail.battleButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+            detail.rankListButton = PanelButton(detail, "rankListButton", nameof(detail.TouchedRankListButton));
+            detail.rewardButton = PanelButton(detail, "rewardButton", nameof(detail.TouchedRewardButton));
+            detail.rewardButtonText = Child(detail.rewardButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+            var result = Panel<WorldBossResultPanel>(detail.transform).GetComponent<WorldBossResultPanel>();
+            PanelButton(result, "CloseButton", nameof(result.TouchedCloseButton));
+            result.rewardButton = PanelButton(result, "rewardButton", nameof(result.TouchedRewardButton));
+            result.rewardButtonText = Child(result.rewardButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+            detail.resultPanel = result;
             detail.gameObject.SetActive(false);
-            var rankList = Panel<WorldBossRankList>(ui);
-            rankList.GetComponent<WorldBossRankList>().scrollRect = PvpScroll(rankList);
+            var rankList = Panel<WorldBossRankList>(ui).GetComponent<WorldBossRankList>();
+            rankList.tag = "PopupStack";
+            rankList.scrollRect = PvpScroll(rankList.gameObject);
+            PanelButton(rankList, "CloseButton", nameof(rankList.Hide));
         }
     }
 }
