@@ -24,7 +24,7 @@ namespace Game.Tests
         static string ClaimMail(string title)
         {
             int n = UnityEngine.Object.FindObjectsOfType<MailListItem>().Where(i => i.gameObject.activeInHierarchy).ToList().FindIndex(i => i.title.text == title) + 1;
-            return GameRun.Do("click DetailButton " + n, "click RewardButton");
+            return GameRun.Do("click MailListItem(Clone)/DetailButton " + n, "click RewardButton");
         }
 
         // J20: the login quest's row pays once, the badge follows, and the next day it is claimed again
