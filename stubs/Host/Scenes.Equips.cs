@@ -23,9 +23,9 @@ namespace Host
                 item.disassemblyButtonText = Child(item.disassemblyButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
                 PointerDown(item.disassemblyButton.gameObject, item, nameof(item.DownDisassemblyEvent));
                 // 강화/승급: 누르면 한 번, 누르고 있으면 진행
-                item.levelUpButton = ItemPriceButton(item.transform, "levelUpButton");
+                item.levelUpButton = NamedPriceButton(item.transform, "levelUpButton");
                 PointerDown(item.levelUpButton.button.gameObject, item, nameof(item.DownLevelUpEvent));
-                item.buyButton = ItemPriceButton(item.transform, "buyButton");
+                item.buyButton = NamedPriceButton(item.transform, "buyButton");
                 // 능력치 변화 (장착 목록), 능력치 (상점)
                 item.descriptionPanel = Child(item.gameObject, "descriptionPanel").transform;
                 item.offensiveText = Child(item.descriptionPanel.gameObject, "offensiveText", typeof(Text)).GetComponent<Text>();
@@ -132,13 +132,13 @@ namespace Host
             }
             var store = Panel<EquipStoreList>(equipList.transform).GetComponent<EquipStoreList>();
             store.scrollRect = Scroll(store);
-            store.refreshButton = ItemPriceButton(store.transform, "refreshButton");
+            store.refreshButton = NamedPriceButton(store.transform, "refreshButton");
             var skins = Panel<StoreSkinList>(equipList.transform).GetComponent<StoreSkinList>();
             skins.scrollRect = Scroll(skins);
-            skins.refreshButton = ItemPriceButton(skins.transform, "refreshButton");
+            skins.refreshButton = NamedPriceButton(skins.transform, "refreshButton");
             var pets = Panel<StorePetList>(equipList.transform).GetComponent<StorePetList>();
             pets.scrollRect = Scroll(pets);
-            pets.refreshButton = ItemPriceButton(pets.transform, "refreshButton");
+            pets.refreshButton = NamedPriceButton(pets.transform, "refreshButton");
             Tabs(equipList, manage.gameObject, heroList.gameObject, enchant.gameObject, store.gameObject, skins.gameObject, pets.gameObject);
             var equipTabs = equipList.GetComponent<EquipList>();
             equipTabs.tabs = equipList.GetComponent<TabManagement>().mainTabs;
@@ -163,15 +163,6 @@ namespace Host
             ((RectTransform)scroll.transform).sizeDelta = new Vector2(600, 1400);
             scroll.content = (RectTransform)Child(scroll.gameObject, "Content", typeof(RectTransform)).transform;
             return scroll;
-        }
-
-        /// <summary>A price button named as the field that holds it, its pressed part wired as the BuyButton prefab's.</summary>
-        static BuyButton ItemPriceButton(Transform parent, string name)
-        {
-            var buyButton = Make<BuyButton>(parent);
-            buyButton.name = name;
-            PriceButton(buyButton);
-            return buyButton;
         }
 
         /// <summary>An EventTrigger's pointer-down entry calling the target's method, as the prefab holds it.</summary>
