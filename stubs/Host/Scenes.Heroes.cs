@@ -22,21 +22,18 @@ namespace Host
             {
                 var item = Make<HeroListItem>();
                 // 줄을 누르면 상세 정보
-                var detail = Child(item.gameObject, "DetailButton", typeof(Image), typeof(Button));
-                item.backgroundImage = detail.GetComponent<Image>();
-                OnClick(detail.GetComponent<Button>(), item, nameof(item.TouchedEvent));
+                item.backgroundImage = ButtonTo(item.gameObject, "DetailButton", item, nameof(item.TouchedEvent)).image;
                 Child(item.gameObject, "BuyButton", typeof(NestedInstance)).GetComponent<NestedInstance>().prefab = Resources.Load<GameObject>("Prefabs/UI/BuyButton");
                 Child(item.gameObject, "CreatureIcon", typeof(NestedInstance)).GetComponent<NestedInstance>().prefab = Resources.Load<GameObject>("Prefabs/UI/CreatureIcon");
-                item.selectionButton = Child(item.gameObject, "SelectionButton", typeof(Image), typeof(Button)).GetComponent<Button>();
+                item.selectionButton = ButtonTo(item.gameObject, "SelectionButton", item, nameof(item.TouchedSelectionButton));
                 Child(item.selectionButton.gameObject, "Text", typeof(Text));
-                OnClick(item.selectionButton, item, nameof(item.TouchedSelectionButton));
                 // 능력치 올리기 버튼 둘: 가격, 수치, 골드가 모자랄 때의 어둡게
                 item.levelUpButton = Child(item.gameObject, "LevelUpButton");
-                var atk = StatButton(item.levelUpButton, "AtkStatButton", item, nameof(item.OnTouchedAtkStatButton));
+                var atk = ButtonTo(item.levelUpButton, "AtkStatButton", item, nameof(item.OnTouchedAtkStatButton)).gameObject;
                 item.levelUpAtkPrice = Child(atk, "LevelUpAtkPrice", typeof(Text)).GetComponent<Text>();
                 item.atkStat = Child(atk, "AtkStat", typeof(Text)).GetComponent<Text>();
                 item.levelUpAtkDim = Child(atk, "Dim", typeof(Image)).GetComponent<Image>();
-                var vit = StatButton(item.levelUpButton, "VitStatButton", item, nameof(item.OnTouchedVitStatButton));
+                var vit = ButtonTo(item.levelUpButton, "VitStatButton", item, nameof(item.OnTouchedVitStatButton)).gameObject;
                 item.levelUpVitPrice = Child(vit, "LevelUpVitPrice", typeof(Text)).GetComponent<Text>();
                 item.vitStat = Child(vit, "VitStat", typeof(Text)).GetComponent<Text>();
                 item.levelUpVitDim = Child(vit, "Dim", typeof(Image)).GetComponent<Image>();
@@ -45,14 +42,11 @@ namespace Host
             EngineHost.RegisterPrefab("Prefabs/UI/CreatureDetailPanel", () =>
             {
                 var panel = Make<CreatureDetailPanel>();
-                OnClick(Child(panel.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.Hide));
-                panel.heroNameButton = Child(panel.gameObject, "HeroNameButton", typeof(Button));
-                OnClick(panel.heroNameButton.GetComponent<Button>(), panel, nameof(panel.TouchedHeroNameButton));
-                panel.moveButton = Child(panel.gameObject, "MoveButton", typeof(Button)).GetComponent<Button>();
+                ButtonTo(panel.gameObject, "CloseButton", panel, nameof(panel.Hide));
+                panel.heroNameButton = ButtonTo(panel.gameObject, "HeroNameButton", panel, nameof(panel.TouchedHeroNameButton)).gameObject;
+                panel.moveButton = ButtonTo(panel.gameObject, "MoveButton", panel, nameof(panel.TouchedMoveButton));
                 Child(panel.moveButton.gameObject, "Text", typeof(Text));
-                OnClick(panel.moveButton, panel, nameof(panel.TouchedMoveButton));
-                panel.sellButton = Child(panel.gameObject, "SellButton", typeof(Button)).GetComponent<Button>();
-                OnClick(panel.sellButton, panel, nameof(panel.TouchedSellButton));
+                panel.sellButton = ButtonTo(panel.gameObject, "SellButton", panel, nameof(panel.TouchedSellButton));
                 // 같은 형의 필드가 여럿이라 자리표시가 하나로 겹치지 않게 따로 둔다
                 panel.creatureIcon = Make<CreatureIcon>(panel.transform);
                 panel.levelUpButton = NamedPriceButton(panel.transform, "levelUpButton");
@@ -69,8 +63,7 @@ namespace Host
                 {
                     var skill = Make<SkillItem>(panel.transform);
                     skill.name = "SkillItem" + i;
-                    skill.skillImage = Child(skill.gameObject, "SkillImage", typeof(Image), typeof(Button)).GetComponent<Image>();
-                    OnClick(skill.skillImage.GetComponent<Button>(), skill, nameof(skill.TouchedIcon));
+                    skill.skillImage = ButtonTo(skill.gameObject, "SkillImage", skill, nameof(skill.TouchedIcon)).image;
                     skill.changeButton = NamedPriceButton(skill.transform, "changeButton");
                     panel.skillItems.Add(skill);
                 }
@@ -79,19 +72,12 @@ namespace Host
             EngineHost.RegisterPrefab("Prefabs/UI/HeroNameInputPanel", () =>
             {
                 var panel = Make<HeroNameInputPanel>();
-                panel.userNameInputField = Child(panel.gameObject, "userNameInputField", typeof(InputField)).GetComponent<InputField>();
-                panel.userNameText = Child(panel.userNameInputField.gameObject, "Text", typeof(Text)).GetComponent<Text>();
-                OnClick(Child(panel.gameObject, "OkButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.TouchedStart));
-                OnClick(Child(panel.gameObject, "CancelButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.TouchedCancelButton));
+                panel.userNameInputField = Field(panel.gameObject, "UserNameInputField");
+                panel.userNameText = panel.userNameInputField.textComponent;
+                ButtonTo(panel.gameObject, "StartButton", panel, nameof(panel.TouchedStart));
+                ButtonTo(panel.gameObject, "CancelButton", panel, nameof(panel.TouchedCancelButton));
                 return panel.gameObject;
             });
-        }
-
-        static GameObject StatButton(GameObject parent, string name, HeroListItem item, string method)
-        {
-            var button = Child(parent, name, typeof(Image), typeof(Button));
-            OnClick(button.GetComponent<Button>(), item, method);
-            return button;
         }
 
         /// <summary>A price button of its own name, its pressed part wired as the BuyButton prefab's.</summary>
@@ -108,10 +94,8 @@ namespace Host
         {
             var icon = Make<EquipIcon>(panel.transform);
             icon.name = slot + "EquipIcon";
-            icon.gameObject.AddComponent<Button>();
-            OnClick(icon.GetComponent<Button>(), icon, nameof(icon.TouchedEvent));
-            changeButton = Child(panel.gameObject, slot + "EquipButton", typeof(Button)).GetComponent<Button>();
-            OnClick(changeButton, panel, method);
+            OnClick(icon.gameObject.AddComponent<Button>(), icon, nameof(icon.TouchedEvent));
+            changeButton = ButtonTo(panel.gameObject, slot + "EquipButton", panel, method);
             return icon;
         }
 

@@ -44,15 +44,15 @@ namespace Host
                 panel.name = "PvpBattlePanel" + panels[i];
                 panel.rankType = panels[i];
                 panel.pvpPlayerPanel = PlayerPanel(panel.transform);
-                panel.battleButtonButton = PanelButton(panel, "BattleButton", nameof(panel.TouchedBattleButton));
+                panel.battleButtonButton = ButtonTo(panel.gameObject, "BattleButton", panel, nameof(panel.TouchedBattleButton));
                 panel.battleButtonText = Child(panel.battleButtonButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
                 panel.battleButtonButtonDim = Child(panel.battleButtonButton.gameObject, "Dim", typeof(Image)).GetComponent<Image>();
-                panel.previousRankListButton = PanelButton(panel, "PreviousRankListButton", nameof(panel.TouchedPreviousRankListButton));
-                panel.rankListButton = PanelButton(panel, "RankListButton", nameof(panel.TouchedRankListButton));
-                panel.rewardListButton = PanelButton(panel, "RewardListButton", nameof(panel.TouchedRewardListButton));
-                panel.selectHeroButton = PanelButton(panel, "SelectHeroButton", nameof(panel.TouchedSelectButton));
+                panel.previousRankListButton = ButtonTo(panel.gameObject, "PreviousRankListButton", panel, nameof(panel.TouchedPreviousRankListButton));
+                panel.rankListButton = ButtonTo(panel.gameObject, "RankListButton", panel, nameof(panel.TouchedRankListButton));
+                panel.rewardListButton = ButtonTo(panel.gameObject, "RewardListButton", panel, nameof(panel.TouchedRewardListButton));
+                panel.selectHeroButton = ButtonTo(panel.gameObject, "SelectHeroButton", panel, nameof(panel.TouchedSelectButton));
                 panel.selectHeroButtonDim = Child(panel.selectHeroButton.gameObject, "Dim", typeof(Image)).GetComponent<Image>();
-                panel.help = PanelButton(panel, "HelpButton", nameof(panel.TouchedHelpButton)).gameObject;
+                panel.help = ButtonTo(panel.gameObject, "HelpButton", panel, nameof(panel.TouchedHelpButton)).gameObject;
                 // 장비 프리셋 토글 셋 (리스너는 코드가 단다)
                 var group = panel.gameObject.AddComponent<ToggleGroup>();
                 panel.equipStateToggles = new List<Toggle>();
@@ -71,37 +71,29 @@ namespace Host
             var selection = Panel<HeroSelectionPanel>(ui).GetComponent<HeroSelectionPanel>();
             selection.tag = "PopupStack";
             selection.scrollRect = PvpScroll(selection.gameObject);
-            PanelButton(selection, "CloseButton", nameof(selection.Hide));
+            ButtonTo(selection.gameObject, "CloseButton", selection, nameof(selection.Hide));
             var detail = Make<PvpDetailPanel>(ui);
             detail.gameObject.AddComponent<Animator>();
             detail.allyPanel = PlayerPanel(detail.transform);
             detail.enemyPanel = PlayerPanel(detail.transform);
-            detail.closeButton = PanelButton(detail, "CloseButton", nameof(detail.TouchedCloseButton));
+            detail.closeButton = ButtonTo(detail.gameObject, "CloseButton", detail, nameof(detail.TouchedCloseButton));
             detail.gameObject.SetActive(false);
             var rankList = Make<PvpRankList>(ui);
             rankList.tag = "PopupStack";
             rankList.scrollRect = PvpScroll(rankList.gameObject);
-            PanelButton(rankList, "CloseButton", nameof(rankList.Hide));
+            ButtonTo(rankList.gameObject, "CloseButton", rankList, nameof(rankList.Hide));
             // 순위 줄을 누르면 어둡게 깔린 판 위에 그 플레이어 (판을 누르면 닫힌다)
-            rankList.playerPanelDim = PanelButton(rankList, "PlayerPanelDim", nameof(rankList.TouchedDim)).gameObject;
+            rankList.playerPanelDim = ButtonTo(rankList.gameObject, "PlayerPanelDim", rankList, nameof(rankList.TouchedDim)).gameObject;
             rankList.playerPanel = PlayerPanel(rankList.playerPanelDim.transform);
             rankList.gameObject.SetActive(false);
             var rewardList = Panel<PvpRewardList>(ui).GetComponent<PvpRewardList>();
             rewardList.tag = "PopupStack";
             rewardList.scrollRect = PvpScroll(rewardList.gameObject);
-            PanelButton(rewardList, "CloseButton", nameof(rewardList.Hide));
+            ButtonTo(rewardList.gameObject, "CloseButton", rewardList, nameof(rewardList.Hide));
 
             // 대전 결과 알림 (TopPanel 이 Animator 로 띄운다)
             var topPanel = ui.GetComponentInChildren<TopPanel>(true);
             topPanel.resultNotice ??= Child(topPanel.gameObject, "ResultNotice", typeof(Animator));
-        }
-
-        /// <summary>A button of a panel whose OnClick calls the panel's handler, as the scene holds it.</summary>
-        static Button PanelButton(Component panel, string name, string method)
-        {
-            var button = Child(panel.gameObject, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            OnClick(button, panel, method);
-            return button;
         }
 
         /// <summary>A scroll view with its content, the parent of the list's rows.</summary>

@@ -20,7 +20,7 @@ namespace Host
             EngineHost.RegisterPrefab("Prefabs/UI/WorldBossListItem", () =>
             {
                 var item = Make<WorldBossListItem>();
-                item.openButton = PanelButton(item, "openButton", nameof(item.TouchedOpenButton));
+                item.openButton = ButtonTo(item.gameObject, "openButton", item, nameof(item.TouchedOpenButton));
                 item.openButtonText = Child(item.openButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
                 return item.gameObject;
             });
@@ -29,22 +29,22 @@ namespace Host
         static partial void BuildWorldBoss(Transform ui)
         {
             var detail = Make<WorldBossDetailPanel>(ui);
-            PanelButton(detail, "CloseButton", nameof(detail.Hide));
+            ButtonTo(detail.gameObject, "CloseButton", detail, nameof(detail.Hide));
             detail.battleButton = NamedPriceButton(detail.transform, "battleButton");
             detail.battleButtonText = Child(detail.battleButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
-            detail.rankListButton = PanelButton(detail, "rankListButton", nameof(detail.TouchedRankListButton));
-            detail.rewardButton = PanelButton(detail, "rewardButton", nameof(detail.TouchedRewardButton));
+            detail.rankListButton = ButtonTo(detail.gameObject, "rankListButton", detail, nameof(detail.TouchedRankListButton));
+            detail.rewardButton = ButtonTo(detail.gameObject, "rewardButton", detail, nameof(detail.TouchedRewardButton));
             detail.rewardButtonText = Child(detail.rewardButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
             var result = Panel<WorldBossResultPanel>(detail.transform).GetComponent<WorldBossResultPanel>();
-            PanelButton(result, "CloseButton", nameof(result.TouchedCloseButton));
-            result.rewardButton = PanelButton(result, "rewardButton", nameof(result.TouchedRewardButton));
+            ButtonTo(result.gameObject, "CloseButton", result, nameof(result.TouchedCloseButton));
+            result.rewardButton = ButtonTo(result.gameObject, "rewardButton", result, nameof(result.TouchedRewardButton));
             result.rewardButtonText = Child(result.rewardButton.gameObject, "Text", typeof(Text)).GetComponent<Text>();
             detail.resultPanel = result;
             detail.gameObject.SetActive(false);
             var rankList = Panel<WorldBossRankList>(ui).GetComponent<WorldBossRankList>();
             rankList.tag = "PopupStack";
             rankList.scrollRect = PvpScroll(rankList.gameObject);
-            PanelButton(rankList, "CloseButton", nameof(rankList.Hide));
+            ButtonTo(rankList.gameObject, "CloseButton", rankList, nameof(rankList.Hide));
         }
     }
 }

@@ -1,3 +1,4 @@
+// PvP and Sky (J18), pressed through the arena tabs, the team selection, the battle detail and the rank and reward lists.
 using System.Linq;
 using Datas;
 using UnityEngine;
@@ -7,33 +8,45 @@ namespace Game.Tests
 {
     public class PvpTests
     {
-        /// <summary>Opens the PvP bottom tab and one of its arenas (0 Infinity, 1 Beginner, 2 Sky), as the tab toggles do.</summary>
-        static string OpenArena(int tab)
+        /// <summary>Opens the PvP bottom tab and one of its arenas (Infinity, Beginner, Sky), as the tabs are pressed.</summary>
+        static string OpenArena(RankInfo.Type type)
         {
-            SceneSingleton<BottomPanel>.Instance.GetComponent<TabManagement>().mainTabs[3].isOn = true;
-            Object.FindObjectOfType<PvpList>().tabs[tab].isOn = true;
-            return GameRun.Do("wait 2", "screen PvpBattlePanel");
+            return GameRun.Do("click PvpListTab", "click PvpBattlePanel" + type + "Tab", "wait 2", "screen PvpBattlePanel");
         }
+
+        /// <summary>The battle button, and on the first battle the player's name typed in the name input that comes up.</summary>
+        static void Battle()
+        {
+            GameRun.Do("click BattleButton", "type UserNameInputField Player" + ++players, "click StartButton", "wait 2");
+        }
+
+        static int players;
 
         static Rank MyRank(RankInfo.Type type) => DataManager.Instance.ranks[type];
 
-        // J18: player A's team is uploaded from the (rookie) arena; player B fights it, the result is uploaded and both are ranked
+        // J18: player A's team is uploaded from the (rookie) arena; player B levels up, fights it, the result is uploaded and both are ranked
         [Fact]
         public void ArenaBattleFightsAnotherPlayersUploadedTeam()
         {
             GameRun.Boot();
-            OpenArena(1);
+            OpenArena(RankInfo.Type.Beginner);
             var teamA = MyRank(RankInfo.Type.Beginner).heroList.Select(h => (string)h.userName).ToList();
 
             GameRun.Boot();
-            Player.main.isUserNameInput = 1;
-            foreach (var hero in Player.main.heroes)
-                hero.level = 30;
-            string arena = OpenArena(1);
+            Player.main.AddJewel(1e6, Jewel.Type.HeroScroll);
+            GameRun.Do("click HeroListTab");
+            for (int row = 1; row <= 2; row++)
+            {
+                GameRun.Do("click DetailButton " + row);
+                GameRun.Do(Enumerable.Repeat("click levelUpButton/button", 30).ToArray());
+                GameRun.Do("click CloseButton");
+            }
+            string arena = OpenArena(RankInfo.Type.Beginner);
             Assert.Contains("Rookie Battle", arena);
             Assert.Contains("Battle (5/5)", arena);
 
-            string detail = GameRun.Do("tap PvpBattlePanel.TouchedBattleButton", "wait 2", "screen PvpDetailPanel");
+            Battle();
+            string detail = GameRun.Do("screen PvpDetailPanel");
             Assert.All(teamA, name => Assert.Contains(name, detail));
             var battleField = SceneSingleton<BattleField>.Instance;
             GameRun.RunUntil(() => battleField.stageInfo.isEndStage, 200);
@@ -43,16 +56,21 @@ namespace Game.Tests
             Assert.True(rank.point > 0);
             Assert.Equal(1, (double)Player.main.questValues["QuestDayPvP"]);
             Assert.Equal(1, (double)Player.main.questValues["QuestDayPvPStreak"]);
-            Assert.Contains("Battle (4/5)", OpenArena(1));
+            Assert.Contains(Localization.Format("보상상자를 터치해서 열어보세요!"), GameRun.Do("click CloseButton", "screen MFMsgBox", "click OkButton"));
+            Assert.Contains("Battle (4/5)", OpenArena(RankInfo.Type.Beginner));
 
-            string list = GameRun.Do("tap PvpBattlePanel.TouchedRankListButton", "wait 1", "screen PvpRankList");
+            string list = GameRun.Do("click RankListButton", "wait 1", "screen PvpRankList");
             Assert.True(list.IndexOf("1W") < list.IndexOf("0W"), list);  // B (won) above A
-            var rowA = Object.FindObjectsOfType<PvpRankItem>().Single(r => r.winLoseText.text.StartsWith("0W"));
-            rowA.TouchedDetailButton();
-            string detailA = GameRun.Do("wait 1", "screen PvpRankList");
+            string detailA = GameRun.Do("click DetailButton 2", "wait 1", "screen PvpRankList");
             Assert.All(teamA, name => Assert.Contains(name, detailA));
-            GameRun.Do("tap PvpRankList.Hide");
-            Assert.Contains("Rank 1", GameRun.Do("tap PvpBattlePanel.TouchedRewardListButton", "wait 1", "screen PvpRewardList"));
+            GameRun.Do("click PlayerPanelDim");
+            Assert.DoesNotContain(teamA[0], GameRun.Do("screen PvpRankList"));
+            GameRun.Do("key Escape");
+            Assert.Null(EngineHost.FindActive<PvpRankList>());
+            Assert.Contains("Rank 1", GameRun.Do("click RewardListButton", "wait 1", "screen PvpRewardList"));
+            GameRun.Do("key Escape");
+            Assert.Null(EngineHost.FindActive<PvpRewardList>());
+            Assert.Null(EngineHost.FindActive<MFMsgBox>());  // 종료 확인 창이 아니라 목록이 닫힌다
         }
 
         // J18: leaving the battle before its end counts as a loss
@@ -60,13 +78,11 @@ namespace Game.Tests
         public void LeavingTheBattleEarlyCountsAsALoss()
         {
             GameRun.Boot();
-            OpenArena(0);
+            OpenArena(RankInfo.Type.Infinity);
             GameRun.Boot();
-            OpenArena(0);
-            Player.main.isUserNameInput = 1;
-            GameRun.Do("tap PvpBattlePanel.TouchedBattleButton", "wait 2", "tap PvpDetailPanel.TouchedCloseButton");
-            Object.FindObjectOfType<MFMsgBox>().okButton.onClick.Invoke();
-            GameRun.Do("wait 2");
+            OpenArena(RankInfo.Type.Infinity);
+            Battle();
+            GameRun.Do("click CloseButton", "click OkButton", "wait 2");
             Assert.Equal(1, (int)MyRank(RankInfo.Type.Infinity).lose);
             Assert.True(SceneSingleton<BattleField>.Instance.stageInfo.IsFellowshipStage());
         }
@@ -79,9 +95,9 @@ namespace Game.Tests
             try
             {
                 GameRun.Boot();
-                Player.main.isUserNameInput = 1;
-                OpenArena(0);
-                Assert.Contains("You cannot enter this battle.", GameRun.Do("tap PvpBattlePanel.TouchedBattleButton", "wait 1", "screen MFMsgBox"));
+                OpenArena(RankInfo.Type.Infinity);
+                Battle();
+                Assert.Contains("You cannot enter this battle.", GameRun.Do("screen MFMsgBox"));
             }
             finally
             {
@@ -94,24 +110,26 @@ namespace Game.Tests
         public void SkyEntersTheFirstFloor()
         {
             GameRun.Boot();
-            Player.main.isUserNameInput = 1;
-            Assert.Contains("Sky Tower Floor 1", OpenArena(2));
-            GameRun.Do("tap PvpBattlePanel.TouchedBattleButton", "wait 2");
+            Assert.Contains("Sky Tower Floor 1", OpenArena(RankInfo.Type.Sky));
+            Battle();
             var stage = SceneSingleton<BattleField>.Instance.stageInfo;
             Assert.Equal(Stage.StageType.Sky, stage.stageType);
             Assert.Equal(1, (int)stage.playerRank.floor);
         }
 
-        // Team selection stays on the rank when the rank infos are read again (another arena tab opened)
+        // J18: a hero is taken out of the team (the back key closes the selection) and stays out when the rank infos are read again
         [Fact]
         public void TeamSelectionIsKeptOnTheRank()
         {
             GameRun.Boot();
-            OpenArena(0);
-            GameRun.Do("tap PvpBattlePanel.TouchedSelectButton", "wait 1", "tap HeroListItem.TouchedSelectionButton", "tap HeroSelectionPanel.Hide");
+            OpenArena(RankInfo.Type.Infinity);
+            GameRun.Do("click SelectHeroButton", "wait 1", "click SelectionButton 1", "click SelectionButton 2");
+            Assert.Contains(Localization.Format("최소 1명 이상 출전해야 합니다"), GameRun.Do("screen MFMsgBox", "click OkButton"));  // 마지막 한 명은 뺄 수 없다
+            GameRun.Do("key Escape");
+            Assert.Null(EngineHost.FindActive<HeroSelectionPanel>());
             Assert.Single(MyRank(RankInfo.Type.Infinity).heroList);
-            OpenArena(2);
-            OpenArena(0);
+            OpenArena(RankInfo.Type.Sky);
+            OpenArena(RankInfo.Type.Infinity);
             Assert.Single(MyRank(RankInfo.Type.Infinity).heroList);
         }
     }
