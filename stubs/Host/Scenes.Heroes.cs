@@ -1,6 +1,6 @@
 // Stand-in for the hero tab's scene content (battle, rest and hire lists with the level-gap toggles and the refresh
-// button) and the prefabs of the hero list item, the shared price button, the hero detail popup and the hero name
-// input: named children and wiring (each pressed control's OnClick) the placeholders cannot know.
+// button) and the prefabs of the hero list item, the hero icon, the shared price button, the hero detail popup and the
+// hero name input: named children and wiring (each pressed control's OnClick) the placeholders cannot know.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,6 +17,13 @@ namespace Host
                 var buyButton = Make<BuyButton>();
                 PriceButton(buyButton);
                 return buyButton.gameObject;
+            });
+            // 용사 얼굴 (누르면 그 용사의 상세 정보)
+            EngineHost.RegisterPrefab("Prefabs/UI/CreatureIcon", () =>
+            {
+                var icon = Make<CreatureIcon>();
+                OnClick(icon.gameObject.AddComponent<Button>(), icon, nameof(icon.TouchedEvent));
+                return icon.gameObject;
             });
             EngineHost.RegisterPrefab("Prefabs/UI/HeroListItem", () =>
             {

@@ -104,7 +104,7 @@ namespace Host
             return scrollRect;
         }
 
-        /// <summary>A player panel whose hero items hold the icon SimpleHeroItem finds in its children.</summary>
+        /// <summary>A player panel whose hero items hold the icon (the hero icon prefab) SimpleHeroItem finds in its children.</summary>
         static PvpPlayerPanel PlayerPanel(Transform parent)
         {
             var panel = Make<PvpPlayerPanel>(parent);
@@ -112,7 +112,7 @@ namespace Host
             for (int i = 0; i < 4; i++)
             {
                 var item = Make<SimpleHeroItem>(panel.transform);
-                Make<CreatureIcon>(item.transform);
+                Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/CreatureIcon"), item.transform);
                 panel.heroItems.Add(item);
             }
             return panel;

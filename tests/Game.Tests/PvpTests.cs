@@ -63,6 +63,7 @@ namespace Game.Tests
             Assert.True(list.IndexOf("1W") < list.IndexOf("0W"), list);  // B (won) above A
             string detailA = GameRun.Do("click DetailButton 2", "wait 1", "screen PvpRankList");
             Assert.All(teamA, name => Assert.Contains(name, detailA));
+            Assert.Contains(teamA.Last(), GameRun.Do("click CreatureIcon(Clone)", "screen CreatureDetailPanel", "click CloseButton"));  // 그 팀의 용사 상세
             GameRun.Do("click PlayerPanelDim");
             Assert.DoesNotContain(teamA[0], GameRun.Do("screen PvpRankList"));
             GameRun.Do("key Escape");
