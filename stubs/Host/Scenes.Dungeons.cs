@@ -97,10 +97,10 @@ namespace Host
             OnClick(buyButton.button, buyButton, nameof(buyButton.OnTouched));
         }
 
-        /// <summary>Sets a button's OnClick as the prefab does: kept as target and method name, so each copy calls its own target.</summary>
-        static void OnClick(Button button, Component target, string method)
+        /// <summary>Sets a button's OnClick as the prefab does: kept as target, method name and its argument if any, so each copy calls its own target.</summary>
+        static void OnClick(Button button, Component target, string method, object argument = null)
         {
-            PrefabOnClick.Add(button.gameObject, target, method);
+            PrefabOnClick.Add(button.gameObject, target, method, argument);
         }
 
         /// <summary>Sets a toggle's value-changed as the prefab does: a persistent call without argument, on each change.</summary>
@@ -122,17 +122,26 @@ namespace Host
     {
         public Component target;
         public string method;
+        public object argument;
 
-        internal static void Add(GameObject control, Component target, string method)
+        internal static void Add(GameObject control, Component target, string method, object argument = null)
         {
             var onClick = control.AddComponent<PrefabOnClick>();
             onClick.target = target;
             onClick.method = method;
+            onClick.argument = argument;
         }
 
         void Awake()
         {
-            var call = (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method);
+            UnityEngine.Events.UnityAction call;
+            if (argument == null)
+                call = (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method);
+            else
+            {
+                var withArgument = target.GetType().GetMethod(method, new[] { argument.GetType() });
+                call = () => withArgument.Invoke(target, new[] { argument });
+            }
             var toggle = GetComponent<Toggle>();
             if (toggle != null)
                 toggle.onValueChanged.AddListener(isOn => call());
