@@ -49,7 +49,7 @@ namespace Host
                 var panel = Make<BackgroundPlayPanel>();
                 for (int i = 0; i < 8; i++)
                     panel.logTexts.Add(Child(panel.gameObject, "Log" + i, typeof(Text)).GetComponent<Text>());
-                OnClick(Child(panel.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.Hide));
+                ButtonTo(panel.gameObject, "CloseButton", panel, nameof(panel.Hide));
                 return panel.gameObject;
             });
             EngineHost.RegisterPrefab("Prefabs/Pool/SkillCoolButton", () =>

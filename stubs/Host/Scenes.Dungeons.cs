@@ -1,5 +1,5 @@
 // Stand-in for the dungeon tab's content (hidden dungeons, week dungeons, the expedition map) and the prefabs of the
-// hidden and week dungeon list items, the return panel and the hero slots of the dungeon HUD: the sub-tabs, the named children their code
+// hidden and week dungeon list items, the map's stage items, the return panel and the hero slots of the dungeon HUD: the sub-tabs, the named children their code
 // finds with transform.Find, and the OnClick their prefab or scene holds.
 using System;
 using System.Collections.Generic;
@@ -31,26 +31,34 @@ namespace Host
                 item.changeButton = Child(item.gameObject, "changeButton", typeof(Button)).GetComponent<Button>();
                 OnClick(item.changeButton, item, nameof(item.TouchedSelectButton));
                 item.enterButtonsGameObject = Child(item.gameObject, "EnterButtons");
-                OnClick(Child(item.enterButtonsGameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), item, nameof(item.TouchedCloseButton));
+                ButtonTo(item.enterButtonsGameObject, "CloseButton", item, nameof(item.TouchedCloseButton));
                 item.paidEnterButtons = new List<BuyButton>();
                 for (int i = 2; i <= 6; i++)
                 {
-                    var paid = Make<BuyButton>(item.enterButtonsGameObject.transform);
-                    paid.name = "Level" + i;
-                    PriceButton(paid);
+                    var paid = NamedPriceButton(item.enterButtonsGameObject.transform, "Level" + i);
                     Child(Child(paid.gameObject, "FreeButton", typeof(Button)), "Description", typeof(Text));
                     item.paidEnterButtons.Add(paid);
+                }
+                return item.gameObject;
+            });
+            EngineHost.RegisterPrefab("Prefabs/Pool/DungeonMapItem", () =>
+            {
+                var item = Make<DungeonMapItem>();
+                item.skillImages = new List<Image>();
+                for (int i = 0; i < 4; i++)
+                {
+                    var icon = Child(item.gameObject, "SkillImage" + i, typeof(Image), typeof(Button));
+                    OnClick(icon.GetComponent<Button>(), item, nameof(item.TouchedIcon), i);
+                    item.skillImages.Add(icon.GetComponent<Image>());
                 }
                 return item.gameObject;
             });
             EngineHost.RegisterPrefab("Prefabs/UI/NextFellowshipPanel", () =>
             {
                 var panel = Make<NextFellowshipPanel>();
-                OnClick(Child(panel.gameObject, "OkButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.TouchedOkButton));
-                OnClick(Child(panel.gameObject, "CloseButton", typeof(Button)).GetComponent<Button>(), panel, nameof(panel.Hide));
-                panel.doubleButton = Make<BuyButton>(panel.transform);
-                panel.doubleButton.name = "doubleButton";
-                PriceButton(panel.doubleButton);
+                ButtonTo(panel.gameObject, "OkButton", panel, nameof(panel.TouchedOkButton));
+                ButtonTo(panel.gameObject, "CloseButton", panel, nameof(panel.Hide));
+                panel.doubleButton = NamedPriceButton(panel.transform, "doubleButton");
                 return panel.gameObject;
             });
         }
@@ -65,9 +73,11 @@ namespace Host
             week.GetComponent<DungeonWeekList>().scrollRect = ScrollList(week);
             var map = Panel<DungeonMapList>(dungeonList.transform);
             map.GetComponent<DungeonMapList>().scrollRect = ScrollList(map);
-            OnClick(Child(map, "ReturnButton", typeof(Button)).GetComponent<Button>(), map.GetComponent<DungeonMapList>(), nameof(DungeonMapList.TouchedReturnButton));
+            ButtonTo(map, "ReturnButton", map.GetComponent<DungeonMapList>(), nameof(DungeonMapList.TouchedReturnButton));
             Tabs(dungeonList, treasure, week, map);
             dungeonList.GetComponent<DungeonList>().tabs = dungeonList.GetComponent<TabManagement>().mainTabs;
+            var help = Child(dungeonList, "HelpButton", typeof(Button));
+            OnClick(help.GetComponent<Button>(), dungeonList.GetComponent<DungeonList>(), nameof(DungeonList.TouchedHelp), help.transform);
 
             // 던전 아이콘: 숨겨진 던전은 장비 종류별, 요일 던전은 보상별
             var menuIcons = Object.FindObjectOfType<ResourceManager>().menuIcons;
@@ -83,9 +93,7 @@ namespace Host
                 Make<CreatureIcon>(heroItem.transform);
                 detail.heroItems.Add(heroItem);
             }
-            detail.retryButton = Make<BuyButton>(detail.transform);
-            detail.retryButton.name = "retryButton";
-            PriceButton(detail.retryButton);
+            detail.retryButton = NamedPriceButton(detail.transform, "retryButton");
             detail.closeButton = Child(detail.gameObject, "closeButton", typeof(Button)).GetComponent<Button>();
             OnClick(detail.closeButton, detail, nameof(detail.TouchedCloseButton));
         }

@@ -48,7 +48,7 @@ namespace Host
             top.autoSkillToggle = Child(top.gameObject, "autoSkillToggle", typeof(Toggle)).GetComponent<Toggle>();
             OnValueChanged(top.autoSkillToggle, top, nameof(top.ChangedAutoSkillToggle));
             top.autoSkillLockButton = Child(top.gameObject, "autoSkillLockButton", typeof(Button)).GetComponent<Button>();
-            OnClick(Child(top.gameObject, "FoldingInformationButton", typeof(Button)).GetComponent<Button>(), top, nameof(top.TouchedFoldingInformationButton));
+            ButtonTo(top.gameObject, "FoldingInformationButton", top, nameof(top.TouchedFoldingInformationButton));
             top.foldingInfoPanel = Child(top.gameObject, "foldingInfoPanel");
             top.offensiveSumText = Child(top.foldingInfoPanel, "offensiveSumText", typeof(Text)).GetComponent<Text>();
             top.defenceSumText = Child(top.foldingInfoPanel, "defenceSumText", typeof(Text)).GetComponent<Text>();
@@ -74,7 +74,7 @@ namespace Host
                 nameof(debug.TouchedSaveButton), nameof(debug.TouchedRebirthButton), nameof(debug.TouchedIntroButton), nameof(debug.TouchedNewButton) })
             {
                 string name = handler.Substring("Touched".Length);
-                OnClick(Child(debug.gameObject, name.EndsWith("Button") ? name : name + "Button", typeof(Button)).GetComponent<Button>(), debug, handler);
+                ButtonTo(debug.gameObject, name.EndsWith("Button") ? name : name + "Button", debug, handler);
             }
 
             var tutorial = Make<TutorialManager>(ui);

@@ -121,8 +121,9 @@ namespace Game.Tests
             GameRun.RunUntil(() => tip.text != first && tip.text.Length > 0, 15);
 
             GameRun.RunUntil(() => GameRun.Do("screen NotificationPanel").Contains("New equipment was added to your bag."), 60);
-            GameRun.RunUntil(() => Battle.stageInfo.level == 2, 120);
-            Assert.Contains("stageText: STAGE 2", GameRun.Do("wait 0.5", "screen TopPanel"));
+            GameRun.RunUntil(() => Battle.stageInfo.level >= 2, 120);
+            top = GameRun.Do("wait 0.5", "screen TopPanel");
+            Assert.Contains("stageText: STAGE " + Battle.stageInfo.level, top);
             Assert.Contains(": " + Player.main.GetJewelString(Jewel.Type.Gold), GameRun.Do("screen TreasureBar"));
         }
 
