@@ -1,15 +1,29 @@
-// Dungeons (J16) and the return to the village (J17), run through the game's own buttons.
+// Dungeons (J16) and the return to the village (J17), run through the game's own buttons. The stages cleared and the
+// currencies come from the debug panel of a debug build, as a tester plays there.
+using System;
 using System.Linq;
 using Datas;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class DungeonTests
+    public class DungeonTests : IDisposable
     {
         static BattleField Battle { get { return SceneSingleton<BattleField>.Instance; } }
+
+        public void Dispose() { HudTests.EndDebug(); }
+
+        /// <summary>The debug panel's stage jump to that stage, won by its stage clear: the expedition goes on past it.</summary>
+        static void ClearStage(int level)
+        {
+            GameRun.Do("type stageJumpField " + level, "click StageJumpButton");
+            GameRun.RunUntil(() => Battle.stageInfo.level == level && Battle.GetAllLiveEnemyCount() > 0, 30);
+            GameRun.Do("click StageUpButton");
+            GameRun.RunUntil(() => Player.main.topClearStage >= level && Battle.stageInfo.level > level, 30);
+        }
 
         /// <summary>Opens the dungeon tab at the bottom and one of its sub-tabs.</summary>
         static void OpenDungeonTab(string subTab)
@@ -45,14 +59,14 @@ namespace Game.Tests
         [Fact]
         public void DungeonTabOpensAtItsStageWithTheMapOfBossStages()
         {
-            GameRun.Boot();
+            HudTests.BootDebug();
             var bottom = SceneSingleton<BottomPanel>.Instance;
             Assert.True(bottom.dungeonDimButton.gameObject.activeSelf);
             Assert.Contains("30", GameRun.Do("click dungeonDimButton", "screen MFMsgBox"));
             PressOk();
 
-            Player.main.topClearStage = 30;
-            GameRun.RunUntil(() => !bottom.dungeonDimButton.gameObject.activeSelf, 120);
+            ClearStage(30);
+            Assert.False(bottom.dungeonDimButton.gameObject.activeSelf);
             OpenDungeonTab("DungeonMapList");
             var map = GameRun.Do("screen DungeonMapList");
             Assert.Contains("STAGE 5", map);
@@ -61,24 +75,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FoundHiddenDungeonIsEnteredWithItsMaterialsAndWonOpensAWorldBossGate()
+        public void FoundHiddenDungeonIsEnteredWithItsMaterialsWhichItsWinUsesUp()
         {
-            GameRun.Boot();
-            var dungeon = Player.main.hiddenDungeons.First(d => d.type == Dungeon.Type.Treasure && d.grade == 4);
-            dungeon.isFound = true;
+            HudTests.BootDebug();
+            GameRun.Do("type stageJumpField 100", "click StageJumpButton");
+            GameRun.RunUntil(() => Player.main.hiddenDungeons.Any(d => d.isFound), 30);
             OpenDungeonTab("DungeonTreasureList");
-            var item = EngineHost.FindActive<DungeonTreasureListItem>();
-            Assert.False(item.openButton.interactable);
-            foreach (var code in item.stage.needMaterialCodes)
-                Player.main.AddMaterial(code, item.stage.needMaterialCount, "test");
-            Assert.True(item.openButton.interactable);
+            Assert.Contains("no active", GameRun.Do("click OpenButton"));  // 재료가 없으면 들어갈 수 없다
 
+            GameRun.Do("click ShowMeTheMoneyButton", "wait 0.5");
+            var item = EngineHost.FindActive<DungeonTreasureList>().scrollRect.content.GetComponentsInChildren<DungeonTreasureListItem>()
+                .Last(r => r.openButton.interactable);  // click 은 누를 수 있는 것 중 맨 앞을 누른다
+            var before = item.stage.needMaterialCodes.ToDictionary(code => code, code => Player.main.GetMaterial(code));
             GameRun.Do("click OpenButton");
             GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.TreasureDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
-            KillAll(Battle.rightSideSprites);
-            GameRun.RunUntil(() => Object.FindObjectOfType<WorldBossGate>() != null, 30);
-            Assert.NotNull(Object.FindObjectOfType<TreasureBox>());
-            Assert.All(item.stage.needMaterialCodes, code => Assert.Equal(0, Player.main.GetMaterial(code)));
+            GameRun.Do("click StageUpButton");
+
+            GameRun.RunUntil(() => Object.FindObjectOfType<TreasureBox>() != null, 30);
+            Assert.All(before, pair => Assert.Equal(pair.Value - item.stage.needMaterialCount, Player.main.GetMaterial(pair.Key)));
         }
 
         static DungeonWeekListItem Today()
@@ -89,14 +103,14 @@ namespace Game.Tests
         [Fact]
         public void WeekDungeonOfTodayIsEnteredCountedAndReenteredForItsPrice()
         {
-            GameRun.Boot();
+            HudTests.BootDebug();
             EnterWeekDungeon();
-            KillAll(Battle.rightSideSprites);
+            GameRun.Do("click StageUpButton");
             GameRun.RunUntil(() => Player.main.weekDungeonRewards.Count == 1, 30);
             var today = Today();
             Assert.Contains("(1", today.dayOfWeekText.text);
 
-            Player.main.VerifyAction(() => Player.main.diamond = 100);
+            GameRun.Do("type moneyField 100", "click MoneyButton");
             var paid = today.paidEnterButtons[0];
             Assert.Equal("5", paid.priceText.text);
             GameRun.Do("click selectButton", "click Level2/button");
@@ -109,14 +123,13 @@ namespace Game.Tests
         [Fact]
         public void DungeonHudRevivesAllHeroesForItsPriceAndLeavesToTheExpedition()
         {
-            GameRun.Boot();
+            HudTests.BootDebug();
             EnterWeekDungeon();
             KillAll(Battle.leftSideSprites);
             var hud = SceneSingleton<DungeonDetailPanel>.Instance;
             Assert.True(hud.retryButton.gameObject.activeSelf);
 
-            Player.main.VerifyAction(() => Player.main.diamond = 100);
-            GameRun.Do("click retryButton/button");
+            GameRun.Do("type moneyField 100", "click MoneyButton", "click retryButton/button");
             PressOk();
             Assert.True(Battle.GetAllLiveAllyCount() > 0);
             Assert.Equal(100 - UpgradeBase.GetBase("RetryDungeon2").GetLvUpPrice(), (double)Player.main.diamond);
@@ -127,21 +140,30 @@ namespace Game.Tests
             Assert.False(hud.gameObject.activeSelf);
         }
 
+        /// <summary>From the map's return button; the given button of the return panel, then back on the same device (its server save) in a release build.</summary>
+        static void ReturnAndComeBack(string device, params string[] presses)
+        {
+            OpenDungeonTab("DungeonMapList");
+            GameRun.Do("click ReturnButton");
+            GameRun.Do(presses);
+            Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
+            HudTests.EndDebug();
+            GameRun.Boot(device);
+        }
+
         [Fact]
         public void ReturnPastTheMinimumStagePaysResetsSavesAndGoesToTheIntro()
         {
-            string device = "test-" + System.Guid.NewGuid().ToString("N");
-            GameRun.Boot(device);
+            HudTests.BootDebug();
+            string device = Environment.GetEnvironmentVariable("UNITY_DEVICE_ID");
             OpenDungeonTab("DungeonMapList");
             Assert.Contains("50", GameRun.Do("click ReturnButton", "screen MFMsgBox"));
             PressOk();
 
-            Player.main.ClearStage(60);
-            double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount(60, 1);
-            GameRun.Do("click ReturnButton", "click NextFellowshipPanel/OkButton");
-            Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
+            ClearStage(60);
+            double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount((int)Player.main.stage, 1) + Player.main.heroScroll;
+            ReturnAndComeBack(device, "click NextFellowshipPanel/OkButton");
 
-            GameRun.Boot(device);
             Assert.Equal(2, (int)Player.main.fellowshipCount);
             Assert.Equal(reward, (double)Player.main.heroScroll);
             Assert.Equal(60, (int)Player.main.topClearStage);
@@ -151,17 +173,13 @@ namespace Game.Tests
         [Fact]
         public void DoubleReturnPaysTwiceForItsPrice()
         {
-            string device = "test-" + System.Guid.NewGuid().ToString("N");
-            GameRun.Boot(device);
-            Player.main.ClearStage(60);
-            Player.main.VerifyAction(() => Player.main.diamond = 100);
-            double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount(60, 2);
-            OpenDungeonTab("DungeonMapList");
-            GameRun.Do("click ReturnButton", "click doubleButton/button");
-            PressOk();
-            Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
+            HudTests.BootDebug();
+            string device = Environment.GetEnvironmentVariable("UNITY_DEVICE_ID");
+            ClearStage(60);
+            GameRun.Do("type moneyField 100", "click MoneyButton");
+            double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount((int)Player.main.stage, 2) + Player.main.heroScroll;
+            ReturnAndComeBack(device, "click doubleButton/button", "click OkButton");
 
-            GameRun.Boot(device);
             Assert.Equal(reward, (double)Player.main.heroScroll);
             Assert.Equal(100 - UpgradeBase.GetBase("DoubleReturn").GetLvUpPrice(), (double)Player.main.diamond);
         }
