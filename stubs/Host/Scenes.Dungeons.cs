@@ -84,13 +84,13 @@ namespace Host
             menuIcons.spriteLists.AddRange(Sprites(Enum.GetNames(typeof(EquipDice.Type)).Select(t => "TreasureDungeon_" + t)
                 .Concat(new[] { "WpnStone", "ArmStone", "AccStone", "HeroBook" }.Select(t => "WeekDungeon_" + t))));
 
-            // 던전 HUD 의 용사 칸 (아이콘은 자식에서 찾는다)
+            // 던전 HUD 의 용사 칸 (아이콘 프리팹은 자식에서 찾는다)
             var detail = ui.GetComponentInChildren<DungeonDetailPanel>(true);
             detail.heroItems = new List<SimpleHeroItem>();
             for (int i = 0; i < 5; i++)
             {
                 var heroItem = Make<SimpleHeroItem>(detail.transform);
-                Make<CreatureIcon>(heroItem.transform);
+                Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/CreatureIcon"), heroItem.transform);
                 detail.heroItems.Add(heroItem);
             }
             detail.retryButton = NamedPriceButton(detail.transform, "retryButton");
