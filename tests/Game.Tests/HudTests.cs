@@ -40,11 +40,16 @@ namespace Game.Tests
 
         public void Dispose() { EndDebug(); }
 
-        /// <summary>Through the first tutorial as a player does: the message, then the equipment tab the arrow points at.</summary>
-        static void PlayTutorial()
+        /// <summary>
+        /// Through the first tutorial, unless done, as a player must before pressing elsewhere (it lies over the screen and
+        /// holds the back key): the message, then the equipment tab the arrow points at.
+        /// </summary>
+        internal static void PlayTutorial()
         {
-            GameRun.RunUntil(() => TutorialManager.Instance.messageBoxPanel.activeInHierarchy, 5);
-            GameRun.Do("click MessageBoxPanel", "wait 0.1", "click MessageBoxPanel", "wait 1", "click BottomPanel/EquipListTab");
+            var text = TutorialManager.Instance.girl.GetComponentInChildren<Text>(true);
+            GameRun.RunUntil(() => text.text.Length > 0 || PlayerPrefs.GetInt("TutorialEquipTab", 0) == 1, 5);  // 말풍선이 말하기 시작하면
+            if (TutorialManager.Instance.gameObject.activeSelf)
+                GameRun.Do("click MessageBoxPanel", "wait 0.1", "click MessageBoxPanel", "wait 1", "click BottomPanel/EquipListTab");
         }
 
         // J27: the message types out (a press shows it whole), the arrow step ends at a press on its target, and it is not shown again

@@ -11,6 +11,7 @@ namespace Game.Tests
         /// <summary>Opens the PvP bottom tab and one of its arenas (Infinity, Beginner, Sky), as the tabs are pressed.</summary>
         static string OpenArena(RankInfo.Type type)
         {
+            HudTests.PlayTutorial();  // 튜토리얼이 화면을 덮고 뒤로가기 키를 받는다
             return GameRun.Do("click PvpListTab", "click PvpBattlePanel" + type + "Tab", "wait 2", "screen PvpBattlePanel");
         }
 
