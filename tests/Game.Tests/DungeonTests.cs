@@ -32,11 +32,6 @@ namespace Game.Tests
         }
 
         /// <summary>Presses OK on the shown confirm dialog.</summary>
-        static void PressOk()
-        {
-            GameRun.Do("click OkButton");
-        }
-
         /// <summary>Kills the living sprites of a side, as a hit does.</summary>
         internal static void KillAll(System.Collections.Generic.List<CreatureSprite> sprites)
         {
@@ -63,7 +58,7 @@ namespace Game.Tests
             var bottom = SceneSingleton<BottomPanel>.Instance;
             Assert.True(bottom.dungeonDimButton.gameObject.activeSelf);
             Assert.Contains("30", GameRun.Do("click dungeonDimButton", "screen MFMsgBox"));
-            PressOk();
+            SettingsTests.PressOk();
 
             ClearStage(30);
             Assert.False(bottom.dungeonDimButton.gameObject.activeSelf);
@@ -114,7 +109,7 @@ namespace Game.Tests
             var paid = today.paidEnterButtons[0];
             Assert.Equal("5", paid.priceText.text);
             GameRun.Do("click selectButton", "click Level2/button");
-            PressOk();
+            SettingsTests.PressOk();
             Assert.Equal(95, (double)Player.main.diamond);
             Assert.Equal(0, (int)Player.main.weekDungeonTry);
             GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.WeekDungeon && !Battle.stageInfo.isEndStage, 30);
@@ -130,12 +125,12 @@ namespace Game.Tests
             Assert.True(hud.retryButton.gameObject.activeSelf);
 
             GameRun.Do("type moneyField 100", "click MoneyButton", "click retryButton/button");
-            PressOk();
+            SettingsTests.PressOk();
             Assert.True(Battle.GetAllLiveAllyCount() > 0);
             Assert.Equal(100 - UpgradeBase.GetBase("RetryDungeon2").GetLvUpPrice(), (double)Player.main.diamond);
 
             GameRun.Do("click DungeonDetailPanel/closeButton");
-            PressOk();
+            SettingsTests.PressOk();
             Assert.True(Battle.stageInfo.IsFellowshipStage());
             Assert.False(hud.gameObject.activeSelf);
         }
@@ -158,7 +153,7 @@ namespace Game.Tests
             string device = Environment.GetEnvironmentVariable("UNITY_DEVICE_ID");
             OpenDungeonTab("DungeonMapList");
             Assert.Contains("50", GameRun.Do("click ReturnButton", "screen MFMsgBox"));
-            PressOk();
+            SettingsTests.PressOk();
 
             ClearStage(60);
             double reward = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount((int)Player.main.stage, 1) + Player.main.heroScroll;
