@@ -47,7 +47,7 @@ namespace Host
             var top = ui.Find("TopPanel").GetComponent<TopPanel>();
             top.autoSkillToggle = Child(top.gameObject, "autoSkillToggle", typeof(Toggle)).GetComponent<Toggle>();
             OnValueChanged(top.autoSkillToggle, top, nameof(top.ChangedAutoSkillToggle));
-            top.autoSkillLockButton = Child(top.gameObject, "autoSkillLockButton", typeof(Button)).GetComponent<Button>();
+            top.autoSkillLockButton = Over(top.autoSkillToggle.gameObject, "autoSkillLockButton");
             ButtonTo(top.gameObject, "FoldingInformationButton", top, nameof(top.TouchedFoldingInformationButton));
             top.foldingInfoPanel = Child(top.gameObject, "foldingInfoPanel");
             top.offensiveSumText = Child(top.foldingInfoPanel, "offensiveSumText", typeof(Text)).GetComponent<Text>();

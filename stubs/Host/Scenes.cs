@@ -112,6 +112,8 @@ namespace Host
             var bottomPanel = Make<BottomPanel>(ui);
             bottomPanel.gameObject.AddComponent<LayoutElement>();
             Tabs(bottomPanel.gameObject, Panel<HeroList>(ui), Panel<EquipList>(ui), Panel<DungeonList>(ui), Panel<PvpList>(ui), Panel<QuestList>(ui), Panel<StoreList>(ui));
+            bottomPanel.dungeonDimButton = Over(ui.Find("BottomPanel/DungeonListTab").gameObject, "dungeonDimButton");
+            bottomPanel.pvpDimButton = Over(ui.Find("BottomPanel/PvpListTab").gameObject, "pvpDimButton");
             BuildBattle(ui);
             BuildHeroes(ui);
             BuildEquips(ui);
@@ -168,6 +170,15 @@ namespace Host
         {
             var button = Child(parent, name, typeof(Button)).GetComponent<Button>();
             OnClick(button, target, method);
+            return button;
+        }
+
+        /// <summary>A named button laid over the control, stretched to its whole rect, as a lock or dim on it: a press there meets the button.</summary>
+        internal static Button Over(GameObject control, string name)
+        {
+            var button = Child(control, name, typeof(Button)).GetComponent<Button>();
+            ((RectTransform)button.transform).anchorMin = new Vector2(0, 0);
+            ((RectTransform)button.transform).anchorMax = new Vector2(1, 1);
             return button;
         }
 

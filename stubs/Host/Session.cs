@@ -64,7 +64,7 @@ namespace Host
                         if (target == null)
                             output.WriteLine(words[0] + ": no active, interactable " + words[1]);
                         else
-                            Press(target, target.transform.position, hold ? Number(words[2]) : 0);
+                            Press(Front(target), target.transform.position, hold ? Number(words[2]) : 0);
                         break;
                     case "touch":
                         Press(null, new Vector3(Number(words[1]), Number(words[2])), words.Length > 3 ? Number(words[3]) : 0);
@@ -143,8 +143,20 @@ namespace Host
         static IEnumerable<GameObject> Controls(string name)
         {
             return InScreenOrder().Where(o => o.activeInHierarchy && ("/" + PathOf(o.transform)).EndsWith("/" + name)
-                && o.GetComponents<Component>().Any(c => (c is IPointerDownHandler || c is IPointerUpHandler || c is IPointerClickHandler) && (!(c is Behaviour b) || b.enabled))
-                && o.GetComponents<Selectable>().All(s => s.enabled && s.IsInteractable()));
+                && o.GetComponents<Component>().Any(IsPointerHandler) && o.GetComponents<Selectable>().All(s => s.enabled && s.IsInteractable()));
+        }
+
+        static bool IsPointerHandler(Component c)
+        {
+            return (c is IPointerDownHandler || c is IPointerUpHandler || c is IPointerClickHandler) && (!(c is Behaviour b) || b.enabled);
+        }
+
+        /// <summary>What a finger on the control meets: the frontmost active control laid over it (a child stretched to its whole rect, as a lock or dim), else the control.</summary>
+        static GameObject Front(GameObject control)
+        {
+            var over = control.transform.Cast<Transform>().LastOrDefault(c => c.gameObject.activeSelf && c is RectTransform r
+                && r.anchorMin == new Vector2(0, 0) && r.anchorMax == new Vector2(1, 1) && c.GetComponents<Component>().Any(IsPointerHandler));
+            return over == null ? control : Front(over.gameObject);
         }
 
         static string PathOf(Transform transform)

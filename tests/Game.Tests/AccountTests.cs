@@ -158,7 +158,7 @@ namespace Game.Tests
         /// <summary>The PvP tab's Sky tower (no other player's team in it), its battle pressed: a player without a name is asked for one first.</summary>
         static void EnterArena()
         {
-            GameRun.Do("click PvpListTab", "click PvpBattlePanelSkyTab", "tap PvpBattlePanel.TouchedBattleButton");
+            GameRun.Do("click PvpListTab", "click PvpBattlePanelSkyTab", "click BattleButton");
         }
 
         // J25: the name asked before the first PvP battle (its checks, a taken name), the recommender from the settings
@@ -167,13 +167,13 @@ namespace Game.Tests
         public void NameRecommenderAndSurveyAnswerTheServer()
         {
             string name = "Hero" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            GameRun.Boot();
+            PvpTests.Boot();
             EnterArena();
             Send("type UserNameInputField " + name, "click StartButton");
             Assert.Equal(name, (string)Player.main.userName);
 
             var (device, prefs) = NewDevice();
-            GameRun.Boot(device, prefs);
+            PvpTests.Boot(device, prefs);
             EnterArena();
             Assert.Equal(Localization.Format("이름이 너무 짧습니다"), Send("type UserNameInputField ab", "click StartButton"));
             Assert.Equal(Localization.Format("다른 유저가 사용하고 있는 이름입니다.\n다른 이름을 입력해 주세요"), Send("type UserNameInputField " + name, "click StartButton"));

@@ -69,7 +69,7 @@ namespace Game.Tests
         public void AutoSkillIsLockedUntilAReturnThenHeroesCastOnTheirOwn()
         {
             HudTests.BootDebug();
-            Assert.Contains("village return", GameRun.Do("click autoSkillLockButton", "screen MFMsgBox"));
+            Assert.Contains("village return", GameRun.Do("click autoSkillToggle", "screen MFMsgBox"));
             GameRun.Do("click OkButton", "click RebirthButton");
             GameRun.RunUntil(() => SceneManager.GetActiveScene().name == "IntroScene", 10);
             GameRun.Do("wait 1", "click LoginButton");
@@ -86,7 +86,7 @@ namespace Game.Tests
         [Fact]
         public void TouchedTreasureBoxDropsReachThePlayer()
         {
-            GameRun.Boot();
+            HudTests.BootDebugUnlocked();
             GameRun.RunUntil(() => Battle.GetAllLiveEnemyCount() > 0 && !Battle.stageInfo.isEndStage, 30);
             GameRun.Do("click DungeonListTab", "click DungeonWeekListTab", "click selectButton", "click Level2/FreeButton");
             GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.WeekDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);

@@ -57,7 +57,7 @@ namespace Game.Tests
             HudTests.BootDebug();
             var bottom = SceneSingleton<BottomPanel>.Instance;
             Assert.True(bottom.dungeonDimButton.gameObject.activeSelf);
-            Assert.Contains("30", GameRun.Do("click dungeonDimButton", "screen MFMsgBox"));
+            Assert.Contains("30", GameRun.Do("click DungeonListTab", "screen MFMsgBox"));
             SettingsTests.PressOk();
 
             ClearStage(30);
@@ -72,7 +72,7 @@ namespace Game.Tests
         [Fact]
         public void FoundHiddenDungeonIsEnteredWithItsMaterialsWhichItsWinUsesUp()
         {
-            HudTests.BootDebug();
+            HudTests.BootDebugUnlocked();
             GameRun.Do("type stageJumpField 100", "click StageJumpButton");
             GameRun.RunUntil(() => Player.main.hiddenDungeons.Any(d => d.isFound), 30);
             OpenDungeonTab("DungeonTreasureList");
@@ -98,7 +98,7 @@ namespace Game.Tests
         [Fact]
         public void WeekDungeonOfTodayIsEnteredCountedAndReenteredForItsPrice()
         {
-            HudTests.BootDebug();
+            HudTests.BootDebugUnlocked();
             EnterWeekDungeon();
             GameRun.Do("click StageUpButton");
             GameRun.RunUntil(() => Player.main.weekDungeonRewards.Count == 1, 30);
@@ -118,7 +118,7 @@ namespace Game.Tests
         [Fact]
         public void DungeonHudRevivesAllHeroesForItsPriceAndLeavesToTheExpedition()
         {
-            HudTests.BootDebug();
+            HudTests.BootDebugUnlocked();
             EnterWeekDungeon();
             KillAll(Battle.leftSideSprites);
             var hud = SceneSingleton<DungeonDetailPanel>.Instance;
@@ -149,7 +149,7 @@ namespace Game.Tests
         [Fact]
         public void ReturnPastTheMinimumStagePaysResetsSavesAndGoesToTheIntro()
         {
-            HudTests.BootDebug();
+            HudTests.BootDebugUnlocked();
             string device = Environment.GetEnvironmentVariable("UNITY_DEVICE_ID");
             OpenDungeonTab("DungeonMapList");
             Assert.Contains("50", GameRun.Do("click ReturnButton", "screen MFMsgBox"));

@@ -19,15 +19,22 @@ namespace Game.Tests
         static BattleField Battle { get { return SceneSingleton<BattleField>.Instance; } }
 
         /// <summary>A start in a debug build (UNITY_DEBUG=1) through the intro's debug login panel, up to the main scene with the debug panel.</summary>
-        internal static void BootDebug()
+        internal static void BootDebug(string deviceId = null, string prefsFile = null)
         {
-            GameRun.Boot();
+            GameRun.Boot(deviceId, prefsFile);
             Environment.SetEnvironmentVariable("UNITY_DEBUG", "1");
             EngineHost.Reset();
             EngineHost.LoadScene("CompanyScene");
             GameRun.RunUntil(() => SceneManager.GetActiveScene().name == "IntroScene", 30);
             GameRun.Do("wait 1", "click LoginButton");
             GameRun.RunUntil(GameRun.Playing, 60);
+        }
+
+        /// <summary>BootDebug, and the menus a new player finds locked (dungeons till stage 30, PvP till the first return) opened by the debug panel's save button.</summary>
+        internal static void BootDebugUnlocked(string deviceId = null, string prefsFile = null)
+        {
+            BootDebug(deviceId, prefsFile);
+            GameRun.Do("click SaveButton");
         }
 
         /// <summary>Back to a release build, time running (after a debug build or a pausing dialog).</summary>

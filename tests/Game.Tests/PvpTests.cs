@@ -8,6 +8,13 @@ namespace Game.Tests
 {
     public class PvpTests
     {
+        /// <summary>A new player whose PvP tab (locked till the first return) a tester has opened in a debug build, playing on as a release build.</summary>
+        internal static void Boot(string deviceId = null, string prefsFile = null)
+        {
+            HudTests.BootDebugUnlocked(deviceId, prefsFile);
+            HudTests.EndDebug();
+        }
+
         /// <summary>Opens the PvP bottom tab and one of its arenas (Infinity, Beginner, Sky), as the tabs are pressed.</summary>
         static string OpenArena(RankInfo.Type type)
         {
@@ -29,11 +36,11 @@ namespace Game.Tests
         [Fact]
         public void ArenaBattleFightsAnotherPlayersUploadedTeam()
         {
-            GameRun.Boot();
+            Boot();
             OpenArena(RankInfo.Type.Beginner);
             var teamA = MyRank(RankInfo.Type.Beginner).heroList.Select(h => (string)h.userName).ToList();
 
-            GameRun.Boot();
+            Boot();
             Player.main.AddJewel(1e6, Jewel.Type.HeroScroll);
             GameRun.Do("click HeroListTab");
             for (int row = 1; row <= 2; row++)
@@ -79,9 +86,9 @@ namespace Game.Tests
         [Fact]
         public void LeavingTheBattleEarlyCountsAsALoss()
         {
-            GameRun.Boot();
+            Boot();
             OpenArena(RankInfo.Type.Infinity);
-            GameRun.Boot();
+            Boot();
             OpenArena(RankInfo.Type.Infinity);
             Battle();
             GameRun.Do("click CloseButton", "click OkButton", "wait 2");
@@ -96,7 +103,7 @@ namespace Game.Tests
             GameServer.Server.TimeShift = System.TimeSpan.FromDays(7 * 1000);
             try
             {
-                GameRun.Boot();
+                Boot();
                 OpenArena(RankInfo.Type.Infinity);
                 Battle();
                 Assert.Contains("You cannot enter this battle.", GameRun.Do("screen MFMsgBox"));
@@ -111,7 +118,7 @@ namespace Game.Tests
         [Fact]
         public void SkyEntersTheFirstFloor()
         {
-            GameRun.Boot();
+            Boot();
             Assert.Contains("Sky Tower Floor 1", OpenArena(RankInfo.Type.Sky));
             Battle();
             var stage = SceneSingleton<BattleField>.Instance.stageInfo;
@@ -123,7 +130,7 @@ namespace Game.Tests
         [Fact]
         public void TeamSelectionIsKeptOnTheRank()
         {
-            GameRun.Boot();
+            Boot();
             OpenArena(RankInfo.Type.Infinity);
             GameRun.Do("click SelectHeroButton", "wait 1", "click SelectionButton 1", "click SelectionButton 2");
             Assert.Contains(Localization.Format("최소 1명 이상 출전해야 합니다"), GameRun.Do("screen MFMsgBox", "click OkButton"));  // 마지막 한 명은 뺄 수 없다

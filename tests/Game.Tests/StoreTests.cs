@@ -196,7 +196,8 @@ namespace Game.Tests
             var freeDiamond = UpgradeBase.GetBase("StoreFreeDiamond");
             var box = TreasureBox.Create(new Jewel(Jewel.Type.Diamond, 5, "Free_0"), new Vector2(0, 0), false, true, 0f, () => { });
             GameRun.Do("wait 0.1");
-            box.OnTouched();
+            var point = Camera.main.WorldToScreenPoint(box.transform.position);
+            GameRun.Do(FormattableString.Invariant($"touch {point.x} {point.y}"));
             GameRun.Do("click OkButton", "wait 0.1", "click OkButton", "wait 0.1");
             Assert.True(freeDiamond.IsProgress());
             Assert.Equal(1f, Time.timeScale);

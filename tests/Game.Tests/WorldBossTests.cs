@@ -27,22 +27,16 @@ namespace Game.Tests
         /// </summary>
         static WorldBossInfo FindGate()
         {
-            GameRun.Boot();
-            Environment.SetEnvironmentVariable("UNITY_DEBUG", "1");
-            EngineHost.Reset();
-            EngineHost.LoadScene("CompanyScene");
-            GameRun.RunUntil(() => EngineHost.FindActive<IntroScene>() != null, 30);
-            GameRun.Do("wait 1", "click LoginButton");
-            GameRun.RunUntil(GameRun.Playing, 60);
-
-            GameRun.Do("tap DebugPanel.TouchedShowMeTheMoney", "type stageJumpField 400", "tap DebugPanel.TouchedStageJumpButton");
+            HudTests.BootDebugUnlocked();
+            HudTests.PlayTutorial();  // 튜토리얼이 화면을 덮고 뒤로가기 키를 받는다
+            GameRun.Do("click ShowMeTheMoneyButton", "type stageJumpField 400", "click StageJumpButton");
             GameRun.RunUntil(() => Player.main.hiddenDungeons.Any(d => d.isFound && d.grade == 4), 30);
             GameRun.Do("click DungeonListTab", "click DungeonTreasureListTab", "wait 1");
             var rows = EngineHost.FindActive<DungeonTreasureList>().scrollRect.content.GetComponentsInChildren<DungeonTreasureListItem>()
                 .Where(r => r.openButton.interactable).ToList();  // click 은 누를 수 있는 것만 센다
             GameRun.Do("click OpenButton " + (rows.FindIndex(r => r.stage.grade == 4) + 1));
             GameRun.RunUntil(() => Battle.stageInfo.stageType == Stage.StageType.TreasureDungeon && Battle.GetAllLiveEnemyCount() > 0, 30);
-            GameRun.Do("tap DebugPanel.TouchedStageUpButton");
+            GameRun.Do("click StageUpButton");
             GameRun.RunUntil(() => UnityEngine.Object.FindObjectOfType<WorldBossGate>() != null && DataManager.Instance.worldBossInfos.Any(x => x.IsFinder()), 30);
             return DataManager.Instance.worldBossInfos.Single(x => x.IsFinder());
         }
