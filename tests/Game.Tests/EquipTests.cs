@@ -29,7 +29,7 @@ namespace Game.Tests
         /// Presses that control of a row as a player picks it: `click name n` (or a `hold` that long), n its place among the
         /// active, interactable controls of that name in screen order (hierarchy order).
         /// </summary>
-        static string Press(Component control, string name, string hold = null)
+        internal static string Press(Component control, string name, string hold = null)
         {
             var shown = EngineHost.AllObjects.Where(o => o.transform.parent == null).SelectMany(o => o.GetComponentsInChildren<Transform>(true))
                 .Select(t => t.gameObject).Where(o => o.activeInHierarchy && ("/" + PathOf(o.transform)).EndsWith("/" + name)
@@ -37,15 +37,21 @@ namespace Game.Tests
             return GameRun.Do((hold == null ? "click " + name : "hold " + name + " " + hold) + " " + (shown.IndexOf(control.gameObject) + 1));
         }
 
+        /// <summary>The bought items in the bag (drops of the running expedition left out).</summary>
+        static System.Collections.Generic.List<Equip> Bought()
+        {
+            return Player.main.equips.Where(e => e.log == "Store").ToList();
+        }
+
         /// <summary>Opens the store row of the item (its card shows it), then buys it with OK; returns what the bag got.</summary>
         static Equip Buy(Equip sold)
         {
             Press(Row(sold).equipButton, "equipButton");
             GameRun.RunUntil(() => sold.isOpen, 10);
-            var owned = Player.main.equips.ToList();
+            var owned = Bought();
             Press(Row(sold).buyButton.button, "buyButton/button");
             GameRun.Do("click OkButton");
-            return Player.main.equips.Except(owned).SingleOrDefault();
+            return Bought().Except(owned).SingleOrDefault();
         }
 
         /// <summary>Buys armour of that grade from the equipment store and opens it in the bag (armour fits every hero).</summary>
@@ -186,13 +192,13 @@ namespace Game.Tests
             {
                 OpenEquipTab(tab);
                 var sold = stock[0];
-                int owned = Player.main.equips.Count + Player.main.petPieces.Count;
+                int owned = Bought().Count + Player.main.petPieces.Count;
                 var price = Row(sold).buyButton.upgradeBase;
                 double paid = Player.main.GetJewel(price.jewelType);
                 Buy(sold);
                 Assert.DoesNotContain(sold, stock);
                 Assert.True(Player.main.GetJewel(price.jewelType) < paid);
-                Assert.Equal(owned + 1, Player.main.equips.Count + Player.main.petPieces.Count);
+                Assert.Equal(owned + 1, Bought().Count + Player.main.petPieces.Count);
 
                 var before = stock.ToList();
                 double diamonds = Player.main.GetJewel(Jewel.Type.Diamond);

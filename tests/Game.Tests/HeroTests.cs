@@ -46,9 +46,11 @@ namespace Game.Tests
             OpenHeroTab("HeroBattleList");
             var hero = Rows(Creature.Type.Battle)[1];
             Player.main.AddJewel(100 - Player.main.GetJewel(Jewel.Type.Gold), Jewel.Type.Gold);
+            double paid = 0;  // 누른 버튼이 낸 골드만 (전투 중 주운 골드는 빼고)
+            Player.AddedJewelEvent += (type, code, count) => { if (type == Jewel.Type.Gold && count < 0) paid -= count; };
             GameRun.Do("click AtkStatButton 2", "click VitStatButton 2");
             Assert.Equal(new[] { 1, 1 }, new int[] { hero.atkStat, hero.vitStat });
-            Assert.InRange(Player.main.GetJewel(Jewel.Type.Gold), 80, 85);  // 10 씩 두 번 (전투 중 주운 골드 약간)
+            Assert.Equal(20, paid);  // 10 씩 두 번
             Player.main.AddJewel(-Player.main.GetJewel(Jewel.Type.Gold), Jewel.Type.Gold);
             GameRun.Do("click AtkStatButton 2");
             Assert.Equal(1, (int)hero.atkStat);  // 골드가 없으면 그대로

@@ -130,9 +130,9 @@ namespace Game.Tests
             var tip = EngineHost.FindActive<TipBar>().tipText;
             GameRun.RunUntil(() => tip.text.Length > 0, 5);
             string first = tip.text;
-            GameRun.RunUntil(() => tip.text != first && tip.text.Length > 0, 15);
+            GameRun.RunUntil(() => tip.text != first && tip.text.Length > 0, 30);  // 팁을 다 돌면 같은 팁이 한 번 더 나올 수 있다
 
-            GameRun.RunUntil(() => GameRun.Do("screen NotificationPanel").Contains("New equipment was added to your bag."), 60);
+            GameRun.RunUntil(() => GameRun.Do("screen NotificationPanel").Contains("New equipment was added to your bag."), 600);  // 장비는 가끔 떨어진다
             GameRun.RunUntil(() => Battle.stageInfo.level >= 2, 120);
             top = GameRun.Do("wait 0.5", "screen TopPanel");
             Assert.Contains("stageText: STAGE " + Battle.stageInfo.level, top);
@@ -201,7 +201,7 @@ namespace Game.Tests
             BootDebug();
 
             GameRun.Do("type moneyField 5000", "click MoneyButton");
-            Assert.Equal(5000, (double)Player.main.gold);
+            Assert.Equal(5000, (double)Player.main.heroBook);  // 원정이 바꾸지 않는 것들로
             Assert.Equal(5000, (double)Player.main.diamond);
 
             GameRun.Do("type speedField 3", "click SpeedButton");

@@ -69,12 +69,12 @@ namespace Game.Tests
             GameRun.Do("click MailListDetail/CloseButton");
             Assert.Equal(diamond + 100, (double)Player.main.diamond);
 
-            int equips = Player.main.equips.Count;
+            // 원정 중에 떨어진 장비는 세지 않는다: 메일과 상자가 준 것만 (기록으로 가린다)
             ClaimMail("Welcome gift: equipment");
-            Assert.Equal(equips + 1, Player.main.equips.Count);
+            Assert.Single(Player.main.equips, e => e.log == "Mail_3");
             ClaimMail("Welcome gift: equipment box");
             GameRun.Do("wait 3");
-            Assert.Equal(equips + 4, Player.main.equips.Count);
+            Assert.Equal(3, Player.main.equips.Count(e => e.log == "GradeBox3"));
             Assert.True(SceneSingleton<GradeBoxPanel>.Instance.gameObject.activeSelf);
             Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<EquipCard>().Count(c => c.gameObject.activeInHierarchy));
 

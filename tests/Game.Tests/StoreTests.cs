@@ -134,7 +134,7 @@ namespace Game.Tests
 
             var box = CrystalRow("Equipment Box (Grade 5)").upgradeBase;
             diamond = Player.main.diamond;
-            int equips = Player.main.equips.Count;
+            System.Func<List<Equip>> boxed = () => Player.main.equips.Where(e => e.log == "GradeBox5").ToList();  // 원정에서 떨어진 장비는 빼고
             var logs = new HashSet<MFLog>();
             Buy("Equipment Box (Grade 5)");
             GameRun.Do("click OkButton");
@@ -144,8 +144,8 @@ namespace Game.Tests
                 return UnityEngine.Object.FindObjectsOfType<EquipCard>().Count(c => c.gameObject.activeInHierarchy) == 3;
             }, 5);
             Assert.Equal(diamond - box.GetLvUpPrice(), (double)Player.main.diamond);
-            Assert.Equal(equips + 3, Player.main.equips.Count);
-            Assert.All(Player.main.equips.Skip(equips), e => Assert.True(e.equipBase.grade >= 5));
+            Assert.Equal(3, boxed().Count);
+            Assert.All(boxed(), e => Assert.True(e.equipBase.grade >= 5));
             Assert.Equal(3, logs.Count);
             GameRun.Do("click GradeBoxPanel/CloseButton");
 
@@ -156,13 +156,12 @@ namespace Game.Tests
 
             // 크리스탈이 모자라면 상점으로 가는 길만 묻는다
             diamond = Player.main.diamond;
-            equips = Player.main.equips.Count;
             Assert.True(diamond < box.GetLvUpPrice());
             Buy("Equipment Box (Grade 5)");
             Assert.Contains("Go to the store?", GameRun.Do("screen MFMsgBox"));
             GameRun.Do("click OkButton");
             Assert.Equal(diamond, (double)Player.main.diamond);
-            Assert.Equal(equips, Player.main.equips.Count);
+            Assert.Equal(3, boxed().Count);
             Assert.False(SceneSingleton<GradeBoxPanel>.Instance.gameObject.activeSelf);
             Assert.True(SceneSingleton<StoreList>.Instance.gameObject.activeInHierarchy);
 
