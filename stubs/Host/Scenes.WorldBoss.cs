@@ -1,4 +1,4 @@
-// Stand-in for the world-boss scene objects and prefabs: the gate (its animator on its own object, whose "Open" clip
+// Stand-in for the world-boss scene objects and prefabs: the gate (touchable; its animator on its own object, whose "Open" clip
 // calls OpenEvent), the list row of the hidden-dungeon tab, the detail panel with its result panel, and the rank list
 // (a back-key popup, tagged PopupStack), each pressed control wired as the scene or prefab holds it.
 using UnityEngine;
@@ -13,6 +13,8 @@ namespace Host
             EngineHost.RegisterPrefab("Prefabs/Pool/WorldBossGate", () =>
             {
                 var gate = Make<WorldBossGate>();
+                gate.tag = "InteractionObject";  // 터치하면 WorldManager 가 알림을 다시 띄운다
+                gate.gameObject.AddComponent<BoxCollider2D>();
                 gate.animator = gate.gameObject.AddComponent<Animator>();
                 return gate.gameObject;
             });

@@ -3,6 +3,7 @@
 // materials and the won stage come from the debug panel of a debug build, as a tester plays there.
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Datas;
 using UnityEngine;
 using Xunit;
@@ -48,11 +49,19 @@ namespace Game.Tests
             GameRun.Do("click openButton " + (DataManager.Instance.worldBossInfos.FindIndex(x => x.id == info.id) + 1), "wait 1");
         }
 
-        // J19: a found gate opens its event, listed with its time; entering runs the boss battle, the damage is uploaded and ranked
+        // J19: a found gate tells its notice again when touched at its screen point; it opens its event, listed with its time;
+        // entering runs the boss battle, the damage is uploaded and ranked
         [Fact]
         public void FoundGateEventIsFoughtAndRanked()
         {
             var info = FindGate();
+            string notice = Localization.Format("숨겨진 던전에 새로운 월드보스가 추가되었습니다.");
+            Func<bool> shown = () => GameRun.Do("screen").Contains(notice);
+            GameRun.RunUntil(shown, 30);  // 앞에 쌓인 알림들 (디버그 재료) 뒤에
+            GameRun.RunUntil(() => !shown(), 5);  // 게이트가 생길 때의 알림이 지나가고
+            GameRun.Do("touch " + Regex.Match(GameRun.Do("screen"), @"WorldBossGate: touch at (\S+ \S+)").Groups[1].Value);
+            GameRun.RunUntil(shown, 10);
+
             GameRun.Do("click DungeonListTab", "click DungeonTreasureListTab");
             Assert.Contains("Ends in 23h 59m", GameRun.Do("wait 1", "screen DungeonTreasureList"));
 
