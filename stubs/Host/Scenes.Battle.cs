@@ -93,6 +93,8 @@ namespace Host
                     var follow = pet.gameObject.AddComponent<FollowPet>();
                     follow.enabled = false;
                     follow.spriteRenderers = pet.spriteRenderers = MeshInstances(pet.bodyTransform.gameObject);
+                    // 프리팹의 컨트롤러: 따라다니는 펫의 시전 클립엔 이벤트가 없다 (싸우는 펫은 SetActive 에서 오버라이드 컨트롤러로 바꾼다)
+                    pet.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = code, clipEvents = { ["Cast"] = new string[0] } };
                     return pet.gameObject;
                 });
             foreach (var skill in data.skillBases.Values.Select(s => (string)s.rsCode).Where(s => !string.IsNullOrEmpty(s)).Distinct())

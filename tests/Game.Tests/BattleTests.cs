@@ -103,6 +103,27 @@ namespace Game.Tests
             GameRun.RunUntil(() => Player.main.GetJewel(reward.type) >= before + reward.count, 20);
         }
 
+        // J6: a pet got from its pieces and given to a hero follows it; a drop of the grade it takes is auto-disassembled into
+        // materials (enhancement pieces or stones) as the pet casts (a flash), with no exception
+        [Fact]
+        public void FollowingPetAutoDisassemblesDropsOfItsGrade()
+        {
+            HudTests.BootDebug();
+            GameRun.Do("type moneyField 1000", "click MoneyButton", "click EquipListTab", "click EquipManageListTab", "click PetButton");
+            var fox = UnityEngine.Object.FindObjectsOfType<EquipListItem>().First(i => i.gameObject.activeInHierarchy && i.equip.equipBase.name == "Fox Spirit");
+            EquipTests.Press(fox.levelUpButton.button, "levelUpButton/button");
+            GameRun.Do("click HeroListTab", "click DetailButton 1", "click petEquipIcon", "click equipButton", "click CloseButton");
+            Assert.Contains(Battle.leftSideSprites, s => ((HeroSprite)s).followPet != null);
+
+            var last = EngineHost.LastException;
+            Func<double> materials = () => new[] { Jewel.Type.EquipPiece, Jewel.Type.WpnStone, Jewel.Type.ArmStone, Jewel.Type.AccStone }.Sum(t => Player.main.GetJewel(t));
+            double before = materials();
+            GameRun.RunUntil(() => GameRun.Do("screen").Contains(Localization.Format("장비가 자동분해되었습니다")), 600);  // 장비는 가끔 떨어진다
+            GameRun.Do("wait 1");  // 펫의 시전 클립이 끝날 때까지
+            Assert.True(materials() > before);
+            Assert.Same(last, EngineHost.LastException);
+        }
+
         // J7: while the operator's potion event runs, a super potion speeds the heroes up and its icon shows; back after the event, both are gone
         [Fact]
         public void PotionEventSpeedsUpWithItsIconUntilItEnds()

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Animator: its state is named by its parameters and it sends the clip events registered for that state.
-// It reads EngineHost.ClipEvents (EngineHost.RegisterClipEvents); the frame loop calls Animator.UpdateAll once a frame.
+// It reads its controller's clipEvents, else EngineHost.ClipEvents (EngineHost.RegisterClipEvents); the frame loop calls Animator.UpdateAll once a frame.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,7 +13,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Current state = the last trigger still playing, else the last bool set true, else "Idle".
-    /// Each state loops (except EngineHost.OnceStates, whose events are sent once per entry) (LoopLength seconds of scaled time, times speed); at mid-loop the methods of EngineHost.ClipEvents[state]
+    /// Each state loops (except EngineHost.OnceStates, whose events are sent once per entry) (LoopLength seconds of scaled time, times speed); at mid-loop the methods of its controller's clipEvents[state], else of EngineHost.ClipEvents[state],
     /// are sent to the MonoBehaviours on the same GameObject (private ones too; default arguments, "" for a string).
     /// A trigger is consumed after one loop.
     /// </summary>
@@ -85,7 +85,7 @@ namespace UnityEngine
             {
                 eventsSent = true;
                 string[] methods;
-                if (EngineHost.ClipEvents.TryGetValue(state, out methods))
+                if ((runtimeAnimatorController != null && runtimeAnimatorController.clipEvents.TryGetValue(state, out methods)) || EngineHost.ClipEvents.TryGetValue(state, out methods))
                     foreach (string method in methods) SendClipEvent(method);
             }
             if (loopTime >= LoopLength)

@@ -28,6 +28,8 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
+        /// <summary>Clip events of this controller's states where its clips differ from EngineHost.ClipEvents (the host sets them on a prefab's own controller).</summary>
+        public System.Collections.Generic.Dictionary<string, string[]> clipEvents = new System.Collections.Generic.Dictionary<string, string[]>();
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
