@@ -134,7 +134,7 @@ namespace Game.Tests
 
             var box = CrystalRow("Equipment Box (Grade 5)").upgradeBase;
             diamond = Player.main.diamond;
-            System.Func<List<Equip>> boxed = () => Player.main.equips.Where(e => e.log == "GradeBox5").ToList();  // 원정에서 떨어진 장비는 빼고
+            Func<List<Equip>> boxed = () => Player.main.equips.Where(e => e.log == "GradeBox5").ToList();  // 원정에서 떨어진 장비는 빼고
             var logs = new HashSet<MFLog>();
             Buy("Equipment Box (Grade 5)");
             GameRun.Do("click OkButton");
