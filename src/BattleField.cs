@@ -892,7 +892,7 @@ public class BattleField : SceneSingleton<BattleField>
         foreach (var creatureSprite in this.leftSideSprites)
             totalLevel += (int)creatureSprite.creature.level;
 
-        return totalLevel;
+        return totalLevel / this.leftSideSprites.Count;
     }
 
     /// <summary>

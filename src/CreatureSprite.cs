@@ -955,7 +955,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 		}
 		if (skill.type == SkillBase.Type.Active) {
 			ResourceManager.Instance.PlayBattleSound (skill.rsCode);
-		} else if (skill.attackType == SkillBase.AttackType.Range) {
+		} else if (skill.attackType == SkillBase.AttackType.Range && creature.currentWpnEquipBase != null) {
 			ResourceManager.Instance.PlayBattleSound (creature.currentWpnEquipBase.group + skill.attackType.ToString ());
 		} else if (skill.attackType == SkillBase.AttackType.Magic) {
 			ResourceManager.Instance.PlayBattleSound (skill.rsCode);

@@ -111,7 +111,7 @@ public class CreatureUI : FollowTransformUI
         needUpdateUI = false;
         if (creature.IsLive())
         {
-            bar.gameObject.SetActive(true);
+            bar.gameObject.SetActive(creature.hugeRate <= 1);
             buff.gameObject.SetActive(true);
             shieldBuff = null;
             armorBuff = null;

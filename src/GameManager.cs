@@ -498,7 +498,6 @@ public class GameManager : Singleton<GameManager>
             if (interstitial != null && interstitial.IsLoaded())
             {
                 interstitial.Show();
-                LoadAdmob();
                 return true;
             }
         }

@@ -192,7 +192,7 @@ public class Localization : Singleton<Localization>
             case SystemLanguage.Afrikaans: code = "af"; break;
             case SystemLanguage.Arabic: code = "ar"; break;
             case SystemLanguage.Basque: code = "eu"; break;
-            case SystemLanguage.Belarusian: code = "by"; break;
+            case SystemLanguage.Belarusian: code = "be"; break;
             case SystemLanguage.Bulgarian: code = "bg"; break;
             case SystemLanguage.Catalan: code = "ca"; break;
             case SystemLanguage.Chinese: code = "zh-Hans"; break;

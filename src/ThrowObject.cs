@@ -515,6 +515,10 @@ public class ThrowObject : MonoBehaviour {
                 }
                 PoolingSystemExtensions.DestroyAPS(gameObject);
             }
+            else
+            {
+                PoolingSystemExtensions.DestroyAPS(gameObject);
+            }
 
         }
     }

@@ -201,7 +201,8 @@ public class TutorialManager : SceneSingleton<TutorialManager>, IPressedBackKey 
             if(lines != null && currentLine < lines.Count) {
                 if(arrowPanel.activeSelf && targetRectTransform != null) {
                     if(targetRectTransform.gameObject.activeSelf == false) {
-                        CompleteScenario();
+                        currentLine = lines.Count;
+                        CompletedAction();
                     }
                     else {
                         ResizeTargetRect(targetRectTransform);

@@ -38,6 +38,9 @@ public class VideoAdsMediation : Singleton<VideoAdsMediation> {
                     completed(true);
                     completed = null;
                 }
+                else {
+                    completed(false);
+                }
             };
 
             Advertisement.Show("rewardedVideo", options);

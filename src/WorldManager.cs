@@ -416,7 +416,8 @@ public class WorldManager : SceneSingleton<WorldManager>
             {
                 var key = (string)additionalData["Key"];
                 // The key stops the same reward from being granted twice; it is recorded only when
-                // the message box closes, whichever button is pressed.
+                // the message box closes, whichever button is pressed, and a box of a key already
+                // recorded by then grants nothing.
                 if (Player.main.notiRewardedKeys.Contains(key) == false)
                 {
                     // Text from the first '(' onward is cut, so "Gift (x100)" becomes "Gift ". A
@@ -428,6 +429,10 @@ public class WorldManager : SceneSingleton<WorldManager>
                     }
                     MFMsgBox.Show(message, string.Empty, (isOk) =>
                     {
+                        if (Player.main.notiRewardedKeys.Contains(key))
+                        {
+                            return;
+                        }
                         Player.main.notiRewardedKeys.Add(key);
                         Singleton<GameManager>.Instance.LogEvent("NotiReward", key);
 
@@ -725,7 +730,6 @@ public class WorldManager : SceneSingleton<WorldManager>
                 Singleton<GameManager>.Instance.ShowNetworkRetryPopup(() =>
                 {
                     CheckPauseTime();
-                    PrefabSingleton<LoadingPanel>.Instance.EndProcess();
                 });
             }
             // Time resume and panel closing run after every answer, success or failure.

@@ -539,7 +539,7 @@ namespace Datas
 
 				if(localPlayer != null)
 				{
-                    if(localPlayer.lastLoginTime != AccountManager.Instance.account.oldLastLoginTime ||
+                    if(localPlayer.lastLoginTime != AccountManager.Instance.account.oldLastLoginTime &&
                         localPlayer.lastLoginTime != AccountManager.Instance.account.lastLoginTime)
                     {
                         localPlayer = null;

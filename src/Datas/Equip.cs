@@ -717,8 +717,12 @@ namespace Datas {
 			stringBuilder.Append(equipHeroId);
 			stringBuilder.Append(level);
 			stringBuilder.Append(isOpen);
-			stringBuilder.Append(abilityKeys);
-			stringBuilder.Append(abilityValues);
+			foreach(var abilityKey in abilityKeys) {
+				stringBuilder.Append(abilityKey);
+			}
+			foreach(var abilityValue in abilityValues) {
+				stringBuilder.Append(abilityValue);
+			}
 
 			byte[] data = Encoding.UTF8.GetBytes(stringBuilder.ToString());
 			return ComputeHash(data);

@@ -199,8 +199,9 @@ namespace Datas
             }
             if (cheapBases.Count > 0)
                 return cheapBases[UnityEngine.Random.Range(0, cheapBases.Count)];
-            else
+            else if (bases.Count > 0)
                 return bases[UnityEngine.Random.Range(0, bases.Count)];
+            return null;
         }
 
         public static EquipBase GetRandomEquipBase(int grade, Type type, string heroCode = null)

@@ -246,7 +246,9 @@ namespace Datas
 			}
 
 			if(dataVersion == null || ((string) dataVersion).CompareTo("1.8.7") == -1) {
-				AddPetDungeons();
+				if(dataVersion != null && ((string) dataVersion).CompareTo("1.5.0") != -1) {
+					AddPetDungeons();
+				}
 				hiddenDungeons.Sort((x, y) => y.apearLv.CompareTo(x.apearLv));
 				RefreshPetStore();
 				RefreshSkinStore();

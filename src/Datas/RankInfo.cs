@@ -84,13 +84,13 @@ namespace Datas
 					if (floor <= heroCodes.Length * 3)
 					{
 						for (int i = 0; i <= floor; ++i)
-							heroCode = random.Next(0, heroCodes.Length - 1);
+							heroCode = random.Next(0, heroCodes.Length);
 						this._skyBannedHeroes[floor].Add((Creature.HeroCode)heroCodes.GetValue(heroCode));
 					}
 					else
 					{
 						for (int i = 0; i <= floor; ++i)
-							heroCode = random.Next(0, doubleBannedHeroesList.Count - 1);
+							heroCode = random.Next(0, doubleBannedHeroesList.Count);
 						this._skyBannedHeroes[floor].AddRange(doubleBannedHeroesList[heroCode]);
 					}
 				}

@@ -298,7 +298,10 @@ namespace Datas {
                 if (this.individualLevel >= 0.0) {
                     return (double) this.individualLevel;
                 }
-                return (double) Player.main.upgradeLevels[this.code];
+                if (Player.main.upgradeLevels.ContainsKey(this.code)) {
+                    return (double) Player.main.upgradeLevels[this.code];
+                }
+                return 0;
             }
         }
 

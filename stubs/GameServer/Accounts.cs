@@ -31,15 +31,13 @@ namespace GameServer
             if (long.TryParse(r.O("playerId"), out long copyId) && copyId != acc.playerId)
             {
                 acc.saveData = (FindAccount(copyId) ?? throw new ArgumentException("unknown player " + copyId)).saveData;
-                acc.saveLoginTime = string.Empty;
             }
 
-            // The login stamp stays while the server's save is the one made under it, so a local copy saved
-            // under the same stamp may still be newer; any other save (or none) gets a new stamp.
+            // Each login gets a new stamp and answers the one before it, under which this device's local copy
+            // was saved if no other login came between.
             string oldLastLoginTime = acc.lastLoginTime;
-            if (acc.lastLoginTime == string.Empty || acc.saveLoginTime != acc.lastLoginTime)
-                acc.lastLoginTime = now.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
-            if (acc.lastLoginTime == oldLastLoginTime && acc.saveLoginTime != acc.lastLoginTime)
+            acc.lastLoginTime = now.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
+            if (acc.lastLoginTime == oldLastLoginTime)
                 acc.lastLoginTime += "+";
             acc.totalLogin++;
 
@@ -77,7 +75,6 @@ namespace GameServer
             string saveData = r.F("saveData");
             var logs = ((JObject)ParseJson(saveData))["logs"] as JArray ?? new JArray();
             acc.saveData = saveData;
-            acc.saveLoginTime = r.O("lastLoginTime");
             acc.saveTime = now;
             acc.savedLogs += logs.Count;
             items["updatedLog"] = logs.Count > 0;
@@ -90,7 +87,6 @@ namespace GameServer
         {
             Account acc = r.Account();
             acc.saveData = string.Empty;
-            acc.saveLoginTime = string.Empty;
             acc.name = string.Empty;
             acc.recommender = 0;
             acc.previousRanks.Clear();

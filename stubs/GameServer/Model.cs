@@ -26,7 +26,7 @@ namespace GameServer
         public long playerId;
         public string deviceId = "", socialId = "", server = "", name = "", localCode = "en";
         public string versionName = "", versionCode = "";
-        public string lastLoginTime = "", saveData = "", saveLoginTime = "";
+        public string lastLoginTime = "", saveData = "";
         public DateTime createdTime, saveTime;
         public int totalLogin, isPaid, savedLogs;
         public long recommender;

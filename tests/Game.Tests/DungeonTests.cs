@@ -73,6 +73,7 @@ namespace Game.Tests
         public void FoundHiddenDungeonIsEnteredWithItsMaterialsWhichItsWinUsesUp()
         {
             HudTests.BootDebugUnlocked();
+            Assert.InRange(Player.main.hiddenDungeons.Count(d => d.type == Dungeon.Type.Pet), 1, 7);  // 새 플레이어의 펫 던전은 한 벌
             GameRun.Do("type stageJumpField 100", "click StageJumpButton");
             GameRun.RunUntil(() => Player.main.hiddenDungeons.Any(d => d.isFound), 30);
             OpenDungeonTab("DungeonTreasureList");

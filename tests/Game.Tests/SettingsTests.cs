@@ -75,6 +75,23 @@ namespace Game.Tests
             Assert.Equal(diamonds + 3, Player.main.GetJewel(Jewel.Type.Diamond));
         }
 
+        // J24: the translation help names the device's language by its own name (Belarusian by its ISO code, be)
+        [Fact]
+        public void TranslationHelpNamesTheDeviceLanguage()
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_LANGUAGE", "Belarusian");
+            try
+            {
+                GameRun.Boot();
+                OpenTranslationHelp();
+                Assert.Contains("беларуская", GameRun.Do("screen LocalizationSptPanel"));
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("UNITY_LANGUAGE", null);
+            }
+        }
+
         static void OpenTranslationHelp()
         {
             Player.main.topClearStage = 500;
