@@ -111,9 +111,9 @@ public class BotBlockPanel : MonoBehaviour
         targetImage.transform.Rotate(new Vector3(0.0f, 0.0f, UnityEngine.Random.Range(-25f, 25f)));
 
         sourceColorFxs._HueShift = UnityEngine.Random.Range(0, 360);
-        sourceColorFxs._Saturation = UnityEngine.Random.Range(-2, 2);
+        sourceColorFxs._Saturation = UnityEngine.Random.Range(-2f, 2f);
         targetColorFxs._HueShift = UnityEngine.Random.Range(0, 360);
-        targetColorFxs._Saturation = UnityEngine.Random.Range(-2, 2);
+        targetColorFxs._Saturation = UnityEngine.Random.Range(-2f, 2f);
     }
 
     void OnEnable()

@@ -29,6 +29,8 @@ public class BuyButton : MonoBehaviour {
             }
         }
 
+        // Off and on again, so a button already active when its price comes runs OnEnable and follows the jewel and level events.
+        this.gameObject.SetActive(false);
         this.gameObject.SetActive(true);
         isInit = true;
         UpdateUI();

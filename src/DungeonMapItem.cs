@@ -102,7 +102,7 @@ public class DungeonMapItem : MonoBehaviour
             }
             
             var index = 0;
-            for (int i = 0; i < bossCreature.passiveSkillCodes.Count && i < skillImages.Count; i++)
+            for (int i = 0; bossCreature != null && i < bossCreature.passiveSkillCodes.Count && i < skillImages.Count; i++)
             {
                 var skillCode = (string)bossCreature.passiveSkillCodes[i];
                 var passiveSkillBase = Datas.SkillBase.GetBase(skillCode);
@@ -122,7 +122,8 @@ public class DungeonMapItem : MonoBehaviour
 
     public void TouchedIcon(int index)
     {
-        var skillCode = (string)bossCreature.passiveSkillCodes[index];
+        // Icons are shown only for codes with a skill base, one after another, so the index counts those alone.
+        var skillCode = (string)bossCreature.passiveSkillCodes.FindAll(x => Datas.SkillBase.GetBase((string)x) != null)[index];
         var passiveSkillBase = Datas.SkillBase.GetBase(skillCode);
 
         if (passiveSkillBase != null)

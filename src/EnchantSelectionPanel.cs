@@ -48,6 +48,7 @@ public class EnchantSelectionPanel : EquipDynamicList, IPressedBackKey
 
 	void OnDisable()
 	{
+		SceneSingleton<TreasureBar>.Instance.PopVisibleType();
 		ClearItems();
 	}
 

@@ -30,7 +30,7 @@ public class EquipCard : MonoBehaviour, IPressedBackKey
 
     /// <summary>
     /// Registry shared by all cards, keyed by item id, "_" and parent hash. Hide and OnDestroy
-    /// remove entries, so a key is free again once its card closes.
+    /// remove their own entries, so a key is free again once its card closes.
     /// </summary>
     static Dictionary<string, EquipCard> shownEquipCards = new Dictionary<string, EquipCard>();
 
@@ -360,7 +360,9 @@ public class EquipCard : MonoBehaviour, IPressedBackKey
 
     public void OnDestroy()
     {
-        shownEquipCards.Remove(reuseKey);
+        EquipCard shownEquipCard;
+        if (shownEquipCards.TryGetValue(reuseKey, out shownEquipCard) && shownEquipCard == this)
+            shownEquipCards.Remove(reuseKey);
         isDestroyed = true;
     }
 

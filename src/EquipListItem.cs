@@ -99,6 +99,7 @@ public class EquipListItem : MonoBehaviour
 		progressBack.fillAmount = 0;
 		progressBack.gameObject.SetActive(false);
 		pressedDisassemblyButton = false;
+		pressedLevelUpButton = false;
 
 		this.EquipButtonAction = EquipButtonAction;
 		this.gameObject.transform.SetParent(parent, false);

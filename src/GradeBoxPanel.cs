@@ -114,6 +114,7 @@ public class GradeBoxPanel : SceneSingleton<GradeBoxPanel>
     {
         foreach (var card in equipCards)
             card.Hide(true);
+        equipCards.Clear();
 
         gameObject.SetActive(false);
     }

@@ -48,8 +48,8 @@ public class HeroNameInputPanel : MonoBehaviour
             return false;
         }
 
-        int output;
-        if (int.TryParse(userNameInputField.text, out output))
+        long output;
+        if (long.TryParse(userNameInputField.text, out output))
         {
             helpText = Localization.Format("이름이 숫자로만 이루어져 있습니다. 1자 이상은 문자를 입력해주세요");
             return false;

@@ -42,8 +42,8 @@ public class NameInputPanel : MonoBehaviour
 			helpText = Localization.Format("특수문자나 공백은 사용할 수 없습니다", new object[0]);
 			return false;
 		}
-		int num2;
-		if (int.TryParse(this.userNameInputField.text, out num2))
+		long num2;
+		if (long.TryParse(this.userNameInputField.text, out num2))
 		{
 			helpText = Localization.Format("이름이 숫자로만 이루어져 있습니다. 1자 이상은 문자를 입력해주세요", new object[0]);
 			return false;

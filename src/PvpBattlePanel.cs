@@ -453,15 +453,15 @@ public class PvpBattlePanel : MonoBehaviour
                 {
                     TimeSpan gap = rankInfo.startTime - MFHttpManager.ServerNow;
 
-                    if(gap.Hours > 0)
+                    if((int)gap.TotalHours > 0)
                     {
                         if(gap.Minutes > 0)
                         {
-                            timeText.text = Localization.Format("시즌을 준비중입니다. {0}시간 {1}분 후 시작", gap.Hours, gap.Minutes);
+                            timeText.text = Localization.Format("시즌을 준비중입니다. {0}시간 {1}분 후 시작", (int)gap.TotalHours, gap.Minutes);
                         }
                         else
                         {
-                            timeText.text = Localization.Format("시즌을 준비중입니다. {0}시간 후 시작", gap.Hours);
+                            timeText.text = Localization.Format("시즌을 준비중입니다. {0}시간 후 시작", (int)gap.TotalHours);
                         }
                     }
                     else if(gap.Minutes > 0)

@@ -46,11 +46,11 @@ public class SkillCoolButton: MonoBehaviour
         skillButton.SpellAction = SpellAction;
 
         skillButton.skillImage.sprite = SceneSingleton<ResourceManager>.Instance.GetSkillSprite((string)creature.activeSkill.rsCode, false);
-        // Uses whatever fill the dim image currently holds; UpdateUI corrects it on the next
-        // frame.
-        skillButton.UpdateButtonInteractable();
-
         obj.SetActive(true);
+
+        // Uses whatever fill the dim image currently holds; UpdateUI corrects it on the next
+        // frame. Set once active, as an inactive animator drops the flag.
+        skillButton.UpdateButtonInteractable();
 
         return skillButton;
     }

@@ -382,8 +382,6 @@ public class WorldBossDetailPanel : SceneSingleton<WorldBossDetailPanel>
                 GameManager.Instance.ShowNetworkRetryPopup(() =>
                 {
                     UpdateDataLoop();
-
-                    PrefabSingleton<LoadingPanel>.Instance.EndProcess();
                 });
             }
 

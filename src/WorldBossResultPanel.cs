@@ -22,7 +22,7 @@ public class WorldBossResultPanel : MonoBehaviour
 		this.worldBossInfo = worldBossInfo;
 		whiteImage.gameObject.SetActive (false);
 
-		if ( ! worldBossInfo.isCompleted || worldBossInfo.IsRewarded ())
+		if ( ! worldBossInfo.isCompleted || worldBossInfo.IsRewarded () && worldBossRanks.Exists (x => x.playerId == worldBossInfo.winnerId))
 		{
 			UpdateUI (true);
 		}
