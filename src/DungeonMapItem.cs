@@ -101,7 +101,6 @@ public class DungeonMapItem : MonoBehaviour
                 image.gameObject.SetActive(false);
             }
             
-            var index = 0;
             for (int i = 0; bossCreature != null && i < bossCreature.passiveSkillCodes.Count && i < skillImages.Count; i++)
             {
                 var skillCode = (string)bossCreature.passiveSkillCodes[i];
@@ -109,10 +108,8 @@ public class DungeonMapItem : MonoBehaviour
 
                 if (passiveSkillBase != null)
                 {
-                    skillImages[index].gameObject.SetActive(true);
-                    skillImages[index].sprite = SceneSingleton<ResourceManager>.Instance.GetSkillSprite((string)passiveSkillBase.abilityName);
-                    
-                    index++;
+                    skillImages[i].gameObject.SetActive(true);
+                    skillImages[i].sprite = SceneSingleton<ResourceManager>.Instance.GetSkillSprite((string)passiveSkillBase.abilityName);
                 }
             }
         }
@@ -122,8 +119,7 @@ public class DungeonMapItem : MonoBehaviour
 
     public void TouchedIcon(int index)
     {
-        // Icons are shown only for codes with a skill base, one after another, so the index counts those alone.
-        var skillCode = (string)bossCreature.passiveSkillCodes.FindAll(x => Datas.SkillBase.GetBase((string)x) != null)[index];
+        var skillCode = (string)bossCreature.passiveSkillCodes[index];
         var passiveSkillBase = Datas.SkillBase.GetBase(skillCode);
 
         if (passiveSkillBase != null)
