@@ -1,6 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using Datas;
-using Indices;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,7 +1,6 @@
 #define USE_ANALYTICS
 using CodeStage.AntiCheat.ObscuredTypes;
 using Datas;
-using Indices;
 using Newtonsoft.Json;
 using System;
 using UnityEngine;

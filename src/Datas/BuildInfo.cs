@@ -1,6 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using Datas;
-using Indices;
 using Newtonsoft.Json;
 using System;
 using UnityEngine;

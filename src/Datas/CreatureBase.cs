@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Manager;
 using MovementEffects;
 using UniRx;
 using UnityEngine;
