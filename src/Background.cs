@@ -20,15 +20,15 @@ public class Background : MonoBehaviour
         topBlock.transform.localPosition = new Vector3(topBlock.transform.localPosition.x, groundHeight / 2f, topBlock.transform.localPosition.z);
         bottomBlock.transform.localPosition = new Vector3(bottomBlock.transform.localPosition.x, -groundHeight / 2f, bottomBlock.transform.localPosition.z);
 
-        var boxCol1 = topBlock.GetComponent<BoxCollider2D>();
+        var topCollider = topBlock.GetComponent<BoxCollider2D>();
             // The width is three backdrop widths plus 4. With a sprite width of 10, the size is
             // 34, the offset is 15, and the collider spans -2 to 32.
-            boxCol1.size = new Vector2(backSpriteRenderers[0].sprite.bounds.size.x * 3f + 4f, boxCol1.size.y);
-            boxCol1.offset = new Vector2(boxCol1.size.x / 2f - 2f, boxCol1.offset.y);
+            topCollider.size = new Vector2(backSpriteRenderers[0].sprite.bounds.size.x * 3f + 4f, topCollider.size.y);
+            topCollider.offset = new Vector2(topCollider.size.x / 2f - 2f, topCollider.offset.y);
 
-        var boxCol2 = bottomBlock.GetComponent<BoxCollider2D>();
-            boxCol2.size = boxCol1.size;
-            boxCol2.offset = new Vector2(boxCol1.offset.x, boxCol2.offset.y);
+        var bottomCollider = bottomBlock.GetComponent<BoxCollider2D>();
+            bottomCollider.size = topCollider.size;
+            bottomCollider.offset = new Vector2(topCollider.offset.x, bottomCollider.offset.y);
 
         // Sky stages alternate, with Engel on even floors and Devil on odd ones. Other stages move
         // to the next of the five enum entries from Field every ten levels. Levels 1–10 give
