@@ -83,23 +83,23 @@ public class BackgroundPlayPanel : SingleInstanceUI<BackgroundPlayPanel>
             while (true)
             {
                 var stage = Datas.Player.main.GetStage(currentStage);
-                Datas.Creature mercenary = null;
+                Datas.Creature enemy = null;
 
                 // 보스 명단이 있을 경우 보스 생성
                 if (stage.bossCodes.Count > 0)
                 {
                     // 보스 명단을 기지고 있을 경우
                     // 왕국 가상의 몬스터 생성 (첫번째 보스)
-                    mercenary = stage.CreateBosses().First();
-                    mercenary.CalPoints();
+                    enemy = stage.CreateBosses().First();
+                    enemy.CalPoints();
                 }
                 else
                 {
                     // 하인 생성
-                    mercenary = stage.CreateServant();
-                    mercenary.CalPoints();
-                    mercenary.offensivePoint *= 4;                    
-                    mercenary.defencePoint *= 3;
+                    enemy = stage.CreateServant();
+                    enemy.CalPoints();
+                    enemy.offensivePoint *= 4;                    
+                    enemy.defencePoint *= 3;
                 }
 
                 double bgPartyOffensive = 0;
@@ -113,9 +113,9 @@ public class BackgroundPlayPanel : SingleInstanceUI<BackgroundPlayPanel>
                 foreach (var hero in backgroundHeroes)
                 {
                     double heroPower = 1;
-                    if (mercenary.offensivePoint != 0)
+                    if (enemy.offensivePoint != 0)
                     {
-                        heroPower = (double)hero.defencePoint / mercenary.offensivePoint;
+                        heroPower = (double)hero.defencePoint / enemy.offensivePoint;
                     }
                     if (heroPower >= killDebuff)
                     {
@@ -143,9 +143,9 @@ public class BackgroundPlayPanel : SingleInstanceUI<BackgroundPlayPanel>
 
                 //공격력과 방어력 차이를 곱하여 전투시간 계산
                 double bgTotalPower = 1;
-                if (mercenary.defencePoint != 0)
+                if (enemy.defencePoint != 0)
                 {
-                    bgTotalPower = bgPartyOffensive / mercenary.defencePoint;
+                    bgTotalPower = bgPartyOffensive / enemy.defencePoint;
                 }
 
                 double backGroundBattleTime = 30;
@@ -172,7 +172,7 @@ public class BackgroundPlayPanel : SingleInstanceUI<BackgroundPlayPanel>
                 treasures.Clear();
 
                 // 골드는 못 피한다
-                var gold = Datas.UpgradeBase.GetBase("MonsterGoldDrop").GetValue(mercenary.level);
+                var gold = Datas.UpgradeBase.GetBase("MonsterGoldDrop").GetValue(enemy.level);
                 treasures.Add(new Datas.Jewel(Datas.Jewel.Type.Gold, gold * UnityEngine.Random.Range(9f, 11f), string.Empty));
 
                 bool blockFail = false;
@@ -228,16 +228,16 @@ public class BackgroundPlayPanel : SingleInstanceUI<BackgroundPlayPanel>
 
                     if (treasure is Datas.Jewel)
                     {
-                        var jr = (Datas.Jewel)treasure;
-                        var jewelCount = jr.count * (1 + SceneSingleton<BattleField>.Instance.GetBattleGoldFind(backgroundHeroes));
-                        Datas.Player.main.AddJewel(jewelCount, jr.type, jr.code, jr.log);
+                        var jewel = (Datas.Jewel)treasure;
+                        var jewelCount = jewel.count * (1 + SceneSingleton<BattleField>.Instance.GetBattleGoldFind(backgroundHeroes));
+                        Datas.Player.main.AddJewel(jewelCount, jewel.type, jewel.code, jewel.log);
                         title = treasure.GetColorTitle();
                     }
                     else if (treasure is Datas.Material)
                     {
-                        var tm = (Datas.Material)treasure;
-                        tm.DiceRandomGrade(SceneSingleton<BattleField>.Instance.GetBattleMaterialFind(backgroundHeroes));
-                        Datas.Player.main.AddMaterial(tm.GetFullCode(), 1, tm.log);
+                        var material = (Datas.Material)treasure;
+                        material.DiceRandomGrade(SceneSingleton<BattleField>.Instance.GetBattleMaterialFind(backgroundHeroes));
+                        Datas.Player.main.AddMaterial(material.GetFullCode(), 1, material.log);
                         title = treasure.GetColorTitle();
                     }
                     else if (treasure is Datas.EquipDice)
