@@ -105,9 +105,9 @@ public class BattleField : SceneSingleton<BattleField>
             if (jewel.type == Jewel.Type.Gold)
             {
                 var drop = jewel.count * (1d + GetBattleGoldFind());
-                var drop2 = CurrencyConverter.ToExtensionCurrency(drop / divCount, 4);
+                var dropPerPiece = CurrencyConverter.ToExtensionCurrency(drop / divCount, 4);
                 for (int i = 0; i < divCount; i++)
-                    TreasureDrop.Create(new Jewel(jewel.type, jewel.code, drop2, treasure.log), dropPosition, floorY, i * 0.05f, isPlaySound);
+                    TreasureDrop.Create(new Jewel(jewel.type, jewel.code, dropPerPiece, treasure.log), dropPosition, floorY, i * 0.05f, isPlaySound);
             }
             else
             {
@@ -117,9 +117,9 @@ public class BattleField : SceneSingleton<BattleField>
                 var dropSoundCount = 0;
                 while (dropOrigin >= 1d)
                 {
-                    var temp = dropOrigin;
+                    var before = dropOrigin;
                     dropOrigin -= drop;
-                    var newDrop = (int)temp - (int)dropOrigin;
+                    var newDrop = (int)before - (int)dropOrigin;
                     if (newDrop == 0) break;
                     TreasureDrop.Create(new Jewel(jewel.type, jewel.code, newDrop, treasure.log), dropPosition, floorY, dropSoundCount * 0.12f, isPlaySound);
                     dropSoundCount++;
@@ -491,9 +491,9 @@ public class BattleField : SceneSingleton<BattleField>
                     monster.skillLevels[monster.buffSkill.code] = (int)monster.level / 300;
                 }
                 monster.side = Datas.Creature.Side.Right;
-                var posStr = UnityEngine.Random.insideUnitCircle * (this.groundFullSize.y / 2f);
-                posStr.x += groundFullSize.x + (groundFullSize.y / 2f);
-                var creatureSprite = this.PlaceCreature(monster, posStr);
+                var position = UnityEngine.Random.insideUnitCircle * (this.groundFullSize.y / 2f);
+                position.x += groundFullSize.x + (groundFullSize.y / 2f);
+                var creatureSprite = this.PlaceCreature(monster, position);
                 this.bossSprites.Add(creatureSprite);
             }
 
