@@ -70,9 +70,9 @@ public class BotBlockPanel : MonoBehaviour
     /// <summary>
     /// 확률에 따라 봇차단을 실행하고 완료되면 콜백함수 실행
     /// </summary>
-    public static void CheckAndShow(Action Action = null)
+    public static void CheckAndShow(Action completedAction = null)
     {
-        CompletedAction = Action;
+        CompletedAction = completedAction;
 
         if (UnityEngine.Random.value < ObscuredPrefs.GetFloat(BotBlockRateKey, 0))
         {
@@ -95,19 +95,19 @@ public class BotBlockPanel : MonoBehaviour
     public void RedrawImages()
     {
         sourceImage.transform.localScale = new Vector3(UnityEngine.Random.Range(0.8f, 1), UnityEngine.Random.Range(0.8f, 1), 1);
-        var v = sourceImage.transform.position;
-        v.z += 5;
-        v.x += UnityEngine.Random.Range(-3f, 3f);
-        v.y += UnityEngine.Random.Range(-3f, 3f);
-        sourceImage.transform.LookAt(v);
+        var sourceLookPosition = sourceImage.transform.position;
+        sourceLookPosition.z += 5;
+        sourceLookPosition.x += UnityEngine.Random.Range(-3f, 3f);
+        sourceLookPosition.y += UnityEngine.Random.Range(-3f, 3f);
+        sourceImage.transform.LookAt(sourceLookPosition);
         sourceImage.transform.Rotate(new Vector3(0.0f, 0.0f, UnityEngine.Random.Range(0f, 360f)));
 
         targetImage.transform.localScale = new Vector3(UnityEngine.Random.Range(0.8f, 1), UnityEngine.Random.Range(0.8f, 1), 1);
-        var vT = targetImage.transform.position;
-        vT.z += 5;
-        vT.x += UnityEngine.Random.Range(-3f, 3f);
-        vT.y += UnityEngine.Random.Range(-3f, 3f);
-        targetImage.transform.LookAt(vT);
+        var targetLookPosition = targetImage.transform.position;
+        targetLookPosition.z += 5;
+        targetLookPosition.x += UnityEngine.Random.Range(-3f, 3f);
+        targetLookPosition.y += UnityEngine.Random.Range(-3f, 3f);
+        targetImage.transform.LookAt(targetLookPosition);
         targetImage.transform.Rotate(new Vector3(0.0f, 0.0f, UnityEngine.Random.Range(-25f, 25f)));
 
         sourceColorFxs._HueShift = UnityEngine.Random.Range(0, 360);
@@ -169,12 +169,12 @@ public class BotBlockPanel : MonoBehaviour
         sourceImage.gameObject.SetActive(true);
         targetImage.gameObject.SetActive(true);
 
-        RectTransform image_rectTrans = (RectTransform)sourceImage.rectTransform.parent;
-        Vector2 ima_size = new Vector2(Mathf.Abs(image_rectTrans.rect.size.x), Mathf.Abs(image_rectTrans.rect.size.y));
+        RectTransform areaRectTransform = (RectTransform)sourceImage.rectTransform.parent;
+        Vector2 areaSize = new Vector2(Mathf.Abs(areaRectTransform.rect.size.x), Mathf.Abs(areaRectTransform.rect.size.y));
 
-        sourceImage.rectTransform.anchoredPosition = new Vector2(UnityEngine.Random.Range(0,ima_size.x), UnityEngine.Random.Range(ima_size.y / 2 + sourceImage.rectTransform.sizeDelta.y,ima_size.y));
-        targetImage.rectTransform.anchoredPosition = new Vector2(UnityEngine.Random.Range(0,ima_size.x), UnityEngine.Random.Range(0,ima_size.y / 2 - targetImage.rectTransform.sizeDelta.y));
-        botBlockSource.Tracking(ima_size, targetImage.rectTransform, () =>
+        sourceImage.rectTransform.anchoredPosition = new Vector2(UnityEngine.Random.Range(0,areaSize.x), UnityEngine.Random.Range(areaSize.y / 2 + sourceImage.rectTransform.sizeDelta.y,areaSize.y));
+        targetImage.rectTransform.anchoredPosition = new Vector2(UnityEngine.Random.Range(0,areaSize.x), UnityEngine.Random.Range(0,areaSize.y / 2 - targetImage.rectTransform.sizeDelta.y));
+        botBlockSource.Tracking(areaSize, targetImage.rectTransform, () =>
         {
             // 보상획득
             if (rewardJewel != null)
