@@ -49,10 +49,10 @@ public class BotBlockSource : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 
     public void OnDrag(PointerEventData eventData)                          // 마우스 드래그시 실행
     {
-        Vector2 mPosition = Input.mousePosition;
+        Vector2 mousePosition = Input.mousePosition;
 
         // 마우스 위치로 이동 후 영역 안으로 제한
-        this.transform.position = mPosition;
+        this.transform.position = mousePosition;
         Vector2 cursor = ((RectTransform)transform).anchoredPosition;
         if (cursor.x < 0)
         {
