@@ -40,9 +40,9 @@ public class BottomPanel : SceneSingleton<BottomPanel>
     {
         tabButtons.SetActive(true);
         // 패널이 열렸을 때 효과음
-        foreach (var v in tabs)
+        foreach (var tab in tabs)
         {
-            v.onValueChanged.AddListener(OnToggleStateChanged);          
+            tab.onValueChanged.AddListener(OnToggleStateChanged);          
         }
     }
 
@@ -56,16 +56,16 @@ public class BottomPanel : SceneSingleton<BottomPanel>
 
     void UpdateQuestButtonNotiIcon()
     {
-        var notReward = false;
+        var isNeedReward = false;
         foreach (var questCode in Datas.Player.main.questValues.Keys)
         {
             if (Datas.Player.main.IsNeedRewardQuest(questCode))
             {
-                notReward = true;
+                isNeedReward = true;
                 break;
             }
         }
-        questButtonNotiIcon.gameObject.SetActive(notReward);
+        questButtonNotiIcon.gameObject.SetActive(isNeedReward);
     }
 
     void UpdateEquipButtonNotiIcon()
@@ -98,16 +98,16 @@ public class BottomPanel : SceneSingleton<BottomPanel>
 
     void UpdateWorldBossButtonNotiIcon()
     {
-        bool isfreebees = false;
+        bool isNeedNoti = false;
         foreach (var item in Datas.DataManager.Instance.worldBossInfos)
         {
             if (item.IsEnd() == false || item.IsNeedReward() == true)
             {
-                isfreebees = true;
+                isNeedNoti = true;
             }
         }
 
-        worldBossButtonNotiIcon.gameObject.SetActive(isfreebees);
+        worldBossButtonNotiIcon.gameObject.SetActive(isNeedNoti);
     }
 
     void OnEnable()
@@ -160,11 +160,11 @@ public class BottomPanel : SceneSingleton<BottomPanel>
 
             // 던전 발견
             bool updatedDungeon = false;
-            foreach (var d in Datas.Player.main.hiddenDungeons)
+            foreach (var dungeon in Datas.Player.main.hiddenDungeons)
             {
-                if (d.apearLv <= stage.level && !d.isFound)
+                if (dungeon.apearLv <= stage.level && !dungeon.isFound)
                 {
-                    d.isFound = true;
+                    dungeon.isFound = true;
                     updatedDungeon = true;
                 }
             }
