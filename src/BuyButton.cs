@@ -54,8 +54,8 @@ public class BuyButton : MonoBehaviour {
         Datas.Player.UpdatedUpgardeLevelEvent -= UpdatedUpgardeLevelEvent;
     }
 
-    void AddedJewelEvent(Datas.Jewel.Type treasure, string code, double value) {
-        if (treasure == upgradeBase.jewelType) {
+    void AddedJewelEvent(Datas.Jewel.Type jewelType, string code, double value) {
+        if (jewelType == upgradeBase.jewelType) {
             UpdateDim();
         }
     }
