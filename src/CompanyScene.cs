@@ -21,15 +21,15 @@ public class CompanyScene : SceneSingleton<CompanyScene>
     {
         yield return new WaitForSeconds(1.5f);
 
-        AsyncOperation ao = SceneManager.LoadSceneAsync(scene);
-        ao.allowSceneActivation = false;
+        AsyncOperation asyncLoad = SceneManager.LoadSceneAsync(scene);
+        asyncLoad.allowSceneActivation = false;
 
 
-        while (!ao.isDone)
+        while (!asyncLoad.isDone)
         {
-            if (ao.progress == 0.9f)
+            if (asyncLoad.progress == 0.9f)
             {
-                ao.allowSceneActivation = true;
+                asyncLoad.allowSceneActivation = true;
             }
             yield return null;
         }
