@@ -33,16 +33,16 @@ public class CoolTimeBall : MonoBehaviour
     public static CoolTimeBall Create(Vector3 dropPosition, CreatureSprite targetSprite = null)
     {
         var go = PoolingSystem.Instance.InstantiateAPS("CoolTimeBall", true);
-        var droppingObj = go.GetComponent<CoolTimeBall>();
+        var ball = go.GetComponent<CoolTimeBall>();
         go.transform.SetParent(BattleField.Instance.effectTransform, false);
         go.transform.position = new Vector3(dropPosition.x, dropPosition.y, 0.0f);
         go.SetActive(true);
-        droppingObj.Init();
+        ball.Init();
 
         if (targetSprite != null)
-            droppingObj.TriggerTarget(targetSprite);
+            ball.TriggerTarget(targetSprite);
 
-        return droppingObj;
+        return ball;
     }
 
     void Awake()
@@ -70,10 +70,10 @@ public class CoolTimeBall : MonoBehaviour
         var allCreatureSprites = BattleField.Instance.FindCreaturesInArea(creatureSprite.creature.side, true, creatureSprite.transform.position, BattleField.Instance.groundOneSize.x / 2.0f, null);
 
         // 쿨타임 도는 애들한테만 날아간다.
-        var savedSprites = allCreatureSprites.FindAll(x => x.creature.remainCoolTime > 0.0f);
+        var coolingSprites = allCreatureSprites.FindAll(x => x.creature.remainCoolTime > 0.0f);
         // If no found creature is on cooldown, any of them can still be the target.
-        if (savedSprites.Count > 0)
-            allCreatureSprites = savedSprites;
+        if (coolingSprites.Count > 0)
+            allCreatureSprites = coolingSprites;
 
         // With no candidates, targetSprite stays null and the orb waits for another collision.
         if (allCreatureSprites.Count > 0)
@@ -103,16 +103,16 @@ public class CoolTimeBall : MonoBehaviour
         if (targetSprite != null)
         {
             step += Time.deltaTime;
-            // After 0.75 s, s1 is 0.5 and the orb is halfway; the end point is read every frame,
+            // After 0.75 s, progress is 0.5 and the orb is halfway; the end point is read every frame,
             // so the orb follows a moving target.
-            var s1 = step / 1.5f;
-            if (s1 > 1.0f)
-                s1 = 1.0f;
+            var progress = step / 1.5f;
+            if (progress > 1.0f)
+                progress = 1.0f;
 
-            transform.position = Vector3.Lerp(startPosition, targetSprite.bodyCollider2D.bounds.center, s1);
+            transform.position = Vector3.Lerp(startPosition, targetSprite.bodyCollider2D.bounds.center, progress);
 
-            // isHit makes the hit start once, even though s1 stays at 1 on every later frame.
-            if (s1 == 1.0f && isHit == false)
+            // isHit makes the hit start once, even though progress stays at 1 on every later frame.
+            if (progress == 1.0f && isHit == false)
             {
                 isHit = true;
                 StartCoroutine(PlayHit());
