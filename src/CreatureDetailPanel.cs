@@ -84,8 +84,7 @@ public class CreatureDetailPanel : SingleInstanceUI<CreatureDetailPanel>
     private void UpdateLevelUpButton()
     {
         UpgradeBase levelUpUpgradeBase = (UpgradeBase)UpgradeBase.GetBase("HeroLevelUp").DeepCopy();
-        UpgradeBase origUpgradeBase = levelUpUpgradeBase;
-        origUpgradeBase.maxLevel += (int)creature.overLevel * 100;
+        levelUpUpgradeBase.maxLevel += (int)creature.overLevel * 100;
         levelUpUpgradeBase.individualLevel = (ObscuredDouble)creature.level;
         levelUpButton.Init(levelUpUpgradeBase, () => {
             if (levelUpUpgradeBase.CanLevelUp())
@@ -120,9 +119,9 @@ public class CreatureDetailPanel : SingleInstanceUI<CreatureDetailPanel>
         }
         else
         {
-            Color green = new Color32(243, 182, 182, 255);            
-            backgroundFrameImage.color = green;
-            backgroundImage.color = green;
+            Color dungeonColor = new Color32(243, 182, 182, 255);            
+            backgroundFrameImage.color = dungeonColor;
+            backgroundImage.color = dungeonColor;
         }
 
         creatureIcon.creature = creature;
@@ -296,7 +295,7 @@ public class CreatureDetailPanel : SingleInstanceUI<CreatureDetailPanel>
                 gradeUpButtonText.text = Localization.Format("초월");
                 gradeUpButton.Init(overLevelUpgradeBase, () => {
                     string name = creature.GetFullName();
-                    gradeUpButton.ConfirmQuestionWithAfterAction($"[{name}]\n" + Localization.Format("초월은 {0}회까지 가능하며 최대레벨이 100씩 증가합니다.\n초월하시겠습니까?", new object[] { overLevelUpgradeBase.maxLevel }), () => {
+                    gradeUpButton.ConfirmQuestionWithAfterAction($"[{name}]\n" + Localization.Format("초월은 {0}회까지 가능하며 최대레벨이 100씩 증가합니다.\n초월하시겠습니까?", overLevelUpgradeBase.maxLevel), () => {
                         creature.OverLevelUp();
                         ResourceManager.Instance.PlayUISound("GradeUp");
                         UpdateLevelUpButton();
@@ -396,21 +395,21 @@ public class CreatureDetailPanel : SingleInstanceUI<CreatureDetailPanel>
         int sellCount = creature.GetSellHeroBookCount();
         if (creature.stackedHeroScroll > 0 || sellCount > 0)
         {
-            string getText = string.Empty;
+            string rewardText = string.Empty;
             if(creature.stackedHeroScroll > 0)
             {
-                getText = Player.main.GetJewelColorString(Jewel.Type.HeroScroll, creature.stackedHeroScroll);
+                rewardText = Player.main.GetJewelColorString(Jewel.Type.HeroScroll, creature.stackedHeroScroll);
             }
             if (sellCount > 0)
             {
-                if(getText.Length > 0)
+                if(rewardText.Length > 0)
                 {
-                    getText += "+";
+                    rewardText += "+";
                 }
-                getText += Player.main.GetJewelColorString(Jewel.Type.HeroBook, sellCount);
+                rewardText += Player.main.GetJewelColorString(Jewel.Type.HeroBook, sellCount);
             }
 
-            msg += Localization.Format("{0}에 판매하시겠습니까?", getText);
+            msg += Localization.Format("{0}에 판매하시겠습니까?", rewardText);
         }
         else
         {
