@@ -559,8 +559,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 	}
 	public List<CreatureSprite> FindCreaturesInRange(Creature.Side side, bool isLive, bool withSelf, float range, out CreatureSprite nearCreatureSprite) {
 		range += bodyCollider2D.bounds.size.x / 2f;
-		List<CreatureSprite> sprites = BattleField.Instance.FindCreaturesInArea (side, isLive, transform.position, range, withSelf ? this : null, out nearCreatureSprite);
-		return sprites;
+		return BattleField.Instance.FindCreaturesInArea (side, isLive, transform.position, range, withSelf ? this : null, out nearCreatureSprite);
 	}
 	public List<CreatureSprite> FindCreaturesInRange(Creature.Side side, bool isLive, bool withSelf, float range) {
 		CreatureSprite nearCreatureSprite;
@@ -635,16 +634,16 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 	protected virtual void UpdateFlip() {
 	}
 	void FixedUpdate() {
-		float timeScale = Time.fixedDeltaTime * BattleField.Instance.objectSpeed;
+		float scaledDeltaTime = Time.fixedDeltaTime * BattleField.Instance.objectSpeed;
 		foreach (KeyValuePair<SkillBase.BuffType, Buff> pair in creature.buffs) {
 			if (pair.Key == SkillBase.BuffType.HealAll) {
-				pair.Value.value -= pair.Value.maxValue / 10 * timeScale;
+				pair.Value.value -= pair.Value.maxValue / 10 * scaledDeltaTime;
 				if (pair.Value.value <= 0) {
 					RemoveBuff (pair.Key);
 					break;
 				}
 			}
-			pair.Value.remainTime -= timeScale;
+			pair.Value.remainTime -= scaledDeltaTime;
 			if (pair.Value.remainTime <= 0) {
 				RemoveBuff (pair.Key);
 				break;
@@ -654,8 +653,8 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 	protected virtual void Update () {
 		if (creature == null)
 			return;
-		float tempObjectSpeed = BattleField.Instance.objectSpeed;
-		float animatorSpeed = tempObjectSpeed;
+		float objectSpeed = BattleField.Instance.objectSpeed;
+		float animatorSpeed = objectSpeed;
 		if (creature.IsLive ()) {
 			int hash = animator.GetCurrentAnimatorStateInfo (0).shortNameHash;
 			Creature.Status status = creature.status;
@@ -697,7 +696,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 				}
 			} else if (hash == attackStateHash) {
 				creature.status = Creature.Status.Attack;
-				animatorSpeed = tempObjectSpeed * (float)creature.calAbility.attackSpd;
+				animatorSpeed = objectSpeed * (float)creature.calAbility.attackSpd;
 			} else if (hash == stunStateHash) {
 				creature.status = Creature.Status.Stun;
 			} else if (hash == walkStateHash || hash == runStateHash) {
@@ -716,7 +715,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 							animator.SetBool (runStateHash, currentMoveSpeed >= 2);
 						}
 					}
-					animatorSpeed = tempObjectSpeed * moveSpeed;
+					animatorSpeed = objectSpeed * moveSpeed;
 					float speed = animatorSpeed * 2 * Time.deltaTime;
 					Vector3 direction = (targetMovePosition - transform.position).normalized;
 					transform.position = Vector3.MoveTowards (transform.position, targetMovePosition, speed);
@@ -734,7 +733,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 			}
 			UpdateFlip ();
 			if (!BattleField.Instance.stageInfo.isEndStage) {
-				creature.ReduceSkillCoolTime (Time.deltaTime * tempObjectSpeed);
+				creature.ReduceSkillCoolTime (Time.deltaTime * objectSpeed);
 			}
 		}
 		if (animatorSpeed != this.animatorSpeed) {
@@ -742,7 +741,7 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 			animator.speed = this.animatorSpeed;
 		}
 		if (colorEffectTime > 0) {
-			colorEffectTime -= Time.deltaTime * tempObjectSpeed;
+			colorEffectTime -= Time.deltaTime * objectSpeed;
 			if (colorEffectTime <= 0) {
 				SetBodyColor (defaultColor);
 				colorEffectTime = 0;
@@ -825,11 +824,11 @@ public class CreatureSprite : UnitSprite, IPointerClickHandler {
 				CreatureSprite targetCreatureSprite = null;
 				List<CreatureSprite> cameraCreatureSprites = FindCreaturesInSkillWithCamera (creature.enemySide, true, skillBase);
 				if (cameraCreatureSprites.Count > 0) {
-					float point = float.MinValue;
+					float farthestDistance = float.MinValue;
 					foreach (CreatureSprite sprite in cameraCreatureSprites) {
 						float distance = Distance (sprite);
-						if (distance > point) {
-							point = distance;
+						if (distance > farthestDistance) {
+							farthestDistance = distance;
 							targetCreatureSprite = sprite;
 						}
 					}
