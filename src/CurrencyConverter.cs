@@ -11,28 +11,26 @@ public static class CurrencyConverter
     static int GetZeroGroupCount(this double value, int zeroCount)
     {
         //지수표기 사용 안함
-        string tempStr = value.ToString("0.") ;
-        int length = tempStr.Length;
+        string digits = value.ToString("0.") ;
+        int length = digits.Length;
 
         //zeroCount 자리 마다 그룹 개수 증가
-        int index = (length-1) / zeroCount;
-
-        return index;
+        return (length-1) / zeroCount;
     }
 
     static double ToExtensionCurrency(this double value, int zeroCount, int zeroGroupCount , bool returnRealValue = true)
     {
-        double num = System.Math.Pow(10, zeroCount * zeroGroupCount);
-        double temp = value / num;
-        if (temp >= 100.0f || zeroGroupCount < 1)
-            temp = System.Math.Round(temp);
+        double unit = System.Math.Pow(10, zeroCount * zeroGroupCount);
+        double unitCount = value / unit;
+        if (unitCount >= 100.0f || zeroGroupCount < 1)
+            unitCount = System.Math.Round(unitCount);
         else
-            temp = System.Math.Round(temp, 1);
+            unitCount = System.Math.Round(unitCount, 1);
 
         if (returnRealValue)
-            return temp * num;
+            return unitCount * unit;
         else
-            return temp;
+            return unitCount;
     }
 
     public static double ToExtensionCurrency(this double value, int zeroCount = 4)
