@@ -3,7 +3,7 @@ using System.Globalization;
 
 public static class DateTimeExtension
 {
-    private static GregorianCalendar _gc = new GregorianCalendar();
+    private static GregorianCalendar calendar = new GregorianCalendar();
 
     public static int GetWeekOfMonth(this DateTime time)
     {
@@ -13,6 +13,6 @@ public static class DateTimeExtension
 
     public static int GetWeekOfYear(this DateTime time)
     {
-        return _gc.GetWeekOfYear(time, CalendarWeekRule.FirstDay, DayOfWeek.Sunday);
+        return calendar.GetWeekOfYear(time, CalendarWeekRule.FirstDay, DayOfWeek.Sunday);
     }
 }
