@@ -152,16 +152,16 @@ public class DebugPanel : MonoBehaviour
     
     public void TouchedAddHourButton()
     {
-        int ret;
-        int.TryParse(timeField.text, out ret);
-        MFHttpManager.ServerNow = MFHttpManager.ServerNow.AddHours(ret);
+        int hours;
+        int.TryParse(timeField.text, out hours);
+        MFHttpManager.ServerNow = MFHttpManager.ServerNow.AddHours(hours);
     }
     
     public void TouchedSpeedButton()
     {
-        int ret;
-        int.TryParse(speedField.text, out ret);
-        Time.timeScale = ret;
+        int speed;
+        int.TryParse(speedField.text, out speed);
+        Time.timeScale = speed;
     }
     
     public void TouchedRebirthButton()
@@ -224,16 +224,16 @@ public class DebugPanel : MonoBehaviour
     
     public void TouchedMoney()
     {
-        int ret;
-        int.TryParse(moneyField.text, out ret);
-        Player.main.ResetJewel(ret);
+        int money;
+        int.TryParse(moneyField.text, out money);
+        Player.main.ResetJewel(money);
     }
     
     public void TouchedTimeButton()
     {
-        int ret;
-        int.TryParse(timeField.text, out ret);
-        Player.main.previousDateTime = Player.main.previousDateTime.AddMinutes(-ret);
+        int minutes;
+        int.TryParse(timeField.text, out minutes);
+        Player.main.previousDateTime = Player.main.previousDateTime.AddMinutes(-minutes);
         SceneSingleton<WorldManager>.Instance.needPauseProcess = true;
     }
     
@@ -255,21 +255,21 @@ public class DebugPanel : MonoBehaviour
     
     public void TouchedStageJumpButton()
     {
-        int ret;
-        int.TryParse(stageJumpField.text, out ret);
+        int level;
+        int.TryParse(stageJumpField.text, out level);
 
-        int mon;
-        int.TryParse(monsterField.text, out mon);
+        int monsterCode;
+        int.TryParse(monsterField.text, out monsterCode);
         
-        if (ret <= 0) ret = 1;
+        if (level <= 0) level = 1;
         
-        var stage = Player.main.GetStage(ret);
-        if (mon > 0)
+        var stage = Player.main.GetStage(level);
+        if (monsterCode > 0)
         {
             stage.servantCodes.Clear();
             stage.bossCodes.Clear();
-            stage.servantCodes.Add(CreatureBase.MonsterCodeFromIntCode(mon));
-            stage.bossCodes.Add(CreatureBase.MonsterCodeFromIntCode(mon));
+            stage.servantCodes.Add(CreatureBase.MonsterCodeFromIntCode(monsterCode));
+            stage.bossCodes.Add(CreatureBase.MonsterCodeFromIntCode(monsterCode));
         }
         SceneSingleton<BattleField>.Instance.StartStage(stage);
     }
