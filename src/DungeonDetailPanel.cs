@@ -58,9 +58,9 @@ public class DungeonDetailPanel : SceneSingleton<DungeonDetailPanel>
 		gameObject.SetActive(true);
         // The upgrade key is built from the grade, so grade 3 looks up RetryDungeon3;
         // individualLevel is zeroed on the returned object before it prices the button.
-        var copyChargeData = (UpgradeBase)UpgradeBase.GetBase(string.Format("RetryDungeon{0}", stage.grade)).DeepCopy();
-        copyChargeData.individualLevel = 0;
-        retryButton.Init(copyChargeData, () =>
+        var retryUpgradeBase = (UpgradeBase)UpgradeBase.GetBase(string.Format("RetryDungeon{0}", stage.grade)).DeepCopy();
+        retryUpgradeBase.individualLevel = 0;
+        retryButton.Init(retryUpgradeBase, () =>
                          {
                              // Only an accepted confirmation revives every hero, hides the button,
                              // clears the result notice and restarts the stage music.
@@ -106,7 +106,7 @@ public class DungeonDetailPanel : SceneSingleton<DungeonDetailPanel>
         UpdateButtons();
     }
 
-    void DieOrLiveCreatureEvent(CreatureSprite creature)
+    void DieOrLiveCreatureEvent(CreatureSprite creatureSprite)
     {
         UpdateKillUI();
     }
