@@ -106,8 +106,8 @@ public class CreatureEffect : MonoBehaviour
         var sortingOrder = BattleField.Instance.GetSortingOrder(creatureSprite.transform.position.y, 1);
         for (var i = 0; i < allParticleSystemRenderers.Count; i++)
         {
-            var particleSystem = allParticleSystemRenderers[i];
-            particleSystem.sortingOrder = sortingOrder;
+            var particleSystemRenderer = allParticleSystemRenderers[i];
+            particleSystemRenderer.sortingOrder = sortingOrder;
         }
     }
 
