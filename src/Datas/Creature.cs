@@ -162,7 +162,7 @@ namespace Datas
             if (activeSkill != null)
                 activeSkill = SkillBase.CloneBaseByCreature(activeSkill.code, this);
             else
-                activeSkill = SkillBase.CloneBaseByCreature(creatureBase.activeSkillCode, this); ;
+                activeSkill = SkillBase.CloneBaseByCreature(creatureBase.activeSkillCode, this);
             buffSkill = SkillBase.CloneBaseByCreature(creatureBase.buffSkillCode, this);
         }
 
@@ -632,22 +632,22 @@ namespace Datas
         {
             var dmg = calAbility.attack * calAbility.attackSpd * (int)normalSkill.effectCount * Mathf.Abs(normalSkill.abilityRate);
             dmg *= 1 + ((normalSkill.effectRangeCalcurated > 4 ? 4 : normalSkill.effectRangeCalcurated) / 2);
-            var criDmg = dmg * calAbility.criRate * (calAbility.criDmg - 1);
-            var criDmg2 = dmg * (calAbility.criRate * calAbility.criDmg);
+            var criBonusDmg = dmg * calAbility.criRate * (calAbility.criDmg - 1);
+            var criHitDmg = dmg * (calAbility.criRate * calAbility.criDmg);
 
-            dps = dmg + criDmg;
-            criDps = criDmg2;
+            dps = dmg + criBonusDmg;
+            criDps = criHitDmg;
 
             if (activeSkill.attackType != SkillBase.AttackType.None)
             {
-                var dmg2 = calAbility.attack * calAbility.skillAttack * (int)activeSkill.effectCount * Mathf.Abs(activeSkill.abilityRate);
-                dmg2 *= 1 + ((activeSkill.effectRangeCalcurated > 4 ? 4 : activeSkill.effectRangeCalcurated) / 2);
-                var activeDps = dmg2 / (activeSkill.coolTime / calAbility.coolSpd);
-                var criActiveDps = activeDps * calAbility.criRate * (calAbility.criDmg - 1);
-                var criActiveDps2 = activeDps * (calAbility.criRate * calAbility.criDmg);
+                var activeDmg = calAbility.attack * calAbility.skillAttack * (int)activeSkill.effectCount * Mathf.Abs(activeSkill.abilityRate);
+                activeDmg *= 1 + ((activeSkill.effectRangeCalcurated > 4 ? 4 : activeSkill.effectRangeCalcurated) / 2);
+                var activeDps = activeDmg / (activeSkill.coolTime / calAbility.coolSpd);
+                var criBonusActiveDps = activeDps * calAbility.criRate * (calAbility.criDmg - 1);
+                var criHitActiveDps = activeDps * (calAbility.criRate * calAbility.criDmg);
 
-                dps += activeDps + criActiveDps;
-                criDps += criActiveDps2;
+                dps += activeDps + criBonusActiveDps;
+                criDps += criHitActiveDps;
             }
 
             double targetRes;
@@ -696,8 +696,7 @@ namespace Datas
 
         public string GetFullName()
         {
-            string fullName = "[" + creatureBase.name + "] " + userName;
-            return fullName;
+            return "[" + creatureBase.name + "] " + userName;
         }
 
         public void TestEquipChange(Equip targetEquip, EquipBase.Type type)
