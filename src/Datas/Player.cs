@@ -187,14 +187,14 @@ namespace Datas
 				for(int i = 0; i < hero.passiveSkillCodes.Count - 1; i++) {
 					for(int j = i + 1; j < hero.passiveSkillCodes.Count; j++) {
 						if(hero.passiveSkillCodes[i] == hero.passiveSkillCodes[j]) {
-							var random = SkillBase.GetRandomPassiveSkillBase(hero.passiveSkillCodes.ConvertAll(x => (string) x), hero.creatureBase.classType);
-							if(random != null) {
+							var newSkillBase = SkillBase.GetRandomPassiveSkillBase(hero.passiveSkillCodes.ConvertAll(x => (string) x), hero.creatureBase.classType);
+							if(newSkillBase != null) {
 								if(heroes.Contains(hero)) {
-									AddLog("HeroSBugFix", (int) hero.grade, hero.id + "." + (string) hero.passiveSkillCodes[i] + "." + random.code, false);
+									AddLog("HeroSBugFix", (int) hero.grade, hero.id + "." + (string) hero.passiveSkillCodes[i] + "." + newSkillBase.code, false);
 								} else {
-									AddLog("HeroSStoreBugFix", (int) hero.grade, hero.id + "." + (string) hero.passiveSkillCodes[i] + "." + random.code, false);
+									AddLog("HeroSStoreBugFix", (int) hero.grade, hero.id + "." + (string) hero.passiveSkillCodes[i] + "." + newSkillBase.code, false);
 								}
-								hero.passiveSkillCodes[i] = random.code;
+								hero.passiveSkillCodes[i] = newSkillBase.code;
 							}
 						}
 					}
@@ -305,9 +305,9 @@ namespace Datas
 
 		public int GetPvpEquipStateIndex(string key)
 		{
-			ObscuredInt i;
-			if(equipPvpStateIndexes.TryGetValue(key, out i)) {
-				return i;
+			ObscuredInt index;
+			if(equipPvpStateIndexes.TryGetValue(key, out index)) {
+				return index;
 			}
 			return 0;
 		}
@@ -488,19 +488,19 @@ namespace Datas
 			for(int i = 0; i < 4; i++) {
 				var code = list[UnityEngine.Random.Range(0, list.Count)];
 				list.Remove(code);
-				var eb = EquipBase.GetRandomEquipBase(6, EquipBase.Type.Skin, code.ToString());
-				skinsInStore.Add(new Equip(eb, 0, 0, "Store"));
+				var skinBase = EquipBase.GetRandomEquipBase(6, EquipBase.Type.Skin, code.ToString());
+				skinsInStore.Add(new Equip(skinBase, 0, 0, "Store"));
 			}
 		}
 
 		public void RefreshPetStore()
 		{
 			petsInStore.Clear();
-			var typeList = new List<int>() { 4, 5, 6 };
-			typeList.Add(UnityEngine.Random.Range(4, 6));
-			foreach(var type in typeList) {
-				var list = EquipBase.Find(EquipBase.Type.Pet, type);
-				petsInStore.Add(new Equip(list[UnityEngine.Random.Range(0, list.Count)], 0, 0, "Store"));
+			var gradeList = new List<int>() { 4, 5, 6 };
+			gradeList.Add(UnityEngine.Random.Range(4, 6));
+			foreach(var grade in gradeList) {
+				var petBases = EquipBase.Find(EquipBase.Type.Pet, grade);
+				petsInStore.Add(new Equip(petBases[UnityEngine.Random.Range(0, petBases.Count)], 0, 0, "Store"));
 			}
 			petsInStore.Sort(Equip.GradeCompare);
 			petsInStore.Reverse();
@@ -508,10 +508,10 @@ namespace Datas
 
 		public Dungeon MakeTreasureDungeon(int grade, int index, int indexCount)
 		{
-			int totalDungeony = Equip.GetHiddenLvDice(grade, index, indexCount);
-			int baseDungeony = (int) (totalDungeony * UnityEngine.Random.Range(1.0f, 1.3f));
+			int level = Equip.GetHiddenLvDice(grade, index, indexCount);
+			int apearLv = (int) (level * UnityEngine.Random.Range(1.0f, 1.3f));
 			int diceType = UnityEngine.Random.Range(1, 6);
-			return Dungeon.CreateTreasureDungeon(totalDungeony, baseDungeony, grade, (EquipDice.Type) diceType);
+			return Dungeon.CreateTreasureDungeon(level, apearLv, grade, (EquipDice.Type) diceType);
 		}
 
 		public void AddPetDungeons()
@@ -520,8 +520,8 @@ namespace Datas
 				int level = 500 + i * 300 + UnityEngine.Random.Range(0, 500);
 				var pets = CreatureBase.GetPets(level, 1000);
 				if(pets.Count > 0) {
-					var petD = Dungeon.CreatePetDungeon(level, pets[UnityEngine.Random.Range(0, pets.Count)].code);
-					hiddenDungeons.Add(petD);
+					var petDungeon = Dungeon.CreatePetDungeon(level, pets[UnityEngine.Random.Range(0, pets.Count)].code);
+					hiddenDungeons.Add(petDungeon);
 				}
 			}
 		}
@@ -682,9 +682,9 @@ namespace Datas
 			}
 			equips.Remove(equip);
 			AddJewel(equip.GetDisassemblyStoneCount(divValue), Jewel.Type.EquipPiece, string.Empty, "DisE_" + equip.equipBase.grade);
-			var value = equip.GetDisassemblyUpgradeStoneCount();
-			if(value > 0) {
-				AddJewel(value, Jewel.TreasureTypeFromEquipType(equip.equipBase.type), string.Empty, "DisE_" + equip.equipBase.grade);
+			var upgradeStoneCount = equip.GetDisassemblyUpgradeStoneCount();
+			if(upgradeStoneCount > 0) {
+				AddJewel(upgradeStoneCount, Jewel.TreasureTypeFromEquipType(equip.equipBase.type), string.Empty, "DisE_" + equip.equipBase.grade);
 			}
 			RemovedEquipEvent.Invoke(equip);
 			
@@ -929,20 +929,20 @@ namespace Datas
 
 		public List<Equip> GetAllEquips()
 		{
-			var createQueues = new List<Equip>();
-			createQueues.AddRange(equips);
-			createQueues.AddRange(equipsInStore);
-			createQueues.AddRange(skinsInStore);
-			createQueues.AddRange(petsInStore);
-			return createQueues;
+			var allEquips = new List<Equip>();
+			allEquips.AddRange(equips);
+			allEquips.AddRange(equipsInStore);
+			allEquips.AddRange(skinsInStore);
+			allEquips.AddRange(petsInStore);
+			return allEquips;
 		}
 
 		public List<Creature> GetAllHeros()
 		{
-			var heroQueues = new List<Creature>();
-			heroQueues.AddRange(heroes);
-			heroQueues.AddRange(heroesInStore);
-			return heroQueues;
+			var allHeroes = new List<Creature>();
+			allHeroes.AddRange(heroes);
+			allHeroes.AddRange(heroesInStore);
+			return allHeroes;
 		}
 
 		public void SendSaveLog()
