@@ -549,8 +549,7 @@ namespace Datas
 		
 		public bool CanMoveHero(Creature creature, Creature.Type targetType)
 		{
-			var battleHeros = main.GetHeroes(Creature.Type.Battle);
-			int battleCount = battleHeros.Count;
+			int battleCount = main.GetHeroes(Creature.Type.Battle).Count;
 			if(creature.type == Creature.Type.Battle && battleCount == 1) {
 				return false;
 			}
@@ -562,8 +561,7 @@ namespace Datas
 				if(creature.type == Creature.Type.Battle) {
 					return true;
 				}
-				var restHeros = main.GetHeroes(Creature.Type.Rest);
-				int restCount = restHeros.Count;
+				int restCount = main.GetHeroes(Creature.Type.Rest).Count;
 				if(battleCount + restCount < HeroMax) {
 					return true;
 				}
