@@ -49,8 +49,8 @@ namespace Datas
         {
             if (Singleton<AccountManager>.Instance.isLogin)
             {
-                List<string> removeKeys = new List<string>(mailEvents.Keys);
-                foreach (string key in removeKeys)
+                List<string> eventKeys = new List<string>(mailEvents.Keys);
+                foreach (string key in eventKeys)
                 {
                     if (mailEvents[key].IsLive() == false)
                     {
@@ -136,9 +136,7 @@ namespace Datas
 
 			writer.Write(data);
 
-			string saveData = sb.ToString();
-
-			return saveData;
+			return sb.ToString();
 		}
 
 		static public string SaveData(string saveName, object data)
@@ -381,8 +379,8 @@ namespace Datas
                     {
                         worldBossInfos.Clear();
 
-                        object[] tempWorldBossInfos = (object[])networkData.items["worldBossInfos"];
-                        if (tempWorldBossInfos.Length > 0)
+                        object[] worldBossInfoItems = (object[])networkData.items["worldBossInfos"];
+                        if (worldBossInfoItems.Length > 0)
                         {
                             List<WorldBossInfo> items = new List<WorldBossInfo>((WorldBossInfo[])networkData.items["worldBossInfos"]);
                             foreach (var item in items)
@@ -394,8 +392,8 @@ namespace Datas
                             }
                         }
 
-                        object[] tempWorldBossRanks = (object[])networkData.items["worldBossRanks"];
-                        if (tempWorldBossRanks.Length > 0)
+                        object[] worldBossRankItems = (object[])networkData.items["worldBossRanks"];
+                        if (worldBossRankItems.Length > 0)
                         {
                             List<WorldBossRank> items = new List<WorldBossRank>((WorldBossRank[])networkData.items["worldBossRanks"]);
                             foreach (var item in items)
@@ -437,8 +435,8 @@ namespace Datas
                         mailEvents.Clear();
                         mailDatas.Clear();
 
-                        object[] mails = (object[])networkData.items["mailDatas"];
-                        if (mails.Length > 0)
+                        object[] mailItems = (object[])networkData.items["mailDatas"];
+                        if (mailItems.Length > 0)
                         {
                             List<MailData> datas = new List<MailData>((MailData[])networkData.items["mailDatas"]);
                             
@@ -486,8 +484,7 @@ namespace Datas
 
             JsonReader reader = new JsonReader(saveJson, jsonSettings);
 
-            var data = reader.Deserialize<T>();
-            return data;
+            return reader.Deserialize<T>();
 		}
 
 		static public T LoadData<T>(string saveName)
