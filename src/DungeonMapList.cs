@@ -72,11 +72,11 @@ public class DungeonMapList : MonoBehaviour
 
 
         float curPosition = 0f;
-        int afkStage = 0;
+        int beforeStage = 0;
         foreach (var stage in stages)
         {
-            int difficult = (int)stage.level - (int)afkStage;
-            float distance = difficult * PixelPerStage;
+            int levelDiff = (int)stage.level - beforeStage;
+            float distance = levelDiff * PixelPerStage;
             if (distance < ItemDistanceMinimum)
                 distance = ItemDistanceMinimum;
             curPosition -= distance;
@@ -85,7 +85,7 @@ public class DungeonMapList : MonoBehaviour
             ((RectTransform)dungeonMapItem.transform).anchoredPosition = new Vector2(0, curPosition);
             dungeonMapItems.Add(dungeonMapItem);
 
-            afkStage = (int)stage.level;
+            beforeStage = (int)stage.level;
         }
 
         //update way transform
@@ -117,9 +117,9 @@ public class DungeonMapList : MonoBehaviour
                 var stageY = dungeonMapItem.transform.GetComponent<RectTransform>().anchoredPosition.y;
                 var distance = Mathf.Abs(beforeY - stageY);
                 distance -= PixelCircle;
-                int difficult = Math.Abs(beforeStage - (int)dungeonMapItem.stage.level);
+                int levelDiff = Math.Abs(beforeStage - (int)dungeonMapItem.stage.level);
                 int curDiff = stage - beforeStage;
-                float percentage = (float)curDiff / difficult;
+                float percentage = (float)curDiff / levelDiff;
                 var sy = distance * percentage + PixelCircle / 2;
                 return beforeY - sy;
             }
@@ -141,9 +141,9 @@ public class DungeonMapList : MonoBehaviour
         if ((int) Player.main.stage < (int) Player.ReturnMinStage)
         {
             var min = 5;
-            string glevelColor = Jewel.GetColorName(Jewel.Type.HeroScroll);
+            string heroScrollName = Jewel.GetColorName(Jewel.Type.HeroScroll);
             string advOffColor = Localization.Format("부재중 원정").ConvertColorText(Jewel.GetColor(Jewel.Type.HeroScroll));
-            string message = Localization.Format("{0}스테이지부터 대량의 {1}을 보상으로 받고 귀환하실 수 있으며 {2}기능이 활성화 됩니다", Player.ReturnMinStage, glevelColor, advOffColor);
+            string message = Localization.Format("{0}스테이지부터 대량의 {1}을 보상으로 받고 귀환하실 수 있으며 {2}기능이 활성화 됩니다", Player.ReturnMinStage, heroScrollName, advOffColor);
 
 
             message += "\n\n";
