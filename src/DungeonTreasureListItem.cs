@@ -92,16 +92,16 @@ public class DungeonTreasureListItem : MonoBehaviour
         {
             if (i < stage.needMaterialCodes.Count)
             {
-                int need = Player.main.GetMaterial(stage.needMaterialCodes[i]);
+                int owned = Player.main.GetMaterial(stage.needMaterialCodes[i]);
                 string enough_hex = "#777777";
                 var grade = Datas.Material.GetGradeFromFullCode(stage.needMaterialCodes[i]);
                 string item_hex = SceneSingleton<ResourceManager>.Instance.gradeColors[grade].ConvertToHex();
-                if (need >= stage.needMaterialCount)
+                if (owned >= stage.needMaterialCount)
                     enough_hex = item_hex;
                 
                 materialImages[i].sprite = SceneSingleton<ResourceManager>.Instance.GetMaterialSprite(stage.needMaterialCodes[i]);
                 
-                materialTexts[i].text = string.Format("<color={0}>{1}</color><color={2}>/{3}</color>", enough_hex, need, item_hex, stage.needMaterialCount);
+                materialTexts[i].text = string.Format("<color={0}>{1}</color><color={2}>/{3}</color>", enough_hex, owned, item_hex, stage.needMaterialCount);
                 materialImages[i].gameObject.SetActive(true);
                 materialTexts[i].gameObject.SetActive(true);
             }
