@@ -56,9 +56,9 @@ public class DungeonWeekListItem : MonoBehaviour
             var freeEnterButton = paidEnterButton.transform.Find("FreeButton").GetComponent<Button>();
             freeEnterButtons.Add(freeEnterButton);
 
-            int local = i;
+            int stageIndex = i;
             freeEnterButton.onClick.AddListener(() => {
-                EnterDungeon(local);
+                EnterDungeon(stageIndex);
             });
             freeEnterTexts.Add(paidEnterButton.transform.Find("FreeButton/Description").GetComponent<Text>());
         }
@@ -75,9 +75,9 @@ public class DungeonWeekListItem : MonoBehaviour
 
     }
 
-    void EnterDungeon(int difficult)
+    void EnterDungeon(int stageIndex)
     {
-        SceneSingleton<BattleField>.Instance.StartStage(stages[difficult]);
+        SceneSingleton<BattleField>.Instance.StartStage(stages[stageIndex]);
     }
 
     public void UpdateButtons()
@@ -89,7 +89,7 @@ public class DungeonWeekListItem : MonoBehaviour
                 var stage = stages[i];
                 var paidButton = paidEnterButtons[i];
 
-                int local = i;
+                int stageIndex = i;
                 bool isPowerful = false; 
                 if ((int) stage.level > 10)
                 {
@@ -122,16 +122,16 @@ public class DungeonWeekListItem : MonoBehaviour
                         {
                             paidButton.ConfirmQuestionWithAfterAction(Localization.Format("{0} 난이도 요일던전을 다시 진행하시겠습니까?", stage.GetDifficultString()) + "\n" + Localization.Format("(주의! 현재 진행중인 난이도가 닫히게 됩니다.)"), () =>
                             {
-                                Player.main.weekDungeonTry = local;
-                                EnterDungeon(local);
+                                Player.main.weekDungeonTry = stageIndex;
+                                EnterDungeon(stageIndex);
                             });
                         }
                         else
                         {
                             paidButton.ConfirmQuestionWithAfterAction(Localization.Format("{0} 난이도 요일던전을 다시 진행하시겠습니까?", stage.GetDifficultString()), () =>
                             {
-                                Player.main.weekDungeonTry = local;
-                                EnterDungeon(local);
+                                Player.main.weekDungeonTry = stageIndex;
+                                EnterDungeon(stageIndex);
                             });
                         }
                     });
@@ -157,17 +157,17 @@ public class DungeonWeekListItem : MonoBehaviour
         if (stages == null)
             return;
         
-        var testTreasure = ((Jewel) stages[0].GetFirstTreasure());
-        iconImage.sprite = SceneSingleton<ResourceManager>.Instance.menuIcons.GetSprite(stages[0].stageType + "_" + testTreasure.type);
-        iconFrame.color = testTreasure.GetColor();
+        var jewel = ((Jewel) stages[0].GetFirstTreasure());
+        iconImage.sprite = SceneSingleton<ResourceManager>.Instance.menuIcons.GetSprite(stages[0].stageType + "_" + jewel.type);
+        iconFrame.color = jewel.GetColor();
 
         var weekDayName = weekDayNames[dayOfWeek];
         dayOfWeekText.text = weekDayName;
         
         int cnt = 0;
-        foreach (var doweek in Player.main.weekDungeonRewards)
+        foreach (var rewardDay in Player.main.weekDungeonRewards)
         {
-            if (doweek == dayOfWeek)
+            if (rewardDay == dayOfWeek)
                 cnt++;
         }
         if (cnt > 0)
