@@ -89,8 +89,8 @@ public class EnchantPanel : MonoBehaviour
     {
         if(equip == null)
         {
-            foreach (var otext in optionTexts)
-                otext.gameObject.SetActive(false);
+            foreach (var optionText in optionTexts)
+                optionText.gameObject.SetActive(false);
             selectOptionText.gameObject.SetActive(false);
             selectionBox.gameObject.SetActive(false);
 
@@ -252,28 +252,28 @@ public class EnchantPanel : MonoBehaviour
         // that key. One copy gets the value ThrowDiceOptionValue returns for the range minimum and
         // the other the value for the range maximum. Both are recalculated, so the displayed
         // values include whatever CalculateAbility applies.
-        Equip maxEquip = equip.DeepCopy() as Equip;
         Equip minEquip = equip.DeepCopy() as Equip;
+        Equip maxEquip = equip.DeepCopy() as Equip;
         var diceKeys = equip.GetDiceOptionKeys(index);
         foreach(var key in diceKeys)
         {
-            maxEquip.abilityKeys[index] = key;
-            maxEquip.abilityValues[index] = equip.ThrowDiceOptionValue(index, key, equip.GetOptionRangeMin());
             minEquip.abilityKeys[index] = key;
-            minEquip.abilityValues[index] = equip.ThrowDiceOptionValue(index, key, equip.GetOptionRangeMax());
-            maxEquip.CalculateAbility();
+            minEquip.abilityValues[index] = equip.ThrowDiceOptionValue(index, key, equip.GetOptionRangeMin());
+            maxEquip.abilityKeys[index] = key;
+            maxEquip.abilityValues[index] = equip.ThrowDiceOptionValue(index, key, equip.GetOptionRangeMax());
             minEquip.CalculateAbility();
-            var maxText = Ability.GetDisplayName(maxEquip.abilityKeys[index]);
-            var minValueText = Ability.GetDisplayValue(maxEquip.abilityKeys[index]
-                , maxEquip.calculatedAbilityValues[index], false, equip.equipBase.type == EquipBase.Type.Skin);
-            var maxValueText = Ability.GetDisplayValue(minEquip.abilityKeys[index]
+            maxEquip.CalculateAbility();
+            var nameText = Ability.GetDisplayName(minEquip.abilityKeys[index]);
+            var minValueText = Ability.GetDisplayValue(minEquip.abilityKeys[index]
                 , minEquip.calculatedAbilityValues[index], false, equip.equipBase.type == EquipBase.Type.Skin);
+            var maxValueText = Ability.GetDisplayValue(maxEquip.abilityKeys[index]
+                , maxEquip.calculatedAbilityValues[index], false, equip.equipBase.type == EquipBase.Type.Skin);
             // If both ends display the same text, one value is shown. Otherwise the line reads
             // name, low value, "~", high value.
             if (minValueText == maxValueText)
-                buildText += string.Concat(maxText, " ", maxValueText);
+                buildText += string.Concat(nameText, " ", maxValueText);
             else
-                buildText += maxText + " " + minValueText + "~" + maxValueText;
+                buildText += nameText + " " + minValueText + "~" + maxValueText;
             buildText += "\n";
         }
 
