@@ -24,7 +24,7 @@ public class EnchantConfirmPanel : MonoBehaviour
 
     public static void Show(string previous, List<string> enchants, Action<int> TouchedButton)
     {
-        var go = Instantiate(Resources.Load<GameObject>("Prefabs/UI/EnchantConfirmPanel")) as GameObject;
+        var go = Instantiate(Resources.Load<GameObject>("Prefabs/UI/EnchantConfirmPanel"));
         var panel = go.GetComponent<EnchantConfirmPanel>();
         panel.TouchedButton = TouchedButton;
         panel.previousText.text = previous;
