@@ -90,22 +90,22 @@ public class EquipCard : MonoBehaviour, IPressedBackKey
         if(shownEquipCards.ContainsKey(key))
             return shownEquipCards[key];
 
-        var detailsGo = Instantiate(Resources.Load<GameObject>("Prefabs/UI/EquipCard")) as GameObject;
-        var detailsPanel = detailsGo.GetComponent<EquipCard>();
-        detailsPanel.reuseKey = key;
-        shownEquipCards[key] = detailsPanel;
+        var cardGo = Instantiate(Resources.Load<GameObject>("Prefabs/UI/EquipCard"));
+        var card = cardGo.GetComponent<EquipCard>();
+        card.reuseKey = key;
+        shownEquipCards[key] = card;
 
-        detailsGo.transform.SetParent(parent, false);
-        detailsGo.transform.localScale = Vector3.one;
-        ((RectTransform)detailsGo.transform).anchoredPosition = new Vector2(((RectTransform)detailsGo.transform).rect.width * positionRate.x, ((RectTransform)detailsGo.transform).rect.height * positionRate.y);
-        detailsPanel.equip = equip;
-        detailsPanel.openType = openType;
-        detailsPanel.ignoreHideInSeconds = 0.3f;
-        detailsPanel.hideInteraction = hideInteraction;
-        detailsPanel.hideOptionValue = hideOptionValue;
-        detailsPanel.gameObject.SetActive(true);
+        cardGo.transform.SetParent(parent, false);
+        cardGo.transform.localScale = Vector3.one;
+        ((RectTransform)cardGo.transform).anchoredPosition = new Vector2(((RectTransform)cardGo.transform).rect.width * positionRate.x, ((RectTransform)cardGo.transform).rect.height * positionRate.y);
+        card.equip = equip;
+        card.openType = openType;
+        card.ignoreHideInSeconds = 0.3f;
+        card.hideInteraction = hideInteraction;
+        card.hideOptionValue = hideOptionValue;
+        card.gameObject.SetActive(true);
 
-        return detailsPanel;
+        return card;
     }
 
     /// <summary>
