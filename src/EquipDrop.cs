@@ -23,13 +23,13 @@ public class EquipDrop : MonoBehaviour, IDrop {
 
         drop.CheckAutoDisassembly();
 
-        ParticleSystem[] paticleSystemArray =  newGameObject.GetComponentsInChildren<ParticleSystem>();
-        foreach (ParticleSystem paticleSystem in paticleSystemArray)
+        ParticleSystem[] particleSystems =  newGameObject.GetComponentsInChildren<ParticleSystem>();
+        foreach (ParticleSystem particleSystem in particleSystems)
         {
-            paticleSystem.startColor = drop.spriteRenderer.color;
-            paticleSystem.Clear();
-            paticleSystem.Simulate(0, true, true);
-            paticleSystem.Play();
+            particleSystem.startColor = drop.spriteRenderer.color;
+            particleSystem.Clear();
+            particleSystem.Simulate(0, true, true);
+            particleSystem.Play();
         }
         
         newGameObject.transform.position = position;
