@@ -155,13 +155,13 @@ public class EquipListItem : MonoBehaviour
 							break;
 
 						default:
-							UpgradeBase buyUpgradeBase2 = (UpgradeBase)equip.equipBase.buyUpgradeBase.Clone();
-							if (buyUpgradeBase2.jewelType == Jewel.Type.WpnStone)
+							UpgradeBase equipBuyUpgradeBase = (UpgradeBase)equip.equipBase.buyUpgradeBase.Clone();
+							if (equipBuyUpgradeBase.jewelType == Jewel.Type.WpnStone)
 							{
-								buyUpgradeBase2.jewelType = Jewel.TreasureTypeFromEquipType(equip.equipBase.type);
+								equipBuyUpgradeBase.jewelType = Jewel.TreasureTypeFromEquipType(equip.equipBase.type);
 							}
 
-							buyButton.Init(buyUpgradeBase2, () =>
+							buyButton.Init(equipBuyUpgradeBase, () =>
 							{
 								if (equip.equipBase.type != EquipBase.Type.Skin && Player.main.IsEquipSpace(1) == false)
 								{
@@ -244,7 +244,7 @@ public class EquipListItem : MonoBehaviour
 
 		if (equip.equipHeroId != 0 || !exists)
 		{
-			backgroundImage.color = (Color)new Color32((byte)160, (byte)160, (byte)160, byte.MaxValue);
+			backgroundImage.color = new Color32(160, 160, 160, byte.MaxValue);
 		}
 		else
 		{
@@ -382,11 +382,11 @@ public class EquipListItem : MonoBehaviour
 
 			if (equip.equipHeroId != 0 && selectionImage.gameObject.activeSelf == false)
 			{
-				foreach (Creature creatures in Player.main.heroes)
+				foreach (Creature hero in Player.main.heroes)
 				{
-					if (creatures.id == equip.equipHeroId)
+					if (hero.id == equip.equipHeroId)
 					{
-						ownerName = string.Format("{0} <color=#EEEEEE>{1}</color>", ownerName, creatures.userName);
+						ownerName = string.Format("{0} <color=#EEEEEE>{1}</color>", ownerName, hero.userName);
 						break;
 					}
 				}
@@ -457,7 +457,7 @@ public class EquipListItem : MonoBehaviour
 						UpgradeBase getUpgradeBase = (UpgradeBase)UpgradeBase.GetBase("EquipPetGet").Clone();
 						getUpgradeBase.jewelCode = equip.equipBase.GetPetCode();
 						levelUpButton.titleText.text = Localization.Format("획득");
-						levelUpButton.backgroundImage.color = (Color)new Color32((byte)255, (byte)120, (byte)120, byte.MaxValue);
+						levelUpButton.backgroundImage.color = new Color32(255, 120, 120, byte.MaxValue);
 
 						levelUpButton.Init(getUpgradeBase, () =>
 						{
@@ -502,7 +502,7 @@ public class EquipListItem : MonoBehaviour
 
 					gradeUpUpgradeBase.individualLevel = 0d;
 					levelUpButton.titleText.text = Localization.Format("승급");
-					levelUpButton.backgroundImage.color = (Color)new Color32((byte)255, (byte)120, (byte)120, byte.MaxValue);
+					levelUpButton.backgroundImage.color = new Color32(255, 120, 120, byte.MaxValue);
 
 					levelUpButton.Init(gradeUpUpgradeBase, () =>
 					{
@@ -546,8 +546,7 @@ public class EquipListItem : MonoBehaviour
 			selectionImage.gameObject.SetActive(false);
 			buyButton.gameObject.SetActive(false);
 
-			string equipColor = Localization.Format("신규 {0} 장비", EquipBase.GetGradeTitle(equip.equipBase.grade));
-			title.text = equipColor;
+			title.text = Localization.Format("신규 {0} 장비", EquipBase.GetGradeTitle(equip.equipBase.grade));
 			title.color = SceneSingleton<ResourceManager>.Instance.gradeColors[equip.equipBase.grade];
 
 			equipButtonText.text = Localization.Format("오픈");
@@ -643,7 +642,7 @@ public class EquipListItem : MonoBehaviour
 		{
 			progressBack.gameObject.SetActive(true);
 			progressBack.fillAmount = 0;
-			progressBack.color = (Color)new Color32((byte)249, (byte)242, (byte)214, byte.MaxValue);
+			progressBack.color = new Color32(249, 242, 214, byte.MaxValue);
 			progressBack.fillOrigin = 1;
 			pressedLevelUpButton = true;
 		}
