@@ -109,12 +109,12 @@ public class EquipHeroList : MonoBehaviour
     private void OnToggle(int index)
     {
         Datas.Player.main.equipStateIndex = index;
-        var dic = Datas.Player.main.equipStates[Datas.Player.main.equipStateIndex];
+        var equipState = Datas.Player.main.equipStates[Datas.Player.main.equipStateIndex];
         foreach (Datas.Equip equip in Datas.Player.main.equips)
         {
-            if (dic.ContainsKey(equip.id.ToString()))
+            if (equipState.ContainsKey(equip.id.ToString()))
             {
-                equip.ChangeHeroId(long.Parse(dic[equip.id.ToString()]));
+                equip.ChangeHeroId(long.Parse(equipState[equip.id.ToString()]));
             }
             else
             {
