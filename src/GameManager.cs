@@ -104,10 +104,10 @@ public class GameManager : Singleton<GameManager>
 
         //GoogleAnslytics 적용
         var ga = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/GAv4"));
-        GoogleAnalyticsV4 _Ga = ga.GetComponent<GoogleAnalyticsV4>();
-        _Ga.bundleVersion = buildInfo.versionName;
-        _Ga.bundleIdentifier = buildInfo.packageName;
-        _Ga.StartSession();
+        GoogleAnalyticsV4 analytics = ga.GetComponent<GoogleAnalyticsV4>();
+        analytics.bundleVersion = buildInfo.versionName;
+        analytics.bundleIdentifier = buildInfo.packageName;
+        analytics.StartSession();
 
         //OneSignal init
         OneSignal.StartInit("YOUR_ONESIGNAL_APP_ID", "YOUR_GOOGLE_PROJECT_NUMBER").HandleNotificationOpened(HandleNotificationOpened).EndInit();
@@ -635,10 +635,10 @@ public class GameManager : Singleton<GameManager>
             GameObject[] popupStacks = GameObject.FindGameObjectsWithTag("PopupStack");
             if (popupStacks.Length > 0)
             {
-                IPressedBackKey ipbk = popupStacks[popupStacks.Length - 1].GetComponent<IPressedBackKey>();
-                if (ipbk != null)
+                IPressedBackKey backKeyHandler = popupStacks[popupStacks.Length - 1].GetComponent<IPressedBackKey>();
+                if (backKeyHandler != null)
                 {
-                    ipbk.OnPressedBackKey();
+                    backKeyHandler.OnPressedBackKey();
                 }
             }
             else
