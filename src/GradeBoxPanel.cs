@@ -92,13 +92,13 @@ public class GradeBoxPanel : SceneSingleton<GradeBoxPanel>
         },
         delegate
         {
-            Vector2[] positons = new Vector2[] { new Vector2(0.0f, 0.05f), new Vector2(-0.55f, -1.05f), new Vector2(0.55f, -1.05f) };
+            Vector2[] positions = new Vector2[] { new Vector2(0.0f, 0.05f), new Vector2(-0.55f, -1.05f), new Vector2(0.55f, -1.05f) };
 
             SceneSingleton<ResourceManager>.Instance.PlayUISound("OpenBox", 1.0f);
             for (int i = 0; i < 3; i++)
             {
                 Player.main.AddEquip(newEquips[i], false);
-                StartCoroutine(CreateEquipCard(newEquips[i], positons[i], (i + 1) * 0.5f));
+                StartCoroutine(CreateEquipCard(newEquips[i], positions[i], (i + 1) * 0.5f));
             }
         });
     }
