@@ -50,9 +50,8 @@ public class HeroListItem : MonoBehaviour
     {
         var prefab = Resources.Load<GameObject>("Prefabs/UI/HeroListItem");
         var go = Instantiate(prefab);
-        var script = go.GetComponent<HeroListItem>();
 
-        return script;
+        return go.GetComponent<HeroListItem>();
     }
 
     public static HeroListItem PopItemInPool()
