@@ -51,12 +51,12 @@ public class HeroRestList : MonoBehaviour
     {
         ClearItems();
 
-        var heroRest = Player.main.GetHeroes(Creature.Type.Rest);
-        heroRest.Sort(Creature.GradeCompare);
+        var restHeroes = Player.main.GetHeroes(Creature.Type.Rest);
+        restHeroes.Sort(Creature.GradeCompare);
 
-        for(int index = 0; index< heroRest.Count; index++)
+        for(int index = 0; index< restHeroes.Count; index++)
         {
-            var creature = heroRest[index];
+            var creature = restHeroes[index];
             var item = HeroListItem.PopItemInPool();
             item.SetHero(creature, scrollRect.content, HeroListItem.ListType.LevelUp);
             item.transform.SetAsLastSibling();
