@@ -114,13 +114,13 @@ public class EquipDynamicList : MonoBehaviour
 
         currentScrollPositionY = scrollRect.verticalNormalizedPosition;
 
-        float normalizedScrollPositionY = (scrollRect.content.sizeDelta.y - ((RectTransform)scrollRect.transform).rect.height) * (currentScrollPositionY - 1);
-        if (normalizedScrollPositionY > 0)
+        float scrollOffsetY = (scrollRect.content.sizeDelta.y - ((RectTransform)scrollRect.transform).rect.height) * (currentScrollPositionY - 1);
+        if (scrollOffsetY > 0)
         {
-            normalizedScrollPositionY = 0;
+            scrollOffsetY = 0;
         }
 
-        int listIndex = (int)Mathf.Abs(normalizedScrollPositionY / itemHeight);
+        int listIndex = (int)Mathf.Abs(scrollOffsetY / itemHeight);
         for (int i = listIndex; i < listIndex + visibleItemCount; ++i)
         {
             if (i >= equipListItems.Count)
