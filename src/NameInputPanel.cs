@@ -8,12 +8,12 @@ public class NameInputPanel : MonoBehaviour
 {
 	public static void Show(Action OkAction)
 	{
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/UI/NameInputPanel"));
-        NameInputPanel component = gameObject.GetComponent<NameInputPanel>();
-        component.userNameInputField.ActivateInputField();
-        component.userNameInputField.Select();
-        component.OkAction = OkAction;
-        component.descriptionText.text = Localization.Format("타인에게 불쾌감을 줄 수 있는 이름은 \n제재를 받을 수 있습니다.", new object[0]);
+        GameObject obj = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/UI/NameInputPanel"));
+        NameInputPanel panel = obj.GetComponent<NameInputPanel>();
+        panel.userNameInputField.ActivateInputField();
+        panel.userNameInputField.Select();
+        panel.OkAction = OkAction;
+        panel.descriptionText.text = Localization.Format("타인에게 불쾌감을 줄 수 있는 이름은 \n제재를 받을 수 있습니다.");
 	}
 
 	public void Start()
@@ -26,26 +26,26 @@ public class NameInputPanel : MonoBehaviour
 
 	public bool CheckInputText(out string helpText)
 	{
-		int num = this.userNameInputField.text.LenghtToWide();
-		if (num < 3)
+		int length = this.userNameInputField.text.LenghtToWide();
+		if (length < 3)
 		{
-			helpText = Localization.Format("이름이 너무 짧습니다", new object[0]);
+			helpText = Localization.Format("이름이 너무 짧습니다");
 			return false;
 		}
-		if (num > 16)
+		if (length > 16)
 		{
-			helpText = Localization.Format("이름이 너무 깁니다", new object[0]);
+			helpText = Localization.Format("이름이 너무 깁니다");
 			return false;
 		}
 		if (!this.userNameInputField.text.IsLangOrDigit())
 		{
-			helpText = Localization.Format("특수문자나 공백은 사용할 수 없습니다", new object[0]);
+			helpText = Localization.Format("특수문자나 공백은 사용할 수 없습니다");
 			return false;
 		}
-		long num2;
-		if (long.TryParse(this.userNameInputField.text, out num2))
+		long number;
+		if (long.TryParse(this.userNameInputField.text, out number))
 		{
-			helpText = Localization.Format("이름이 숫자로만 이루어져 있습니다. 1자 이상은 문자를 입력해주세요", new object[0]);
+			helpText = Localization.Format("이름이 숫자로만 이루어져 있습니다. 1자 이상은 문자를 입력해주세요");
 			return false;
 		}
 		helpText = string.Empty;
@@ -54,17 +54,17 @@ public class NameInputPanel : MonoBehaviour
 
 	public void ValueChangeCheck()
 	{
-		string text;
-		this.CheckInputText(out text);
-		this.descriptionText.text = text;
+		string helpText;
+		this.CheckInputText(out helpText);
+		this.descriptionText.text = helpText;
 	}
 
 	public void TouchedStart()
 	{
-		string text;
-		if (!this.CheckInputText(out text))
+		string helpText;
+		if (!this.CheckInputText(out helpText))
 		{
-			MFMsgBox.Show(text, string.Empty, delegate(bool isOk)
+			MFMsgBox.Show(helpText, string.Empty, delegate(bool isOk)
 			{
 			}, null, null);
 			return;
@@ -90,7 +90,7 @@ public class NameInputPanel : MonoBehaviour
             }
             else if (networkData.errorCode == NetworkData.ErrorCode.Duplicated)
             {
-                MFMsgBox.Show(Localization.Format("다른 유저가 사용하고 있는 이름입니다.\n다른 이름을 입력해 주세요", new object[0]), "알림", delegate(bool isOk)
+                MFMsgBox.Show(Localization.Format("다른 유저가 사용하고 있는 이름입니다.\n다른 이름을 입력해 주세요"), "알림", delegate(bool isOk)
                 {
                 }, null, null);
             }
