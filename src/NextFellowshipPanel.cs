@@ -20,10 +20,7 @@ public class NextFellowshipPanel : SingleInstanceUI<NextFellowshipPanel>
 		this.doubleButton.Init(UpgradeBase.GetBase("DoubleReturn"), delegate
 		{
             string reward = Player.main.GetJewelColorString(Jewel.Type.HeroScroll, SceneSingleton<WorldManager>.Instance.GetReturnRewardCount((int)Player.main.stage, 2), true);
-            this.doubleButton.ConfirmQuestionWithAfterAction(Localization.Format("귀환하시겠습니까?\n[귀환보상] {0}", new object[]
-            {
-                reward
-            }), delegate
+            this.doubleButton.ConfirmQuestionWithAfterAction(Localization.Format("귀환하시겠습니까?\n[귀환보상] {0}", reward), delegate
             {
                 SceneSingleton<WorldManager>.Instance.ReturnGame(2);
             }, null, false);
@@ -34,18 +31,12 @@ public class NextFellowshipPanel : SingleInstanceUI<NextFellowshipPanel>
 	{
 		double oriReturnRewardCount = SceneSingleton<WorldManager>.Instance.GetOriReturnRewardCount(0);
 		double returnRewardCount = SceneSingleton<WorldManager>.Instance.GetReturnRewardCount(0, 1);
-		double num = returnRewardCount - oriReturnRewardCount;
-		this.rewardText.text = Localization.Format("[귀환 보상]\n{0}강화스크롤", new object[]
-		{
-			oriReturnRewardCount
-		});
-		if (num > 0.0)
+		double bonusRewardCount = returnRewardCount - oriReturnRewardCount;
+		this.rewardText.text = Localization.Format("[귀환 보상]\n{0}강화스크롤", oriReturnRewardCount);
+		if (bonusRewardCount > 0.0)
 		{
 			this.rewardText.text += "\n";
-			this.rewardText.text += Localization.Format("영웅의 인장 보너스 {0}강화스크롤", new object[]
-			{
-				num
-			});
+			this.rewardText.text += Localization.Format("영웅의 인장 보너스 {0}강화스크롤", bonusRewardCount);
 		}
         this.rewardText.color = SceneSingleton<ResourceManager>.Instance.GetJewelColor(Jewel.Type.HeroScroll);
 	}
