@@ -51,42 +51,42 @@ public class NextUpdateQuestion : SingleInstanceUI<NextUpdateQuestion>
 
 	public void TouchedSendButton()
 	{
-		string text = string.Empty;
+		string answers = string.Empty;
 		foreach (Toggle toggle in this.toggles)
 		{
 			if (toggle.isOn)
 			{
-				text = text + "A:" + toggle.GetComponentInChildren<Text>().text + "&\n";
+				answers = answers + "A:" + toggle.GetComponentInChildren<Text>().text + "&\n";
 			}
 		}
 		if (this.etcText.text.Length > 0)
 		{
-			text = text + "ETC:" + this.etcText.text + "&\n";
+			answers = answers + "ETC:" + this.etcText.text + "&\n";
 		}
 		PrefabSingleton<LoadingPanel>.Instance.StartProcess();
 		Singleton<MFHttpManager>.Instance.Request(GameManager.GetServerUrl() + "set_answers.php", new Dictionary<string, object>
 		{
 			{
 				"answers",
-				text
+				answers
 			}
 		}, delegate(NetworkData networkData)
 		{
             if (networkData.errorCode == NetworkData.ErrorCode.Success)
             {
-                MFMsgBox.Show(Localization.Format("의견 감사합니다!\n즐겁게 플레이하고 계신다면 게임을 평가해주세요.\n별점은 개발자에게 큰 힘이됩니다!", new object[0]), string.Empty, delegate(bool isOk)
+                MFMsgBox.Show(Localization.Format("의견 감사합니다!\n즐겁게 플레이하고 계신다면 게임을 평가해주세요.\n별점은 개발자에게 큰 힘이됩니다!"), string.Empty, delegate(bool isOk)
                 {
                     if (isOk)
                     {
                         Singleton<GameManager>.Instance.LinkReview();
                     }
-                }, Localization.Format("리뷰남기기", new object[0]), Localization.Format("나중에", new object[0]));
+                }, Localization.Format("리뷰남기기"), Localization.Format("나중에"));
                 Player.main.AddJewel(50.0, Jewel.Type.Diamond, string.Empty, "NextUpdate", true);
                 this.TouchedCloseButton();
             }
             else
             {
-                MFMsgBox.Show(Localization.Format("서버에 접속할 수 없습니다. 네트웍 연결을 확인해 주세요.", new object[0]), string.Empty, null, null, null);
+                MFMsgBox.Show(Localization.Format("서버에 접속할 수 없습니다. 네트웍 연결을 확인해 주세요."), string.Empty, null, null, null);
             }
             PrefabSingleton<LoadingPanel>.Instance.EndProcess();
         }, false, MFHttpManager.CachePolicy.None);
