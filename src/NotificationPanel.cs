@@ -6,15 +6,15 @@ public class NotificationPanel : MonoBehaviour
 {
 	public static NotificationPanel Create(string text, UnityEngine.Vector3 position, float delay = 0f)
 	{
-		GameObject gameObject = PoolingSystem.Instance.InstantiateAPS("NotificationPanel", false);
-		NotificationPanel component = gameObject.GetComponent<NotificationPanel>();
-		component.titleText.text = text;
-		component.delay = delay;
-		gameObject.transform.SetParent(UnityEngine.GameObject.Find("/Canvas").transform, false);
-		gameObject.transform.position = position;
-		gameObject.SetActive(true);
-		component.StartCoroutine(component.FinishAnimation());
-		return component;
+		GameObject obj = PoolingSystem.Instance.InstantiateAPS("NotificationPanel", false);
+		NotificationPanel panel = obj.GetComponent<NotificationPanel>();
+		panel.titleText.text = text;
+		panel.delay = delay;
+		obj.transform.SetParent(UnityEngine.GameObject.Find("/Canvas").transform, false);
+		obj.transform.position = position;
+		obj.SetActive(true);
+		panel.StartCoroutine(panel.FinishAnimation());
+		return panel;
 	}
 
 	private void OnDisable()
