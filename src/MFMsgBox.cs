@@ -39,7 +39,7 @@ public class MFMsgBox : MonoBehaviour, IPressedBackKey {
     }
 
     public static MFMsgBox Show(string content, string title = "", Action<bool> callback = null, string ok = null, string cancel = null) {
-        GameObject OsMsgBoxObject = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MFMsgBox"));
+        GameObject msgBoxObject = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MFMsgBox"));
         if (ok == null) {
             ok = Localization.Format("확인");
         }
@@ -48,13 +48,13 @@ public class MFMsgBox : MonoBehaviour, IPressedBackKey {
             title = Localization.Format("알림");
         }
 
-        MFMsgBox msgBox = OsMsgBoxObject.GetComponent<MFMsgBox>();
+        MFMsgBox msgBox = msgBoxObject.GetComponent<MFMsgBox>();
         msgBox.titleText.text = title;
         msgBox.contentText.text = content;
         msgBox.okText.text = ok;
         msgBox.okButton.onClick.AddListener(() => {
             if (callback != null) callback(true);
-            GameObject.Destroy(OsMsgBoxObject);
+            GameObject.Destroy(msgBoxObject);
         });
 
         if (cancel != null) {
@@ -62,7 +62,7 @@ public class MFMsgBox : MonoBehaviour, IPressedBackKey {
             msgBox.cancelText.text = cancel;
             msgBox.cancelButton.onClick.AddListener(() => {
                 if (callback != null) callback(false);
-                GameObject.Destroy(OsMsgBoxObject);
+                GameObject.Destroy(msgBoxObject);
             });
         } else {
             msgBox.cancelButtonTransfrom.gameObject.SetActive(false);
