@@ -15,9 +15,9 @@ public class MaterialListItem : MonoBehaviour {
 
     public static MaterialListItem Create(string code) {
         GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MaterialListItem"));
-        MaterialListItem mli = go.GetComponent<MaterialListItem>();
-        mli.Init(code);
-        return mli;
+        MaterialListItem item = go.GetComponent<MaterialListItem>();
+        item.Init(code);
+        return item;
     }
 
     void OnEnable() {
@@ -47,12 +47,12 @@ public class MaterialListItem : MonoBehaviour {
             iconImages[i].sprite = SceneSingleton<ResourceManager>.Instance.GetMaterialSprite(fullcode);
 
             string curColorCode = "#777777";
-            string maxColorCodr = SceneSingleton<ResourceManager>.Instance.gradeColors[i + 3].ConvertToHex();
+            string maxColorCode = SceneSingleton<ResourceManager>.Instance.gradeColors[i + 3].ConvertToHex();
             if (count >= requiredCount) {
-                curColorCode = maxColorCodr;
+                curColorCode = maxColorCode;
             }
 
-            texts[i].text = string.Format("<color={0}>{1}</color><color={2}>/{3}</color>", curColorCode, count, maxColorCodr, requiredCount);
+            texts[i].text = string.Format("<color={0}>{1}</color><color={2}>/{3}</color>", curColorCode, count, maxColorCode, requiredCount);
             buttons[i].interactable = (count >= requiredCount);
         }
     }
@@ -73,16 +73,16 @@ public class MaterialListItem : MonoBehaviour {
             MFMsgBox.ShowOkCancel(msg, string.Empty, (isOk) => {
                 if (isOk) {
                     Datas.Player.main.AddMaterial(Datas.Material.GetFullCode(code, grade), -upgradeValues[index], "Chg");
-                    List<int> array = new List<int>();
+                    List<int> otherCodes = new List<int>();
                     for (int i = 1; i <= 15; i++) {
                         if (i != int.Parse(code)) {
-                            array.Add(i);
+                            otherCodes.Add(i);
                         }
                     }
 
                     while (true) {
-                        int selectCode = array[UnityEngine.Random.Range(0, array.Count)];
-                        array.Remove(selectCode);
+                        int selectCode = otherCodes[UnityEngine.Random.Range(0, otherCodes.Count)];
+                        otherCodes.Remove(selectCode);
                         Datas.Player.main.AddMaterial(Datas.Material.GetFullCode(selectCode.ToString("00"), grade), 1, "Chg");
                         makeCount--;
                         if (makeCount == 0) {
