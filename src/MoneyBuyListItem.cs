@@ -12,11 +12,11 @@ public class MoneyBuyListItem : MonoBehaviour {
 
 	public static MoneyBuyListItem Create(Transform parent, UpgradeBase upgradeBase) {
 		GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MoneyBuyListItem"));
-		MoneyBuyListItem mbli = go.GetComponent<MoneyBuyListItem>();
-		mbli.upgradeBase = upgradeBase;
+		MoneyBuyListItem item = go.GetComponent<MoneyBuyListItem>();
+		item.upgradeBase = upgradeBase;
 		go.transform.SetParent(parent, false);
 		go.SetActive(true);
-		return mbli;
+		return item;
 	}
 
 	public void UpdateUI(Sprite icon, string title, string description) {
