@@ -18,8 +18,8 @@ public class MailBoxPanel : SingleInstanceUI<MailBoxPanel> {
     }
 
     void OnEnable() {
-        foreach (Transform a in scrollRect.content) {
-            Destroy(a.gameObject);
+        foreach (Transform child in scrollRect.content) {
+            Destroy(child.gameObject);
         }
         mailListDetail.gameObject.SetActive(false);
 
@@ -44,9 +44,9 @@ public class MailBoxPanel : SingleInstanceUI<MailBoxPanel> {
 
     void InitList() {
         for (int i = 0; i < Singleton<DataManager>.Instance.mailDatas.Count; i++) {
-            MailData md = Singleton<DataManager>.Instance.mailDatas[i];
-            MailListItem mli = MailListItem.Create(scrollRect.content, md, mailListDetail);
-            mli.transform.SetSiblingIndex(i);
+            MailData mailData = Singleton<DataManager>.Instance.mailDatas[i];
+            MailListItem item = MailListItem.Create(scrollRect.content, mailData, mailListDetail);
+            item.transform.SetSiblingIndex(i);
         }
     }
 }
