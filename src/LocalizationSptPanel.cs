@@ -24,7 +24,7 @@ public class LocalizationSptPanel : MonoBehaviour {
     private string type;
 
     public static void Show() {
-        GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/LocalizationSptPanel")) as GameObject;
+        GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/LocalizationSptPanel"));
         obj.SetActive(true);
     }
 
@@ -58,27 +58,27 @@ public class LocalizationSptPanel : MonoBehaviour {
         }, false, MFHttpManager.CachePolicy.None);
     }
 
-    public string ConvertIndicator(string soruce) {
-        soruce = soruce.Replace("{0}", "00");
-        soruce = soruce.Replace("{1}", "11");
-        soruce = soruce.Replace("{2}", "22");
-        soruce = soruce.Replace("{3}", "33");
-        soruce = soruce.Replace("{4}", "44");
-        soruce = soruce.Replace("[c]", "0");
-        soruce = soruce.Replace("[R]", "AA");
-        soruce = soruce.Replace("[n]", "99%");
-        return soruce;
+    public string ConvertIndicator(string source) {
+        source = source.Replace("{0}", "00");
+        source = source.Replace("{1}", "11");
+        source = source.Replace("{2}", "22");
+        source = source.Replace("{3}", "33");
+        source = source.Replace("{4}", "44");
+        source = source.Replace("[c]", "0");
+        source = source.Replace("[R]", "AA");
+        source = source.Replace("[n]", "99%");
+        return source;
     }
 
     public void Init() {
-        bool wrting = (type != "Vote");
+        bool isWriting = (type != "Vote");
 
-        suggestionButton.gameObject.SetActive(wrting);
+        suggestionButton.gameObject.SetActive(isWriting);
 
-        likeButton.gameObject.SetActive(!wrting);
-        hateButton.gameObject.SetActive(!wrting);
+        likeButton.gameObject.SetActive(!isWriting);
+        hateButton.gameObject.SetActive(!isWriting);
 
-        toInputField.interactable = wrting;
+        toInputField.interactable = isWriting;
         fromText.text = ConvertIndicator(fromLocalizationSpt.suggestion);
         fromTitle.text = Localization.Format("원본");
         if (fromLocalizationSpt.ic.StartsWith("HN")) {
@@ -90,7 +90,7 @@ public class LocalizationSptPanel : MonoBehaviour {
         }
 
         toTitle.text = Localization.Format("번역");
-        if (wrting) {
+        if (isWriting) {
             fromText.gameObject.SetActive(true);
             toTitle.text += string.Format("({0})", CultureInfo.GetCultureInfoByIetfLanguageTag(Singleton<Localization>.Instance.localCode).NativeName);
             toInputField.text = string.Empty;
@@ -114,9 +114,9 @@ public class LocalizationSptPanel : MonoBehaviour {
     }
 
     public void ValueChangeCheck() {
-        string str = this.toInputField.text.Replace(" ", string.Empty);
+        string textWithoutSpaces = this.toInputField.text.Replace(" ", string.Empty);
 
-        if (this.fromText.text == this.toInputField.text || str == string.Empty) {
+        if (this.fromText.text == this.toInputField.text || textWithoutSpaces == string.Empty) {
             this.suggestionButton.enabled = false;
         } else {
             this.suggestionButton.enabled = true;
