@@ -69,7 +69,7 @@ public class PoolingSystem : MonoBehaviour
             }
         }
 
-        GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/Pool/" + itemType), transform);
+        GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/Pool/" + itemType), transform);
         go.name = itemType;
         pooledItemTypes[go] = itemType;
         // 비활성화 중에 DestroyAPS 가 다시 불려도 풀에 넣지 않도록 잠시 쉬는 상태로 둔다.

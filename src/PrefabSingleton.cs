@@ -17,7 +17,7 @@ public class PrefabSingleton<T> : MonoBehaviour where T : MonoBehaviour
         {
             if (instance == null)
             {
-                GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/UI/" + typeof(T).Name));
+                GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/UI/" + typeof(T).Name));
                 go.name = typeof(T).Name;
                 DontDestroyOnLoad(go);
                 instance = go.GetComponent<T>();

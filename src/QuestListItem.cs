@@ -23,7 +23,7 @@ public class QuestListItem : MonoBehaviour
     #region MONO
     public static QuestListItem Create(Transform parent, Datas.UpgradeBase upgradeBase)
     {
-        GameObject obj = UnityEngine.GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/QuestListItem")) as GameObject;
+        GameObject obj = UnityEngine.GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI/QuestListItem"));
         QuestListItem item = obj.GetComponent<QuestListItem>();
 
         item.upgradeBase = upgradeBase;

@@ -13,7 +13,7 @@ public class RecommenderInputPanel : MonoBehaviour
 
     public static void Show()
     {
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/UI/RecommenderInputPanel")) as GameObject;
+        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/UI/RecommenderInputPanel"));
         var inputPanel = obj.GetComponent<RecommenderInputPanel>();
         inputPanel.userNameInputField.ActivateInputField();
         inputPanel.userNameInputField.Select();
