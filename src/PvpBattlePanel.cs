@@ -338,7 +338,7 @@ public class PvpBattlePanel : MonoBehaviour
                                                         {"point", rank.point}},
                 delegate(NetworkData networkData)
         {
-            if(networkData.errorCode == 0)
+            if(networkData.errorCode == NetworkData.ErrorCode.Success)
             {
                 rank.rank = Convert.ToInt32(networkData.items["rankOrder"]);
                 int diaCount = Convert.ToInt32(networkData.items["diaCount"]);
@@ -407,16 +407,16 @@ public class PvpBattlePanel : MonoBehaviour
                 battleChargeTime.text = upgradeBase.GetProgressTime();
             }
 
-            string title = string.Empty;
+            string buttonTitle = string.Empty;
             if(rankType == Datas.RankInfo.Type.Sky)
             {
-                title = Localization.Format("입장");
+                buttonTitle = Localization.Format("입장");
             }
             else
             {
-                title = Localization.Format("대전");
+                buttonTitle = Localization.Format("대전");
             }
-            battleButtonText.text = string.Format("{0} ({1}/{2})", title, upgradeBase.currentLevel, upgradeBase.maxLevel);
+            battleButtonText.text = string.Format("{0} ({1}/{2})", buttonTitle, upgradeBase.currentLevel, upgradeBase.maxLevel);
 
             if(upgradeBase.currentLevel == 0)
             {
@@ -533,9 +533,9 @@ public class PvpBattlePanel : MonoBehaviour
 
     void CompletePvP(bool isWin)
     {
-        decimal getResultPoint = SceneSingleton<BattleField>.Instance.stageInfo.GetResultPoint(isWin);
+        decimal resultPoint = SceneSingleton<BattleField>.Instance.stageInfo.GetResultPoint(isWin);
         PrefabSingleton<LoadingPanel>.Instance.StartProcess();
-        Datas.DataManager.Instance.UploadRank(rank, isWin ? "win" : "lose", getResultPoint,
+        Datas.DataManager.Instance.UploadRank(rank, isWin ? "win" : "lose", resultPoint,
                                               (errorCode) =>
         {
             if(errorCode == 0)
