@@ -37,9 +37,9 @@ public class PvpRankList : SceneSingleton<PvpRankList>, IPressedBackKey
 
     void Awake()
     {
-        foreach (Transform tf in scrollRect.content)
+        foreach (Transform child in scrollRect.content)
         {
-            Destroy(tf.gameObject);
+            Destroy(child.gameObject);
         }
     }
 
@@ -112,12 +112,12 @@ public class PvpRankList : SceneSingleton<PvpRankList>, IPressedBackKey
                     // adding to them.
                     ranks.Clear();
 
-                    object[] ranksObject = (object[])networkData.items["ranks"];
+                    object[] rankObjects = (object[])networkData.items["ranks"];
                     // An empty array leaves the list empty, but the fetch time is still recorded
                     // below.
-                    if (ranksObject.Length > 0)
+                    if (rankObjects.Length > 0)
                     {
-                        foreach (Dictionary<string, object> obj in ranksObject)
+                        foreach (Dictionary<string, object> obj in rankObjects)
                         {
                             var rank = new Rank();
                             rank.playerId   = Convert.ToInt32(obj["playerId"]);
@@ -158,9 +158,9 @@ public class PvpRankList : SceneSingleton<PvpRankList>, IPressedBackKey
 
     void ClearContents()
     {
-        foreach (Transform tf in scrollRect.content)
+        foreach (Transform child in scrollRect.content)
         {
-            tf.gameObject.DestroyAPS();
+            child.gameObject.DestroyAPS();
         }
 
         playerPanelDim.SetActive(false);
@@ -201,15 +201,15 @@ public class PvpRankList : SceneSingleton<PvpRankList>, IPressedBackKey
                 {
                     if (networkData.items.ContainsKey("rank"))
                     {
-                        var newItem = (Datas.Rank)networkData.items["rank"];
+                        var playerRank = (Datas.Rank)networkData.items["rank"];
                         // The fetched record takes the rank number from the list row, so the panel
                         // shows the same position as the row.
-                        newItem.rank = rank.rank;
-                        newItem.InitFromServer();
+                        playerRank.rank = rank.rank;
+                        playerRank.InitFromServer();
 
                         // If the reply has no "rank" entry, the dim and panel stay hidden.
                         playerPanelDim.gameObject.SetActive(true);
-                        playerPanel.UpdateUI(newItem, false);
+                        playerPanel.UpdateUI(playerRank, false);
                     }
                 }
                 else
