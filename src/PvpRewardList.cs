@@ -27,9 +27,9 @@ public class PvpRewardList : SceneSingleton<PvpRewardList>, IPressedBackKey
 
     void Awake()
     {
-        foreach (Transform tf in scrollRect.content)
+        foreach (Transform child in scrollRect.content)
         {
-            Destroy(tf.gameObject);
+            Destroy(child.gameObject);
         }
     }
 
@@ -93,13 +93,13 @@ public class PvpRewardList : SceneSingleton<PvpRewardList>, IPressedBackKey
                     // The list is cleared so the new reply replaces the cached rewards.
                     rewards.Clear();
                                         
-                    object[] data = (object[])networkData.items["rankRewards"];
+                    object[] rewardObjects = (object[])networkData.items["rankRewards"];
 
                     // Each element of the reply is cast directly to RankReward; unlike ranks, no
                     // fields are converted one by one.
-                    foreach (RankReward aReward in data)
+                    foreach (RankReward reward in rewardObjects)
                     {
-                        rewards.Add(aReward);
+                        rewards.Add(reward);
                     }
 
                     // Stamped only on success, so a failed request is tried again on the next
@@ -127,9 +127,9 @@ public class PvpRewardList : SceneSingleton<PvpRewardList>, IPressedBackKey
 
     void ClearContents()
     {
-        foreach (Transform tf in scrollRect.content)
+        foreach (Transform child in scrollRect.content)
         {
-            tf.gameObject.DestroyAPS();
+            child.gameObject.DestroyAPS();
         }
     }
 
