@@ -47,32 +47,32 @@ public class InvalidTouch
 
     public float LogAndClear(int invalidLimitCount, float logLimit = 0.1f)
     {
-        float value = 0;
+        float invalidRate = 0;
         if (GetTotalCount() > 0 && invalidCount >= invalidLimitCount)
         {
-            value = (float)invalidCount / (float)(invalidCount + validCount);
-            if (value >= logLimit)
+            invalidRate = (float)invalidCount / (float)(invalidCount + validCount);
+            if (invalidRate >= logLimit)
             {
                 string playerId = Singleton<AccountManager>.Instance.account.playerId.ToString();
-                var values = invalidDatas.ToList();
-                values.Sort((pair1, pair2) => pair2.Value.CompareTo(pair1.Value));
+                var sortedDatas = invalidDatas.ToList();
+                sortedDatas.Sort((pair1, pair2) => pair2.Value.CompareTo(pair1.Value));
                 StringBuilder invalidList = new StringBuilder();
                 invalidList.AppendFormat("{0}/{1}-\n", invalidCount, invalidCount + validCount);
-                for (int i = 0; i < values.Count; i++)
+                for (int i = 0; i < sortedDatas.Count; i++)
                 {
-                    invalidList.AppendFormat("{0}:{1},", values[i].Key, values[i].Value);
+                    invalidList.AppendFormat("{0}:{1},", sortedDatas[i].Key, sortedDatas[i].Value);
                 }
                 Singleton<GameManager>.Instance.LogEvent(
                     name,
                     playerId,
                     invalidList.ToString(),
-                    (long)Mathf.Round(value * 100));
-                GameManager.DebugLog(name + ";" + playerId + ";" + (long)Mathf.Round(value * 100) + ";" + invalidList);
+                    (long)Mathf.Round(invalidRate * 100));
+                GameManager.DebugLog(name + ";" + playerId + ";" + (long)Mathf.Round(invalidRate * 100) + ";" + invalidList);
             }
         }
         validCount = 0;
         invalidCount = 0;
         invalidDatas.Clear();
-        return value;
+        return invalidRate;
     }
 }
