@@ -7,7 +7,7 @@ public class LoadingPanel : PrefabSingleton<LoadingPanel>
 {
     int processCount;
     Image dimImage;
-    RectTransform AnimationBg;
+    RectTransform animationBg;
     Image loading1Image;
     Image loading2Image;
     Image loading3Image;
@@ -17,11 +17,11 @@ public class LoadingPanel : PrefabSingleton<LoadingPanel>
     void Awake()
     {
         dimImage = transform.Find("DimPanel").GetComponent<Image>();
-        AnimationBg = (RectTransform)transform.Find("AnimationBg");
-        loading1Image = ((RectTransform)AnimationBg.Find("Image1")).GetComponent<Image>();
-        loading2Image = ((RectTransform)AnimationBg.Find("Image2")).GetComponent<Image>();
-        loading3Image = ((RectTransform)AnimationBg.Find("Image3")).GetComponent<Image>();
-        loading4Image = ((RectTransform)AnimationBg.Find("Image4")).GetComponent<Image>();
+        animationBg = (RectTransform)transform.Find("AnimationBg");
+        loading1Image = ((RectTransform)animationBg.Find("Image1")).GetComponent<Image>();
+        loading2Image = ((RectTransform)animationBg.Find("Image2")).GetComponent<Image>();
+        loading3Image = ((RectTransform)animationBg.Find("Image3")).GetComponent<Image>();
+        loading4Image = ((RectTransform)animationBg.Find("Image4")).GetComponent<Image>();
     }
 
     void OnEnable()
@@ -36,7 +36,7 @@ public class LoadingPanel : PrefabSingleton<LoadingPanel>
         if (processCount == 1)
         {
             dimImage.color = Color.clear;
-            AnimationBg.gameObject.SetActive(false);
+            animationBg.gameObject.SetActive(false);
 
             StartCoroutine(StartAnimation());
         }
@@ -69,7 +69,7 @@ public class LoadingPanel : PrefabSingleton<LoadingPanel>
             dimImage.color = new Color(0,0,0,ii*0.02f);
         }
 
-        AnimationBg.gameObject.SetActive(true);
+        animationBg.gameObject.SetActive(true);
 
         for (int count = 0; true; count++)
         {
