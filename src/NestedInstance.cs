@@ -54,16 +54,16 @@ public class NestedInstance : MonoBehaviour
 
     public void RemoveAllChild()
     {
-        var childs = new List<Transform>();
+        var children = new List<Transform>();
 
         // Children are collected first, since destroying them during the loop would shift the
         // indices.
         for (int i = 0; i < transform.childCount; ++i)
         {
-            childs.Add(transform.GetChild(i));
+            children.Add(transform.GetChild(i));
         }
 
-        foreach (var child in childs)
+        foreach (var child in children)
         {
             DestroyImmediate(child.gameObject);
         }
