@@ -104,19 +104,19 @@ public class HeroSprite : CreatureSprite
 
         for (int i=0; i<spriteRenderers.Count; ++i)
         {
-            SpriteRenderer sprite = spriteRenderers[i];
-            spriteRendererDic[sprite.gameObject.name] = sprite;
-            spriteRendererOrders.Add(sprite.sortingOrder);
+            SpriteRenderer spriteRenderer = spriteRenderers[i];
+            spriteRendererDic[spriteRenderer.gameObject.name] = spriteRenderer;
+            spriteRendererOrders.Add(spriteRenderer.sortingOrder);
         }
 
         var resourceManager = SceneSingleton<ResourceManager>.Instance;
-        foreach (var sprite in spriteRendererDic)
+        foreach (var pair in spriteRendererDic)
         {
-            if (sprite.Key.StartsWith("Slash"))
+            if (pair.Key.StartsWith("Slash"))
                 continue;
-            if (sprite.Key.StartsWith("Weapon"))
+            if (pair.Key.StartsWith("Weapon"))
                 continue;
-            sprite.Value.sprite = resourceManager.GetHeroSprite(code, sprite.Key);
+            pair.Value.sprite = resourceManager.GetHeroSprite(code, pair.Key);
         }
 
         Datas.Equip equip = creature.equipDictionarys[Datas.EquipBase.Type.Wpn];
@@ -146,9 +146,9 @@ public class HeroSprite : CreatureSprite
 
     public override void SetBodyColor(Color color)
     {
-        foreach (SpriteRenderer sprite in spriteRenderers)
+        foreach (SpriteRenderer spriteRenderer in spriteRenderers)
         {
-            sprite.color = color;
+            spriteRenderer.color = color;
         }
     }
 
