@@ -950,13 +950,13 @@ public class ResourceManager : SceneSingleton<ResourceManager>
 
 
 
-        AudioClip temp = GetBattleAudioClip(name);
+        AudioClip clip = GetBattleAudioClip(name);
 
-        if (temp != null)
+        if (clip != null)
 
         {
 
-            audioSource.PlayOneShot(temp, volume);
+            audioSource.PlayOneShot(clip, volume);
 
             return true;
 
@@ -984,13 +984,13 @@ public class ResourceManager : SceneSingleton<ResourceManager>
 
 
 
-        AudioClip temp = GetAudioClip(name);
+        AudioClip clip = GetAudioClip(name);
 
-        if (temp != null)
+        if (clip != null)
 
         {
 
-            audioSource.PlayOneShot(temp, volume);
+            audioSource.PlayOneShot(clip, volume);
 
         }
 
@@ -1018,13 +1018,13 @@ public class ResourceManager : SceneSingleton<ResourceManager>
 
         {
 
-            AudioClip temp = Resources.Load<AudioClip>("Music/" + name);
+            AudioClip clip = Resources.Load<AudioClip>("Music/" + name);
 
-            if (temp != null)
+            if (clip != null)
 
             {
 
-                musicAudioSource.clip = temp;
+                musicAudioSource.clip = clip;
 
                 musicAudioSource.loop = loop;
 
