@@ -34,7 +34,7 @@ public class SceneSingleton<T> : MonoBehaviour where T : MonoBehaviour
     /// <summary>
     /// 비활성화 되기 전에 인스턴스 등록
     /// </summary>
-    protected void PrepareInsance()
+    protected void PrepareInstance()
     {
         instance = this as T;
     }

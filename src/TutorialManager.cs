@@ -63,7 +63,7 @@ public class TutorialManager : SceneSingleton<TutorialManager>, IPressedBackKey 
     System.Action scenarioCompletedAction = () => { };
 
     void Awake() {
-        PrepareInsance();
+        PrepareInstance();
         this.gameObject.SetActive(false);
     }
 
@@ -86,10 +86,10 @@ public class TutorialManager : SceneSingleton<TutorialManager>, IPressedBackKey 
         targetText.text = string.Empty;
         scriptCompleted = false;
 
-        var waitSecondds = new WaitForSeconds(charSeconds);
+        var wait = new WaitForSeconds(charSeconds);
         for(var i = 0; i < script.Length; i++) {
             targetText.text = script.Substring(0, i);
-            yield return waitSecondds;
+            yield return wait;
 
             if(scriptCompleted) { break; }
         }
