@@ -10,11 +10,11 @@ public class SimpleInfoPopup : SceneSingleton<SimpleInfoPopup>
     public Text descriptionText;
     private Coroutine hideCoroutine;
 
-    private Vector2 defalutSize;
+    private Vector2 defaultSize;
 
     private void Awake()
     {
-        defalutSize = ((RectTransform)transform).sizeDelta;
+        defaultSize = ((RectTransform)transform).sizeDelta;
     }
 
 	public void Show(Vector2 position, Sprite icon, string title, string description, Color titleColor, float width=0)
@@ -38,11 +38,11 @@ public class SimpleInfoPopup : SceneSingleton<SimpleInfoPopup>
 
         if(width == 0)
         {
-            ((RectTransform)transform).sizeDelta = defalutSize;
+            ((RectTransform)transform).sizeDelta = defaultSize;
         }
         else
         {
-            ((RectTransform)transform).sizeDelta = new Vector2(width, defalutSize.y);;
+            ((RectTransform)transform).sizeDelta = new Vector2(width, defaultSize.y);;
         }
 
 		var rt = ((RectTransform)transform);
