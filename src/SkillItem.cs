@@ -158,23 +158,23 @@ public class SkillItem : MonoBehaviour
 		{
 			if (type == SkillBase.Type.Buff)
 			{
-				var current = string.Empty;
+				var description = string.Empty;
 				var upgradeBase = skill.CloneUpgradeBase();
 				if (upgradeBase.currentLevel > 0)
 				{
-					current += skill.GetDescription();
+					description += skill.GetDescription();
 				}
 				if (!upgradeBase.isMaxLevel())
 				{
 					var next = SkillBase.CloneBaseByCreature(skill.code, creature, 1);
-					if (current.Length > 0)
+					if (description.Length > 0)
 					{
-						current += "\n\n";
+						description += "\n\n";
 					}
-					current += (Localization.Format("{0} - {1}강화 필요", next.GetName(), upgradeBase.GetValue()) + "\n"
+					description += (Localization.Format("{0} - {1}강화 필요", next.GetName(), upgradeBase.GetValue()) + "\n"
 					    + next.GetDescription()).ConvertColorText(Color.gray);
 				}
-				SimpleInfoPopup.Instance.Show(skillImage.transform.position, skillImage.sprite, title.text, current, title.color);
+				SimpleInfoPopup.Instance.Show(skillImage.transform.position, skillImage.sprite, title.text, description, title.color);
 			}
 			else
 			{
