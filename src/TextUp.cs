@@ -18,19 +18,19 @@ public class TextUp : MonoBehaviour {
 
     public static TextUp Create (string text, Color color, Transform parent, Vector3 position, float delay = 0f) {
         GameObject gameObjectItem = PoolingSystem.Instance.InstantiateAPS("TextUp");
-        TextUp targetScript = gameObjectItem.GetComponent<TextUp>();
+        TextUp textUp = gameObjectItem.GetComponent<TextUp>();
 
-        targetScript.valueText.text = text;
-        targetScript.valueText.color = color;
-        targetScript.delay = delay;
+        textUp.valueText.text = text;
+        textUp.valueText.color = color;
+        textUp.delay = delay;
 
         gameObjectItem.transform.SetParent(parent, false);
         gameObjectItem.transform.position = position;
 
         gameObjectItem.SetActive(true);
-        targetScript.StartCoroutine(targetScript.FinishAnimation());
+        textUp.StartCoroutine(textUp.FinishAnimation());
 
-        return targetScript;
+        return textUp;
     }
 
     void OnDisable () {
