@@ -22,8 +22,7 @@ public class TipBar : MonoBehaviour {
         while (true) {
             yield return new WaitForSeconds(3.0f);
             ((RectTransform) this.tipText.transform).anchoredPosition = new Vector2(this.boxRectTransform.sizeDelta.x, 0f);
-            string nextTipText = TipBase.GetRandomTip();
-            this.tipText.text = nextTipText;
+            this.tipText.text = TipBase.GetRandomTip();
             yield return new WaitForSeconds(0.1f);
 
             // 일정 영역 안에 들어올때까지는 천천히 가고
