@@ -33,27 +33,27 @@ public class UnitSprite : MonoBehaviour
 	public static T InstantiateSprite<T>(string path, Unit unit) where T : UnitSprite
 	{
 		GameObject obj = (GameObject)Instantiate(Resources.Load<GameObject>(path));
-		T myObj = obj.GetComponent<T>();
-		myObj.isPooled = false;
+		T sprite = obj.GetComponent<T>();
+		sprite.isPooled = false;
 
-		if(myObj.isInit == false)
+		if(sprite.isInit == false)
 		{
-			myObj.InitObjects();
+			sprite.InitObjects();
 		}
 
-		myObj.SetActive(unit);
-		return myObj;
+		sprite.SetActive(unit);
+		return sprite;
 	}
 
 	public static T PooledSprite<T>(string itemType, Unit unit) where T : UnitSprite
 	{
 		var go = PoolingSystem.Instance.GetPooledItem(itemType);
-		T myObj = go.GetComponent<T>();
-		myObj.isPooled = true;
+		T sprite = go.GetComponent<T>();
+		sprite.isPooled = true;
 		// Pooled items are reinitialised on every reuse, whatever isInit holds.
-		myObj.InitObjects();
-		myObj.SetActive(unit);
-		return myObj;
+		sprite.InitObjects();
+		sprite.SetActive(unit);
+		return sprite;
 	}
 
 	public virtual void SetActive(Unit unit)
@@ -91,8 +91,7 @@ public class UnitSprite : MonoBehaviour
 		var worldSize = GetWorldSize();
 		// Converts world size to local size by dividing by lossyScale: a world size of (2, 1) at
 		// scale 0.5 gives (4, 2).
-		var localSize = new Vector2(worldSize.x / transform.lossyScale.x, worldSize.y / transform.lossyScale.y);
-		return localSize;
+		return new Vector2(worldSize.x / transform.lossyScale.x, worldSize.y / transform.lossyScale.y);
 	}
 
 	public virtual void OnMouseDownEvent(Vector3 mousePoint)
