@@ -41,26 +41,26 @@ public class ThrowObject : MonoBehaviour {
     public bool overrideColor = true;
     public static ThrowObject CreateThrow(CreatureSprite attacker, CreatureSprite specifyTarget, Vector3 shootPosition, SkillBase skill, string pooledName, Sprite throwSprite = null)
     {
-        GameObject throwObject = PoolingSystem.Instance.InstantiateAPS(pooledName);
-        ThrowObject throwObjectBase = throwObject.GetComponent<ThrowObject>();
+        GameObject obj = PoolingSystem.Instance.InstantiateAPS(pooledName);
+        ThrowObject throwObject = obj.GetComponent<ThrowObject>();
 
-        throwObjectBase.attacker = attacker;
-        throwObjectBase.specifyTarget = specifyTarget;
-        throwObjectBase.skill = skill;
-        throwObjectBase.currentThrowSpeed = throwObjectBase.throwSpeed * (float)attacker.creature.calAbility.attackSpd;
+        throwObject.attacker = attacker;
+        throwObject.specifyTarget = specifyTarget;
+        throwObject.skill = skill;
+        throwObject.currentThrowSpeed = throwObject.throwSpeed * (float)attacker.creature.calAbility.attackSpd;
 
-        if (throwSprite != null && throwObjectBase.spriteRenderer != null)
+        if (throwSprite != null && throwObject.spriteRenderer != null)
         {
-            throwObjectBase.spriteRenderer.sprite = throwSprite;
+            throwObject.spriteRenderer.sprite = throwSprite;
         }
 
-        throwObjectBase.objectTransform.gameObject.SetActive(true);
+        throwObject.objectTransform.gameObject.SetActive(true);
 
-        throwObjectBase.InitPosition(shootPosition);
-        throwObjectBase.Init();
+        throwObject.InitPosition(shootPosition);
+        throwObject.Init();
 
-        throwObject.SetActive(true);
-        return throwObjectBase;
+        obj.SetActive(true);
+        return throwObject;
     }
     void Awake()
     {
@@ -104,8 +104,8 @@ public class ThrowObject : MonoBehaviour {
 
         if (!isRotateAnimation)
         {
-            Vector2 diff2 = targetPosition - sourcePosition;
-            float objectAngle = Mathf.Atan2(diff2.y, diff2.x) * Mathf.Rad2Deg;
+            Vector2 direction = targetPosition - sourcePosition;
+            float objectAngle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
 
             if (objectTransform.localScale.x < 0)
             {
@@ -256,9 +256,9 @@ public class ThrowObject : MonoBehaviour {
             }
             else
             {
-                Color classColor1 = new Color(originColor.r, originColor.g, originColor.b, particleMain.startColor.colorMin.a);
-                Color classColor2 = new Color(originColor.r, originColor.g, originColor.b, particleMain.startColor.colorMax.a);
-                particleMain.startColor = new ParticleSystem.MinMaxGradient(classColor1, classColor2);
+                Color minColor = new Color(originColor.r, originColor.g, originColor.b, particleMain.startColor.colorMin.a);
+                Color maxColor = new Color(originColor.r, originColor.g, originColor.b, particleMain.startColor.colorMax.a);
+                particleMain.startColor = new ParticleSystem.MinMaxGradient(minColor, maxColor);
             }
             
             // Set Size
@@ -479,11 +479,11 @@ public class ThrowObject : MonoBehaviour {
                         }
                         else
                         {
-                            List<CreatureSprite> targets2 = SceneSingleton<BattleField>.Instance.FindCreaturesInArea(attacker.creature.enemySide, false, transform.position, skill.effectRangeCalcurated);
+                            List<CreatureSprite> enemyTargets = SceneSingleton<BattleField>.Instance.FindCreaturesInArea(attacker.creature.enemySide, false, transform.position, skill.effectRangeCalcurated);
                             List<CreatureSprite> eligibleTargets = new List<CreatureSprite>();
 
                             // You can't revive pet, awakened monster
-                            foreach (CreatureSprite target in targets2)
+                            foreach (CreatureSprite target in enemyTargets)
                             {
                                 if (target.creature.creatureBase.classType == CreatureBase.ClassType.Monster &&
                                     target.creature.hugeRate <= 1.0f)
