@@ -211,7 +211,7 @@ public class TopPanel : SceneSingleton<TopPanel>
 	void Update() {
 		if (bossCreature != null) {
 			if (bossCreature.IsLive() == true) {
-				bossHpBarImage.rectTransform.sizeDelta = new Vector2(30f + (float)(340f * (float)bossCreature.GetHpRate()), bossHpBarImage.rectTransform.sizeDelta.y);
+				bossHpBarImage.rectTransform.sizeDelta = new Vector2(30f + 340f * (float)bossCreature.GetHpRate(), bossHpBarImage.rectTransform.sizeDelta.y);
 			} else {
 				bossHpBarImage.rectTransform.sizeDelta = new Vector2(0f, bossHpBarImage.rectTransform.sizeDelta.y);
 				bossHpBar.GetComponent<Animator>().SetTrigger("Hide");
