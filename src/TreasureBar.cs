@@ -95,14 +95,14 @@ public class TreasureBar : SceneSingleton<TreasureBar> {
 	}
 
     private void AddedJewelEvent(Jewel.Type jewelType, string jewelCode, double value) {
-        bool containsKey = treasures.ContainsKey(jewelType);
-        if (containsKey) {
+        bool hasItem = treasures.ContainsKey(jewelType);
+        if (hasItem) {
             treasures[jewelType].textUI.text = Player.main.GetJewelString(jewelType);
         }
 
         if (value > 0) {
-            if (containsKey || jewelType == Jewel.Type.PetPiece) {
-                if (containsKey) {
+            if (hasItem || jewelType == Jewel.Type.PetPiece) {
+                if (hasItem) {
                     TreasureItem item = treasures[jewelType];
                     if (item.gameObject.activeSelf) {
                         TextUp.CreateTreasureUp(jewelType, value, item.iconImage.transform, item.iconImage.transform.position);
