@@ -166,18 +166,18 @@ public class TreasureDrop : MonoBehaviour, IDrop
 	{
 		if(treasure != null)
 		{
-			var temp = treasure;
+			var droppedTreasure = treasure;
 			// Treasure is cleared before crediting, so a second call adds nothing.
 			treasure = null;
 			
-			if(temp is Jewel)
+			if(droppedTreasure is Jewel)
 			{
-				Player.main.AddJewel(temp.count, ((Jewel)temp).type, ((Jewel)temp).code, temp.log, true);
+				Player.main.AddJewel(droppedTreasure.count, ((Jewel)droppedTreasure).type, ((Jewel)droppedTreasure).code, droppedTreasure.log, true);
 			}
-			else if(temp is Datas.Material)
+			else if(droppedTreasure is Datas.Material)
 			{
 				// Materials are always credited one at a time, whatever count holds.
-				Player.main.AddMaterial(((Datas.Material)temp).GetFullCode(), 1, temp.log);
+				Player.main.AddMaterial(((Datas.Material)droppedTreasure).GetFullCode(), 1, droppedTreasure.log);
 			}
 		}
 
