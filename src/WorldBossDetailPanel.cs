@@ -189,12 +189,12 @@ public class WorldBossDetailPanel : SceneSingleton<WorldBossDetailPanel>
 
             // 발견자 포인트.
             {
-                string tempText = Localization.Format("발견자") + string.Format(" {0}P", (1000m * worldBossInfo.pointRate)) + "\n";
+                string finderLine = Localization.Format("발견자") + string.Format(" {0}P", (1000m * worldBossInfo.pointRate)) + "\n";
 
                 if (worldBossInfo.IsFinder() == false)
-                    tempText = tempText.ConvertColorText(Color.gray);
+                    finderLine = finderLine.ConvertColorText(Color.gray);
 
-                text += tempText;
+                text += finderLine;
             }
 
             // 입장 포인트.
@@ -321,7 +321,7 @@ public class WorldBossDetailPanel : SceneSingleton<WorldBossDetailPanel>
     }
 
     // 배틀 진입.
-    private void EnterBattle(System.Action<bool> EnterResult)
+    private void EnterBattle(System.Action<bool> enterResult)
     {
         // 종료된 상태일 경우...
         if (worldBossInfo.IsEnd() == true)
@@ -339,8 +339,8 @@ public class WorldBossDetailPanel : SceneSingleton<WorldBossDetailPanel>
             {"infoId", worldBossInfo.id}
         }, networkData =>
         {
-            EnterResult((int)networkData.errorCode == 0);
-            if ((int)networkData.errorCode == 0)
+            enterResult(networkData.errorCode == NetworkData.ErrorCode.Success);
+            if (networkData.errorCode == NetworkData.ErrorCode.Success)
             {
                 SceneSingleton<BattleField>.Instance.StartStage(worldBossInfo.MakeStage());
             }
@@ -400,7 +400,7 @@ public class WorldBossDetailPanel : SceneSingleton<WorldBossDetailPanel>
             {"killRate", killRate}
         }, networkData =>
         {
-            if ((int)networkData.errorCode == 0)
+            if (networkData.errorCode == NetworkData.ErrorCode.Success)
             {
                 UpdateDataLoop();
 #if UNITY_IOS || UNITY_ANDROID
