@@ -86,7 +86,7 @@ public class WorldBossRankList : SceneSingleton<WorldBossRankList>, IPressedBack
         {
             // On failure the cached ranks stay as they were and InitList still draws them,
             // possibly empty; no time is stamped, so the next Show requests again.
-            if ((int)networkData.errorCode == 0)
+            if (networkData.errorCode == NetworkData.ErrorCode.Success)
             {
                 // Show creates this entry before requesting, and it is cleared and refilled in
                 // place rather than replaced.
