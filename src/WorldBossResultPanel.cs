@@ -45,14 +45,13 @@ public class WorldBossResultPanel : MonoBehaviour
 		},
 			(networkData) =>
 			{
-				if ( (NetworkData.ErrorCode)networkData.errorCode == NetworkData.ErrorCode.Success )
+				if ( networkData.errorCode == NetworkData.ErrorCode.Success )
 				{
 					worldBossRanks.Clear ();
-					var array = (object[])networkData.items ["worldBossRanks"];
-					foreach ( var item in array )
+					var rankItems = (object[])networkData.items ["worldBossRanks"];
+					foreach ( var item in rankItems )
 					{
-						var rank = (WorldBossRank)item;
-						worldBossRanks.Add (rank);
+						worldBossRanks.Add ((WorldBossRank)item);
 					}
 
 					StartCoroutine (StartWinnerDice ());
@@ -70,7 +69,7 @@ public class WorldBossResultPanel : MonoBehaviour
 	{
 		int i = worldBossRanks.Count;
 		bool isEndFirstLooping = false;
-		float totaltime = 0;
+		float totalTime = 0;
 		float skipDelaySum = 0;
 
 		while (true)
@@ -86,7 +85,7 @@ public class WorldBossResultPanel : MonoBehaviour
 			var killRate = (float)worldBossRanks [i].killRate;
 			var delay = killRate / 30;
 
-			totaltime += delay;
+			totalTime += delay;
 			skipDelaySum += delay;
 
 			if ( skipDelaySum > 0.03f )
@@ -102,7 +101,7 @@ public class WorldBossResultPanel : MonoBehaviour
 				yield return new WaitForSeconds (delay);
 			}
 
-			if ( isEndFirstLooping && totaltime > 3.0f && worldBossRanks [i].playerId == worldBossInfo.winnerId )
+			if ( isEndFirstLooping && totalTime > 3.0f && worldBossRanks [i].playerId == worldBossInfo.winnerId )
 			{
 				StartCoroutine (StartBrightAnimation ());
 				UpdateUI (true);
@@ -118,7 +117,7 @@ public class WorldBossResultPanel : MonoBehaviour
 
 		for (int i = 0; i <= 30; ++i)
 		{
-			float alpha = 1f - ((float)i / 30f);
+			float alpha = 1f - (i / 30f);
 			whiteImage.color = new Color (1, 1, 1, alpha);
 			yield return new WaitForSeconds (0.03f);
 		}
