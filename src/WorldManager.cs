@@ -302,7 +302,7 @@ public class WorldManager : SceneSingleton<WorldManager>
     public void ReturnGame(int multiple = 1)
     {
         // The reward is computed from the current stage before anything is reset.
-        var getRewardCount = GetReturnRewardCount(Player.main.stage, multiple);
+        var rewardCount = GetReturnRewardCount(Player.main.stage, multiple);
         Singleton<GameManager>.Instance.LogEvent("Game", "Return", "Stage", Player.main.stage);
         // The elapsed time is cast to long before the division, so minutes are truncated whole
         // minutes: 125.9 seconds gives 125 / 60 = 2.
@@ -314,7 +314,7 @@ public class WorldManager : SceneSingleton<WorldManager>
                         {"heroScroll", (long)Player.main.heroScroll},
                         {"minutes", (long)Player.main.virtualElapsedTime / 60 },
                     });
-        Player.main.AddJewel(getRewardCount, Jewel.Type.HeroScroll, string.Empty, "Return_" + Player.main.stage, true);
+        Player.main.AddJewel(rewardCount, Jewel.Type.HeroScroll, string.Empty, "Return_" + Player.main.stage, true);
         Player.main.AddQuestValue("QuestDayReturn", 1);
         Player.main.AddQuestValue("QuestWeekReturn", 1);
 
