@@ -49,7 +49,7 @@ namespace Datas {
         public static void SetBases(UpgradeBase[] bases) {
             foreach (UpgradeBase upgradeBase in bases) {
                 if (upgradeBase.code.StartsWith("Quest")) {
-                    upgradeBase.name = Localization.Format((string) upgradeBase.name, new object[0]);
+                    upgradeBase.name = Localization.Format((string) upgradeBase.name);
                 }
                 Singleton<DataManager>.Instance.upgradeBases[upgradeBase.code] = upgradeBase;
                 if ((upgradeBase.type == UpgradeBase.Type.Progress) || ((upgradeBase.type == UpgradeBase.Type.ProgressPaid) || (upgradeBase.type == UpgradeBase.Type.ProgressMax))) {
@@ -80,32 +80,32 @@ namespace Datas {
         }
 
         private void PerformLevelUp(double addValue, bool isTickValue = false) {
-            double num = this.currentDoubleLevel;
-            double num2 = num + addValue;
+            double before = this.currentDoubleLevel;
+            double after = before + addValue;
             if (this.type == Type.ProgressMax) {
-                if (num2 > this.maxLevel) {
-                    num2 = this.maxLevel;
+                if (after > this.maxLevel) {
+                    after = this.maxLevel;
                 }
-                if (num2 < 0.0) {
-                    num2 = 0.0;
+                if (after < 0.0) {
+                    after = 0.0;
                 }
             } else if ((this.type == Type.Progress) || (this.type == Type.ProgressPaid)) {
-                if (isTickValue && (((int) num2) > ((int) num))) {
-                    num2 = ((int) num) + 1;
+                if (isTickValue && (((int) after) > ((int) before))) {
+                    after = ((int) before) + 1;
                 }
             } else {
-                num2 = (int) num2;
+                after = (int) after;
             }
             if (this.individualLevel >= 0.0) {
-                this.individualLevel = num2;
+                this.individualLevel = after;
             } else {
-                Player.main.SetUpgradeValue(this.code, num2);
+                Player.main.SetUpgradeValue(this.code, after);
             }
-            if (((int) num2) != ((int) num)) {
+            if (((int) after) != ((int) before)) {
                 if ((this.jewelType != Jewel.Type.None) && (this.jewelType != Jewel.Type.HeroScroll)) {
                     Singleton<GameManager>.Instance.LogEvent("Buy", this.code, this.jewelType.ToString(), (long) GetLvUpPrice(-1, 1));
                 }
-                Player.UpdatedUpgardeLevelEvent(this.code, num2);
+                Player.UpdatedUpgardeLevelEvent(this.code, after);
             }
         }
 
@@ -125,7 +125,7 @@ namespace Datas {
                 return false;
             }
             double lvUpPrice = GetLvUpPrice(this.currentLevel, addValue);
-            return ((lvUpPrice == 0.0) || ((this.jewelType == Jewel.Type.Money) || (lvUpPrice <= (double) Player.main.GetJewel(this.jewelType, this.jewelCode.ToString()))));
+            return ((lvUpPrice == 0.0) || ((this.jewelType == Jewel.Type.Money) || (lvUpPrice <= Player.main.GetJewel(this.jewelType, this.jewelCode.ToString()))));
         }
 
         public bool LevelUp(int addValue = 1, bool isFree = false) {
@@ -164,23 +164,23 @@ namespace Datas {
             if ((this.type == UpgradeBase.Type.PlusLine) || (this.type == UpgradeBase.Type.ChangeLine)) {
                 level -= ((int) this.customLevel) - 1;
             }
-            double num = 0.0;
+            double value = 0.0;
             if (this.customType == ValueType.Pow) {
-                num = this.customSeed * Math.Pow(this.customPow, level);
+                value = this.customSeed * Math.Pow(this.customPow, level);
             }
             if (this.customType == ValueType.ReversePow) {
-                num = this.customSeed * Math.Pow(level + 1.0, this.customPow);
+                value = this.customSeed * Math.Pow(level + 1.0, this.customPow);
             }
-            return Math.Round(num, 5);
+            return Math.Round(value, 5);
         }
 
         public string GetProgressTime() {
-            float num = 0f;
+            float seconds = 0f;
             if (this.IsProgress()) {
-                float currentDoubleLevel = (float) ((this.currentDoubleLevel - ((long) this.currentDoubleLevel)) / 1.0);
-                num = Mathf.Ceil((float) (((float) this.GetCustomValue(-1.0)) * (1f - currentDoubleLevel)));
+                float progressRate = (float) ((this.currentDoubleLevel - ((long) this.currentDoubleLevel)) / 1.0);
+                seconds = Mathf.Ceil(((float) this.GetCustomValue(-1.0)) * (1f - progressRate));
             }
-            TimeSpan span = TimeSpan.FromSeconds((double) num);
+            TimeSpan span = TimeSpan.FromSeconds((double) seconds);
             if (span.Hours > 0) {
                 return $"{span.Hours:D2}:{span.Minutes:D2}:{span.Seconds:D2}";
             }
@@ -191,22 +191,22 @@ namespace Datas {
             if (level == -1.0) {
                 level = this.currentLevel;
             }
-            double num = 0.0;
+            double value = 0.0;
             if (this.type == UpgradeBase.Type.ChangeLine) {
                 if (level >= (int) this.customLevel) {
                     return this.GetCustomValue(level);
                 }
             } else if ((this.type == UpgradeBase.Type.PlusLine) && (level >= (int) this.customLevel)) {
-                num += this.GetCustomValue(level);
+                value += this.GetCustomValue(level);
                 level = ((int) this.customLevel) - 1;
             }
             if (this.valueType == ValueType.Pow) {
-                num += this.valuePlus + (this.valueSeed * Math.Pow(this.valuePow, level));
+                value += this.valuePlus + (this.valueSeed * Math.Pow(this.valuePow, level));
             }
             if (this.valueType == ValueType.ReversePow) {
-                num += this.valuePlus + (this.valueSeed * Math.Pow(level + 1.0, this.valuePow));
+                value += this.valuePlus + (this.valueSeed * Math.Pow(level + 1.0, this.valuePow));
             }
-            return Math.Round(num, 5);
+            return Math.Round(value, 5);
         }
 
         public double GetLvUpPrice(int level = -1, int count = 1) {
@@ -216,22 +216,22 @@ namespace Datas {
             if ((this.type == UpgradeBase.Type.ProgressPaid) && !this.IsProgress()) {
                 return 0.0;
             }
-            double num = 0.0;
-            double num2 = 0.0;
+            double price = 0.0;
+            double levelPrice = 0.0;
             for (int i = 0; i < count; i++) {
                 if (this.priceType == UpgradeBase.ValueType.Pow) {
-                    num2 = this.priceSeed * Math.Pow(this.pricePow, level);
+                    levelPrice = this.priceSeed * Math.Pow(this.pricePow, level);
                 } else if (this.priceType == UpgradeBase.ValueType.ReversePow) {
-                    num2 = this.priceSeed * Math.Pow((level + 1), this.pricePow);
+                    levelPrice = this.priceSeed * Math.Pow((level + 1), this.pricePow);
                 }
                 if (this.jewelType == Jewel.Type.None) {
-                    num += CurrencyConverter.ToExtensionCurrency(num2, 4);
+                    price += CurrencyConverter.ToExtensionCurrency(levelPrice, 4);
                 } else {
-                    num += Math.Floor(num2);
+                    price += Math.Floor(levelPrice);
                 }
                 level++;
             }
-            return num;
+            return price;
         }
 
         public double GetNextValueBonus(int levelCount) {
@@ -239,7 +239,7 @@ namespace Datas {
         }
 
         public float GetNextValueBonusPercent(int levelCount) {
-            return (float) Math.Round((double) (this.GetNextValueBonus(levelCount) * 100.0));
+            return (float) Math.Round(this.GetNextValueBonus(levelCount) * 100.0);
         }
 
         public double GetNextCustomValueBonus(int levelCount) {
@@ -247,7 +247,7 @@ namespace Datas {
         }
 
         public float GetNextCustomValueBonusPercent(int levelCount) {
-            return (float) Math.Round((double) (this.GetNextCustomValueBonus(levelCount) * 100.0));
+            return (float) Math.Round(this.GetNextCustomValueBonus(levelCount) * 100.0);
         }
 
         private string ReplaceValueText(string text, double value, double customValue) {
