@@ -34,14 +34,14 @@ namespace Datas
 
         public int GetBossGrade()
         {
-            Creature lastHeroLevel = Player.main.heroes.OrderByDescending<Creature, int>(x=> x.level).First();
-            int num = ((int)lastHeroLevel.level - this.level)/30;
-            int num2 = (int) (this.worldBossRank.killRate - (this.worldBossRank.battle - this.worldBossRank.killRate));
-            if (num2 < 0)
+            Creature topHero = Player.main.heroes.OrderByDescending<Creature, int>(x=> x.level).First();
+            int levelBonus = ((int)topHero.level - this.level)/30;
+            int killBonus = (int) (this.worldBossRank.killRate - (this.worldBossRank.battle - this.worldBossRank.killRate));
+            if (killBonus < 0)
             {
-                num2 = 0;
+                killBonus = 0;
             }
-            int bonusIndex = num + num2;
+            int bonusIndex = levelBonus + killBonus;
             if (bonusIndex < 0)
             {
                 bonusIndex = 0;
@@ -56,72 +56,70 @@ namespace Datas
 
         public Jewel GetJewel()
         {
-            decimal num = this.jewelRate*this.worldBossRank.point;
+            decimal amount = this.jewelRate*this.worldBossRank.point;
             if (this.isCompleted)
             {
-                num *= (decimal)1.5;
+                amount *= (decimal)1.5;
             }
-            Jewel j = new Jewel(this.jewelType, (double) Math.Ceiling(num), "WorldB_" + this.id);
-            return j;
+            return new Jewel(this.jewelType, (double) Math.Ceiling(amount), "WorldB_" + this.id);
         }
 
         public EquipDice GetEquipDice()
         {
-            EquipDice eq = new EquipDice(EquipDice.Type.Random, this.equipGrade, 1f,this.equipLevel, "WorldB_" + this.id, false);
-            return eq;
+            return new EquipDice(EquipDice.Type.Random, this.equipGrade, 1f,this.equipLevel, "WorldB_" + this.id, false);
         }
 
         public string GetRemainTimeText()
         {
             if (this.IsEnd())
             {
-                return Localization.Format("닫힘", new object[0]).ConvertColorText(Color.gray);
+                return Localization.Format("닫힘").ConvertColorText(Color.gray);
             }
             TimeSpan span = this.endTime - MFHttpManager.ServerNow;
             if (span.Days > 0)
             {
                 if (span.Hours > 0)
                 {
-                    return Localization.Format("{0}일 {1}시간 후 종료", new object[] { span.Days, span.Hours });
+                    return Localization.Format("{0}일 {1}시간 후 종료", span.Days, span.Hours);
                 }
-                return Localization.Format("{0}일 후 종료", new object[] { span.Days });
+                return Localization.Format("{0}일 후 종료", span.Days);
             }
             if (span.Hours <= 0)
             {
-                return ((span.Minutes <= 0) ? Localization.Format("곧 닫힙니다", new object[0]) : Localization.Format("{0}분 후 종료", new object[] { span.Minutes }));
+                return ((span.Minutes <= 0) ? Localization.Format("곧 닫힙니다") : Localization.Format("{0}분 후 종료", span.Minutes));
             }
             if (span.Minutes > 0)
             {
-                return Localization.Format("{0}시간 {1}분 후 종료", new object[] { span.Hours, span.Minutes });
+                return Localization.Format("{0}시간 {1}분 후 종료", span.Hours, span.Minutes);
             }
-            return Localization.Format("{0}시간 후 종료", new object[] { span.Hours });
+            return Localization.Format("{0}시간 후 종료", span.Hours);
         }
 
         public string GetProgressText()
         {
             if (this.IsEnd())
             {
-                string format;
+                string text;
                 if (this.IsEndDelayTime())
                 {
-                    format = Localization.Format("결과 집계중...", new object[0]);
+                    text = Localization.Format("결과 집계중...");
                 }
                 else if (this.isCompleted)
                 {
-                    format = Localization.Format("섬멸 완료", new object[0]);
+                    text = Localization.Format("섬멸 완료");
                 }
                 else
                 {
-                    format = Localization.Format("섬멸 실패 ({0}마리 남음)", new object[] { this.total - this.killRate });
+                    text = Localization.Format("섬멸 실패 ({0}마리 남음)", this.total - this.killRate);
                 }
-                return format.ConvertColorText(Color.gray);
+                return text.ConvertColorText(Color.gray);
             }
-            return Localization.Format("섬멸까지 {0}마리 남음", new object[] { this.total - this.killRate });
+            return Localization.Format("섬멸까지 {0}마리 남음", this.total - this.killRate);
         }
 
         public string GetFinderText()
         {
-            return (Localization.Format("발견자", new object[0]) + " : " + this.finderName);
+            return (Localization.Format("발견자") + " : " + this.finderName);
         }
 
         public bool IsEnd()
