@@ -25,14 +25,14 @@ namespace Datas {
         public static void SetBases(TipBase[] bases) {
             TipBase.tipBox.Clear();
             foreach (TipBase tip in bases) {
-                tip.tip = Localization.Format(tip.tip, new object[0]);
+                tip.tip = Localization.Format(tip.tip);
                 Singleton<DataManager>.Instance.tipBases.Add(tip);
             }
         }
 
         public static string GetRandomTip() {
             if (TipBase.tipBox.Count == 0) {
-                TipBase.tipBox = new List<TipBase>((IEnumerable<TipBase>) Singleton<DataManager>.Instance.tipBases);
+                TipBase.tipBox = new List<TipBase>(Singleton<DataManager>.Instance.tipBases);
             }
             if (TipBase.tipBox.Count > 0) {
                 TipBase instance = TipBase.tipBox[UnityEngine.Random.Range(0, TipBase.tipBox.Count)];
