@@ -53,33 +53,33 @@ namespace Datas {
 		}
 		
 		public static float GetRateOfHiddenLv(int grade, float hiddenLv) {
-			float sub = HiddenLvMaxs[grade] - HiddenLvMins[grade];
-			float displayLv = hiddenLv - HiddenLvMins[grade];
-			var rate = displayLv / sub;
+			float lvRange = HiddenLvMaxs[grade] - HiddenLvMins[grade];
+			float lvOffset = hiddenLv - HiddenLvMins[grade];
+			var rate = lvOffset / lvRange;
 			if(rate > 1f) rate = 1f;
 			return rate;
 		}
 
 		public static int GetHiddenLvDice(int grade, int index, int indexCount) {
-			float sub = HiddenLvMaxs[grade] - HiddenLvMins[grade];
+			float lvRange = HiddenLvMaxs[grade] - HiddenLvMins[grade];
 			float minRate = (float)index / (float)indexCount;
 			float maxRate = (float)(index + 1) / (float)indexCount;
-			int minLv = HiddenLvMins[grade] + (int)(sub * minRate);
-			int maxLv = HiddenLvMins[grade] + (int)(sub * maxRate);
+			int minLv = HiddenLvMins[grade] + (int)(lvRange * minRate);
+			int maxLv = HiddenLvMins[grade] + (int)(lvRange * maxRate);
 			if(index != indexCount - 1) maxLv -= 1;
 			return Random.Range(minLv, maxLv);
 		}
 
-		public float GetOptionRangeMin(bool isGloval = false) {
-			return OptionMin + (isGloval ? HiddenLvMins[(int)equipBase.grade] : hiddenLv) / HiddenLvDiv;
+		public float GetOptionRangeMin(bool isGlobal = false) {
+			return OptionMin + (isGlobal ? HiddenLvMins[(int)equipBase.grade] : hiddenLv) / HiddenLvDiv;
 		}
 
-		public float GetOptionRangeMax(bool isGloval = false) {
-			return OptionMax + (isGloval ? HiddenLvMaxs[(int)equipBase.grade] : hiddenLv) / HiddenLvDiv;
+		public float GetOptionRangeMax(bool isGlobal = false) {
+			return OptionMax + (isGlobal ? HiddenLvMaxs[(int)equipBase.grade] : hiddenLv) / HiddenLvDiv;
 		}
 
-		public float GetOptionRangeDice(bool isGloval) {
-			return Random.Range(GetOptionRangeMin(isGloval), GetOptionRangeMax(isGloval));
+		public float GetOptionRangeDice(bool isGlobal) {
+			return Random.Range(GetOptionRangeMin(isGlobal), GetOptionRangeMax(isGlobal));
 		}
 
 		private static List<ObscuredInt> _baseSeedByGrade = null;
@@ -267,20 +267,20 @@ namespace Datas {
 			for(int i = 0; i < abilityKeys.Count; i++) {
 				if(i != optionIndex) randOptions.Remove(abilityKeys[i]);
 			}
-			var randOptions2 = new List<ObscuredString>(randOptions);
-			foreach(var option1 in randOptions2) {
-				var incompatibleLines = GetIncompatibleLines(option1);
+			var randOptionsCopy = new List<ObscuredString>(randOptions);
+			foreach(var randOption in randOptionsCopy) {
+				var incompatibleLines = GetIncompatibleLines(randOption);
 				foreach(var incompatibleLine in incompatibleLines) {
 					if(equipBase.line.Contains(incompatibleLine)) {
-						randOptions.Remove(option1);
+						randOptions.Remove(randOption);
 					}
 				}
 			}
 			return randOptions;
 		}
 
-		public void ThrowDiceOption(int optionIndex, string optionKey, bool isGloval = false) {
-			var value = ThrowDiceOptionValue(optionIndex, optionKey, GetOptionRangeDice(isGloval));
+		public void ThrowDiceOption(int optionIndex, string optionKey, bool isGlobal = false) {
+			var value = ThrowDiceOptionValue(optionIndex, optionKey, GetOptionRangeDice(isGlobal));
 			if(value != 0)
 				VerifyAction(() => {
 					if(optionIndex < abilityKeys.Count) {
@@ -293,25 +293,25 @@ namespace Datas {
 				});
 		}
 
-		public void ThrowDiceOption(int optionIndex, bool isGloval, Ability.PointType pointType = Ability.PointType.None) {
+		public void ThrowDiceOption(int optionIndex, bool isGlobal, Ability.PointType pointType = Ability.PointType.None) {
 			var randOptions = GetDiceOptionKeys(optionIndex);
 			if(pointType != Ability.PointType.None) {
-				var newRandOptions = new List<ObscuredString>(randOptions);
+				var allRandOptions = new List<ObscuredString>(randOptions);
 				randOptions.Clear();
-				foreach(var option in newRandOptions) {
+				foreach(var option in allRandOptions) {
 					if(Ability.IsPointTypeOrNull(option, pointType)) {
 						randOptions.Add(option);
 					}
 				}
 				if(randOptions.Count == 0)
-					randOptions = newRandOptions;
+					randOptions = allRandOptions;
 			}
 
 			if(randOptions.Count == 0) return;
 
 			var baseOption = randOptions[Random.Range(0, randOptions.Count)];
 
-			ThrowDiceOption(optionIndex, baseOption, isGloval);
+			ThrowDiceOption(optionIndex, baseOption, isGlobal);
 		}
 
 		public void ThrowDiceWithBase(EquipBase newEquipBase, int initLevel, int initHiddenLv, Ability.PointType pointType = Ability.PointType.None) {
