@@ -188,17 +188,17 @@ namespace Datas
             }
 
             List<EquipBase> bases = Find(type, heroCode.ToString(), grade, line);
-            List<EquipBase> cheapBases = new List<EquipBase>();
+            List<EquipBase> matchingBases = new List<EquipBase>();
             foreach (EquipBase b in bases)
             {
                 if (IsPointTypeOrNull(b.op1, pointType) && IsPointTypeOrNull(b.op2, pointType)
                     && IsPointTypeOrNull(b.op3, pointType) && IsPointTypeOrNull(b.op4, pointType))
                 {
-                    cheapBases.Add(b);
+                    matchingBases.Add(b);
                 }
             }
-            if (cheapBases.Count > 0)
-                return cheapBases[UnityEngine.Random.Range(0, cheapBases.Count)];
+            if (matchingBases.Count > 0)
+                return matchingBases[UnityEngine.Random.Range(0, matchingBases.Count)];
             else if (bases.Count > 0)
                 return bases[UnityEngine.Random.Range(0, bases.Count)];
             return null;
