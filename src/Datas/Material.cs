@@ -179,12 +179,12 @@ namespace Datas
                 DiceRandomGrade();
             }
 
-            string getCode = this.code;
+            string materialCode = this.code;
             if (this.type == Type.Random)
             {
-                getCode = UnityEngine.Random.Range(1, 16).ToString("00");
+                materialCode = UnityEngine.Random.Range(1, 16).ToString("00");
             }
-            return GetFullCode(getCode, this.grade);
+            return GetFullCode(materialCode, this.grade);
         }
 
         public void DiceRandomGrade(double magicChance = -1)
