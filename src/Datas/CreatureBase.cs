@@ -154,17 +154,17 @@ namespace Datas
         
         static public List<CreatureBase> FindRandomMonsters(SkillBase.AttackType normalAttackType, int appearLvMax, int limitCount, int resultCount)
         {
-            List<CreatureBase> findedMonsters = FindMonsterBases(appearLvMax, limitCount);
+            List<CreatureBase> foundMonsters = FindMonsterBases(appearLvMax, limitCount);
             List<CreatureBase> targetList = null;
             List<CreatureBase> result = new List<CreatureBase>();
             if (normalAttackType == SkillBase.AttackType.None)
             {
-                targetList = findedMonsters;
+                targetList = foundMonsters;
             }
             else
             {
                 targetList = new List<CreatureBase>();
-                foreach (CreatureBase monsterBase in findedMonsters)
+                foreach (CreatureBase monsterBase in foundMonsters)
                 {
                     if (SkillBase.GetBase(monsterBase.normalSkillCode).attackType == normalAttackType)
                     {
@@ -174,7 +174,7 @@ namespace Datas
             }
             if (targetList.Count == 0)
             {
-                return findedMonsters;
+                return foundMonsters;
             }
             for (int i = 0; i < resultCount; ++i)
             {
@@ -189,25 +189,25 @@ namespace Datas
 
         static public List<CreatureBase> FindMonsterBases(int appearLvMax, int limitCount = Int32.MaxValue)
         {
-            List<CreatureBase> temp = new List<CreatureBase>();
+            List<CreatureBase> appearedMonsters = new List<CreatureBase>();
             foreach(CreatureBase monsterBase in Singleton<DataManager>.Instance.monsterBases)
             {
                 if (appearLvMax >= monsterBase.appear)
                 {
-                    temp.Add(monsterBase);
+                    appearedMonsters.Add(monsterBase);
                 }
             }
-            if (temp.Count > limitCount)
+            if (appearedMonsters.Count > limitCount)
             {
-                temp.RemoveRange(0, temp.Count - limitCount);
+                appearedMonsters.RemoveRange(0, appearedMonsters.Count - limitCount);
             }
             
-            if (temp.Count == 0)
+            if (appearedMonsters.Count == 0)
             {
                 return new List<CreatureBase>(Singleton<DataManager>.Instance.monsterBases);
             }
 
-            return temp;
+            return appearedMonsters;
         }
 
         static public string GetMonsterSpriteString(string code)
