@@ -46,7 +46,7 @@ namespace Datas
             }
         }
 
-        public static NameBase GetBase(CreatureBase.Gender gender, List<int> outCodes)
+        public static NameBase GetBase(CreatureBase.Gender gender, List<int> excludedCodes)
         {
             Dictionary<int, NameBase> source = null;
             if (gender == CreatureBase.Gender.M)
@@ -54,7 +54,7 @@ namespace Datas
             else
                 source = new Dictionary<int, NameBase>(DataManager.Instance.femaleNameBases);
 
-            foreach (int code in outCodes)
+            foreach (int code in excludedCodes)
             {
                 source.Remove(code);
             }
