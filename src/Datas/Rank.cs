@@ -150,8 +150,7 @@ namespace Datas
 				string key = equip.id.ToString();
 				if (equipStates.ContainsKey(key))
 				{
-					string value = equipStates[key];
-					long heroId = long.Parse(value);
+					long heroId = long.Parse(equipStates[key]);
 					foreach (Creature hero in this.heroList)
 					{
 						if (heroId == hero.id)
