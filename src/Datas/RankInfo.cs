@@ -80,18 +80,18 @@ namespace Datas
 				if (floor > heroCodes.Length)
 				{
 					System.Random random = new System.Random(this.num * 1000 + floor);
-					int heroCode = 0;
+					int pickedIndex = 0;
 					if (floor <= heroCodes.Length * 3)
 					{
 						for (int i = 0; i <= floor; ++i)
-							heroCode = random.Next(0, heroCodes.Length);
-						this._skyBannedHeroes[floor].Add((Creature.HeroCode)heroCodes.GetValue(heroCode));
+							pickedIndex = random.Next(0, heroCodes.Length);
+						this._skyBannedHeroes[floor].Add((Creature.HeroCode)heroCodes.GetValue(pickedIndex));
 					}
 					else
 					{
 						for (int i = 0; i <= floor; ++i)
-							heroCode = random.Next(0, doubleBannedHeroesList.Count);
-						this._skyBannedHeroes[floor].AddRange(doubleBannedHeroesList[heroCode]);
+							pickedIndex = random.Next(0, doubleBannedHeroesList.Count);
+						this._skyBannedHeroes[floor].AddRange(doubleBannedHeroesList[pickedIndex]);
 					}
 				}
 			}
