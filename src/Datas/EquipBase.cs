@@ -293,16 +293,16 @@ namespace Datas
 
         public double GetNeedPetPiece()
         {
-            Equip findEquip = Player.main.equips.Find(x => x.equipBase == this);
+            Equip ownedEquip = Player.main.equips.Find(x => x.equipBase == this);
             int level = 0;
             double needPiece = 0;
-            if (findEquip == null)
+            if (ownedEquip == null)
             {
                 needPiece = UpgradeBase.GetBase("EquipPetGet").GetLvUpPrice(-1, 1);
             }
             else
             {
-                level = findEquip.level;
+                level = ownedEquip.level;
             }
             needPiece += levelUpUpgradeBase.GetLvUpPrice(level, (int)(double)levelUpUpgradeBase.maxLevel - level);
             return needPiece;
