@@ -497,7 +497,7 @@ namespace Datas
 		public Dictionary<string, CreatureBase> creatureBases = new Dictionary<string, CreatureBase>();
 		public List<CreatureBase> monsterBases = new List<CreatureBase>();
         public Dictionary<string, EquipBase> equipBases = new Dictionary<string, EquipBase>();
-		public Dictionary<int, NameBase> mailNameBases = new Dictionary<int, NameBase>();
+		public Dictionary<int, NameBase> maleNameBases = new Dictionary<int, NameBase>();
 		public Dictionary<int, NameBase> femaleNameBases = new Dictionary<int, NameBase>();
         public Dictionary<string, SkillBase> skillBases = new Dictionary<string, SkillBase>();
 

@@ -20,7 +20,7 @@ namespace Datas
                 unit.v.name = Localization.Format(unit.v.name);
                 if (unit.v.gen == CreatureBase.Gender.M)
                 {
-                    DataManager.Instance.mailNameBases[unit.v.code] = unit.v;
+                    DataManager.Instance.maleNameBases[unit.v.code] = unit.v;
                 }
                 else
                 {
@@ -31,9 +31,9 @@ namespace Datas
 
         public static NameBase GetBase(int code)
         {
-            if (DataManager.Instance.mailNameBases.ContainsKey(code))
+            if (DataManager.Instance.maleNameBases.ContainsKey(code))
             {
-                return DataManager.Instance.mailNameBases[code];
+                return DataManager.Instance.maleNameBases[code];
             }
             else if (DataManager.Instance.femaleNameBases.ContainsKey(code))
             {
@@ -50,7 +50,7 @@ namespace Datas
         {
             Dictionary<int, NameBase> source = null;
             if (gender == CreatureBase.Gender.M)
-                source = new Dictionary<int, NameBase>(DataManager.Instance.mailNameBases);
+                source = new Dictionary<int, NameBase>(DataManager.Instance.maleNameBases);
             else
                 source = new Dictionary<int, NameBase>(DataManager.Instance.femaleNameBases);
 
