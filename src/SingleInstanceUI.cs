@@ -20,7 +20,7 @@ public class SingleInstanceUI<T> : MonoBehaviour where T : MonoBehaviour
                 // Show 에서 부모가 정해진 뒤에 Awake/OnEnable 이 불리도록 비활성으로 복제
                 bool prefabActive = prefab.activeSelf;
                 prefab.SetActive(false);
-                GameObject go = (GameObject)Instantiate(prefab);
+                GameObject go = Instantiate(prefab);
                 prefab.SetActive(prefabActive);
                 go.name = typeof(T).Name;
                 instance = go.GetComponent<T>();

@@ -32,7 +32,7 @@ public class UnitSprite : MonoBehaviour
 
 	public static T InstantiateSprite<T>(string path, Unit unit) where T : UnitSprite
 	{
-		GameObject obj = (GameObject)Instantiate(Resources.Load<GameObject>(path));
+		GameObject obj = Instantiate(Resources.Load<GameObject>(path));
 		T sprite = obj.GetComponent<T>();
 		sprite.isPooled = false;
 
